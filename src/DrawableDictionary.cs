@@ -1,0 +1,6 @@
+/// <summary>
+/// Has no members; any use goes through subclasses.
+/// </summary>
+public abstract class DrawableDictionary
+{
+}

@@ -1,0 +1,12 @@
+using LevelDesigner.Play;
+using UnityEngine;
+
+namespace LevelDesigner
+{
+    public enum ActiveLayerState
+    {
+        All,
+        Visible,
+        Selected,
+    }
+}
