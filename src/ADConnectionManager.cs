@@ -2,7 +2,6 @@ using App;
 using App.UI;
 using Backend;
 using Facebook.Unity;
-using Game.Localization;
 using Game.Social;
 using Game.Statistics;
 using Game.UI;

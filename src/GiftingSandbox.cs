@@ -23,7 +23,7 @@ public class GiftingSandbox : MonoBehaviour
                 //Refetching data seems to be necessary for the item to show up
                 GiftingManager.Instance.FetchInventory();
 
-            });
+            }, null, false);
         }
 
         if (Input.GetKeyUp(KeyCode.C))

@@ -225,9 +225,9 @@ public class GamePrefsMenuLogic : MonoBehaviour
 	{
 		// The int comes from the selector or from casting the field, so it is the enum's
 		// underlying value.
-		switch((ItemSpawningMode)enumValue)
+		switch((GamePrefs.ItemSpawningMode)enumValue)
 		{
-			case ItemSpawningMode.Random:
+			case GamePrefs.ItemSpawningMode.RandomDropsAroundLeaderArea:
 				AddNumberInputField(containerObject, "Spawn area size", "randomDropAreaSize", InputField.ContentType.IntegerNumber);
 				AddCheckboxInputField(containerObject, "Spawn in circle", "randomDropInCircle");
 				break;
@@ -395,10 +395,10 @@ public class GamePrefsMenuLogic : MonoBehaviour
 			GetOnSaveSectionPrefsQuickPresetCallback(quickPresetPath));
 
 		// Clear N tiles of type X
-		Game.Goals.ClearFixedNumberOfTilesGoal.BuildLevelDesignerGoalConfigUI(this);
+		Game.Goals.ClearFixedNumberOfTilesGoal.BuildLevelDesignerGoalConfigUI(this, null, 0, true);
 
 		// Score N points
-		Game.Goals.ScoreFixedNumberOfPointsGoal.BuildLevelDesignerGoalConfigUI(this);
+		Game.Goals.ScoreFixedNumberOfPointsGoal.BuildLevelDesignerGoalConfigUI(this, null, 0, true);
 
 		AddSectionTitle(0, "Clear hiders");
 			AddCheckboxInputField(0, "Clear fixed # of hiders to win", "clearFixedNumberOfHiders");
@@ -497,40 +497,40 @@ public class GamePrefsMenuLogic : MonoBehaviour
 			case Game.SecretMission.SecretMissionGoals.CLEAR_FIXED_NUMBER_OF_TILES_OF_TYPE:
 				// Autosave is turned off for these nested goal editors, unlike the section-goal
 				// editors built in RebuildSectionPrefsDialog, which use the default.
-				Game.Goals.ClearFixedNumberOfTilesGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.ClearFixedNumberOfTilesGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.COMPLETE_LVL_WITH_N_MOVES_LEFT:
-				Game.Goals.CompleteLvlWithNMovesLeftGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.CompleteLvlWithNMovesLeftGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.MAKE_N_FULL_TRAIN_MATCHES:
-				Game.Goals.MakeNFullTrainMatchesGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.MakeNFullTrainMatchesGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.MAKE_N_FULL_TRAIN_MATCHES_IN_A_ROW:
-				Game.Goals.MakeNFullTrainMatchesInRowGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.MakeNFullTrainMatchesInRowGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.USE_N_MODIFIERS:
-				Game.Goals.UseNModifiersGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.UseNModifiersGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.COMPLETE_LVL_IN_N_SECONDS:
-				Game.Goals.CompleteLvlInNSecondsGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.CompleteLvlInNSecondsGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.CLEAR_ALL_TILES_OF_TYPE:
-				Game.Goals.ClearAllTilesOfTypeGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.ClearAllTilesOfTypeGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.ACTIVATE_N_ITEMS_IN_1_MOVE:
-				Game.Goals.ActivateNItemsInOneMoveGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.ActivateNItemsInOneMoveGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.CLEAN_N_TILES_PER_MOVE_ON_AVERAGE:
-				Game.Goals.CleanNTilesPerMoveOnAverageGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.CleanNTilesPerMoveOnAverageGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.COMPLETE_LVL_WITH_N_CLEANERS_LEFT:
-				Game.Goals.CompleteLvlWithNCleanersLeftGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.CompleteLvlWithNCleanersLeftGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.USE_N_CLEANERS:
-				Game.Goals.UseNCleanersGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.UseNCleanersGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.CLEAN_OR_AVOID_TILE_COLORS:
-				Game.Goals.CleanOrAvoidTileColorsGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, autosaveEnabled: false);
+				Game.Goals.CleanOrAvoidTileColorsGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 		}
 	}

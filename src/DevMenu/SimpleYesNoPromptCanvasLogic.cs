@@ -80,7 +80,7 @@ namespace DevMenu
 			var shakeContent = new RotationTweener(contentPanel.transform, Quaternion.AngleAxis(3, Vector3.forward));
 			shakeContent.SetToggle(true, true);
 			shakeContent.SetBounceCount(2);
-			shakeContent.SetEasingCurve(Tweener.EasingCurve.IN_OUT_QUAD);
+			shakeContent.SetEasingCurve(Tweener.EasingCurve.IN_OUT_QUADRATIC);
 			shakeContent.SetSecondsPerBounce(0.1f);
 
 			// The shake starts 0.08 s after the fade begins.

@@ -153,7 +153,7 @@ namespace Game
 			}
 			if (TileGridResources.IsSpecialBlock(idx))
 			{
-				BlockTypeProperties properties = TileGridResources.blockProperties[idx];
+				BlockInfo properties = TileGridResources.blockProperties[idx];
 				if (properties.blocksItemSpawns)
 				{
 					return true;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using App;
-using App.FMODManager;
+using static App.FMODManager;
 using Util.Tweens;
 
 namespace Game

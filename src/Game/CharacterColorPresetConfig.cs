@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Model.Levels;
-using Game.LevelDesigner;
+using LevelDesigner;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -1,7 +1,7 @@
 using System;
 using Util.Tweens;
 using UnityEngine;
-using Game.LevelDesigner;
+using LevelDesigner;
 using Util;
 
 namespace Game

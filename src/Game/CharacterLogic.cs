@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 
-using Game.Components;
 using Util.Tweens;
 
 using FX;

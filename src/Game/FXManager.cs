@@ -181,8 +181,8 @@ namespace Game {
 		}
 
 		public SpawnableFX SpawnFXAt(GameObject prefab, int i, int j) {
-			// doKRandom is passed so the spawn point may vary from the exact tile centre.
-			Vector3 position = TileGridResources.LocalPositionForTile(i, j, doKRandom: true);
+			// The effect is spawned at the tile centre.
+			Vector3 position = TileGridResources.LocalPositionForTile(i, j, centered: true);
 
 			return InstantiateSpawnableFX(prefab, position);
 		}
@@ -254,7 +254,7 @@ namespace Game {
 
 
 		public GameObject SpawnStaticFXAt( GameObject prefab, int i, int j ) {
-			Vector3 position = TileGridResources.LocalPositionForTile(i, j, doKRandom: true );
+			Vector3 position = TileGridResources.LocalPositionForTile(i, j, centered: true );
 			PooledObject poolObject = fxPool.SpawnObject(prefab, position, null, true);
 			GameObject obj = poolObject.gameObject;
 

@@ -5,10 +5,8 @@ using UnityEngine;
 using App;
 using Util;
 using Util.Tweens;
-using Util.Geo;
 using Game;
 using Game.Tiles;
-using Game.Tiles.FallingTiles;
 using Game.Goals;
 
 namespace Game
@@ -223,12 +221,12 @@ namespace Game
                         int offsetY = y - tg.offsetY;
                         int tileidx = offsetX + offsetY * tg.width;
 
-                        if (ftSpanwerLayerData[idx] == (int)SpecialBlock.SpecialBlockIDs.FT_AtStart)
+                        if (ftSpanwerLayerData[idx] == (int)SpecialBlock.SpecialBlockIDs.FTSpawner)
                         {
-                            tg.SetTile(tileidx, TileGridResources.fallingTileID, false);
+                            tg.SetTile(tileidx, (int)SpecialBlock.SpecialBlockIDs.FallingTile, false);
                             currentFTCnt++;
 					    }
-                        if (ftSpanwerLayerData[idx] == (int)SpecialBlock.SpecialBlockIDs.FT_FreeTile)
+                        if (ftSpanwerLayerData[idx] == (int)SpecialBlock.SpecialBlockIDs.PossibleFTSpawner)
 					    {
                             freeTileIdxs.Add (tileidx);
 					    }
@@ -251,7 +249,7 @@ namespace Game
 					        break;
 
 				        int randIdx = UnityEngine.Random.Range (0, freeTileIdxs.Count);
-				        tg.SetTile (freeTileIdxs[randIdx], TileGridResources.fallingTileID, false);
+				        tg.SetTile (freeTileIdxs[randIdx], (int)SpecialBlock.SpecialBlockIDs.FallingTile, false);
                         this.totalFTGeneratedDuringGame++;
 				        // The chosen index is removed so the same tile cannot be picked twice.
 				        freeTileIdxs.RemoveAt (randIdx);
@@ -268,7 +266,7 @@ namespace Game
             // The destination is the tile's index moved down by gravOffset rows.
             int destIdx = tileIdx + gravOffset * tg.width;
 
-            if (tileID == TileGridResources.fallingTileID && tg.IsMostBottomNonEmptyBgTile( destIdx )) 
+            if (tileID == (int)SpecialBlock.SpecialBlockIDs.FallingTile && tg.IsMostBottomNonEmptyBgTile( destIdx )) 
             {
                 // Raising gravOffset makes the tiles above fall one extra row into the space the
                 // dropped-out tile leaves.
@@ -334,7 +332,7 @@ namespace Game
 
                     // update tile sprite for ft
                     TileGridResources.UpdateTileSprite( oldSprite, old.tileID );
-                    tg.UpdateTileSprite( old.tileIdx );
+                    tg.UpdateTileSprite( old.tileIdx, old.tileID );
 
                     PendingFTDropout pending = new PendingFTDropout ( tg, old.tileIdx, old.tileID, old.column, newDestIdx, oldSprite, updatedGravTweener );
                     // A new pending object is created so the replacement tween gets its finish

@@ -3,8 +3,6 @@ using Util;
 using App;
 using Game;
 using Game.Tiles;
-using Game.Tiles.FallingTiles;
-using Game.Score;
 using Game.Boosters;
 using Game.Statistics;
 using Facebook.Unity;

@@ -223,6 +223,7 @@ namespace Game
             ItemsBlockMoldSpread,
             MoldDestroysItems,
             MoldCapturesItems,
+            Off,
         }
         public MoldItemInteractionMode moldItemInteractionMode = MoldItemInteractionMode.ItemsBlockMoldSpread;
         public bool allowMoldSpreadToCages = true;

@@ -502,7 +502,7 @@ namespace Game
 			pendingTrainPiece.spriteObj.transform.position = levelSection.WorldPositionForTrainPiece(pendingTrainPiece);
 
 			// notify bg blocks to respond to receive train individually.
-			List<BgBlock> overBlocks = levelSection.backgroundLayer.GetInteractiveBlocksAt(pendingTrainPiece.x, pendingTrainPiece.y);
+			List<BgBlock> overBlocks = new List<BgBlock>(levelSection.backgroundLayer.GetInteractiveBlocksAt(pendingTrainPiece.x, pendingTrainPiece.y));
 			foreach (BgBlock block in overBlocks)
 			{
 				block.OnTrainTouch(pendingTrainPiece);

@@ -19,6 +19,9 @@ namespace Game
   /// </summary>
   public class LevelLoaderLogic : MonoBehaviour
   {
+    public enum TutorialValue { Stage1, Stage2, Stage3, Stage4, size }
+    public enum Vector { X, Y, size }
+
     public class Layer
     {
       public int width;

@@ -5,13 +5,12 @@ using App.Audio;
 using App.UI;
 using Util;
 using Util.Tweens;
-using LevelLoaderLogic;
+using static Game.LevelLoaderLogic;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using GameLevelDesigner.ScriptableTiles;
 using Game.Goals;
 using LevelDesigner;
 using System.Linq;
@@ -786,8 +785,8 @@ namespace Game
               int finalWorldTileGridX = tileGridX - t + 1;
               int currentWorldTileGridX = tileGridX - t;
               int currentTileIndex = currentWorldTileGridX + offsetIndex;
-              if (!backgroundLayer.BlocksPath(final_i: tileGrid.offsetX + finalWorldTileGridX, 
-                    final_j: j, current_i: tileGrid.offsetX + currentWorldTileGridX, current_j: j)
+              if (!backgroundLayer.BlocksPath(x0: tileGrid.offsetX + finalWorldTileGridX, 
+                    y0: j, x1: tileGrid.offsetX + currentWorldTileGridX, y1: j)
                   && !BlocksExplosion(tileGrid, currentTileIndex)) {
                 ExplosionClearEffect(tileGrid, depth, currentTileIndex, explodedTiles, 
                     clearEffectIndexData);
@@ -805,8 +804,8 @@ namespace Game
               int finalWorldTileGridX = tileGridX + t - 1;
               int currentWorldTileGridX = tileGridX + t;
               int currentTileIndex = currentWorldTileGridX + offsetIndex;
-              if (!backgroundLayer.BlocksPath(final_i: tileGrid.offsetX + finalWorldTileGridX, 
-                    final_j: j, current_i: tileGrid.offsetX + currentWorldTileGridX, current_j: j)
+              if (!backgroundLayer.BlocksPath(x0: tileGrid.offsetX + finalWorldTileGridX, 
+                    y0: j, x1: tileGrid.offsetX + currentWorldTileGridX, y1: j)
                   && !BlocksExplosion(tileGrid, currentTileIndex)) {
                 ExplosionClearEffect(tileGrid, depth, currentTileIndex, explodedTiles, 
                   clearEffectIndexData);
@@ -823,8 +822,8 @@ namespace Game
               int finalWorldTileGridY = tileGridY - t + 1;
               int currentWorldTileGridY = tileGridY - t;
               int currentTileIndex = tileGridX + (currentWorldTileGridY * tileGrid.width);
-              if (!backgroundLayer.BlocksPath(final_i: i, final_j: tileGrid.offsetY + finalWorldTileGridY, 
-                    current_i: i, current_j: tileGrid.offsetY + currentWorldTileGridY)
+              if (!backgroundLayer.BlocksPath(x0: i, y0: tileGrid.offsetY + finalWorldTileGridY, 
+                    x1: i, y1: tileGrid.offsetY + currentWorldTileGridY)
                   && !BlocksExplosion(tileGrid, currentTileIndex)) {
                 ExplosionClearEffect(tileGrid, depth, currentTileIndex, explodedTiles, 
                   clearEffectIndexData);
@@ -840,8 +839,8 @@ namespace Game
               int finalWorldTileGridY = tileGridY + t - 1;
               int currentWorldTileGridY = tileGridY + t;
               int currentTileIndex = tileGridX + (currentWorldTileGridY * tileGrid.width);
-              if (!backgroundLayer.BlocksPath(final_i: i, final_j: tileGrid.offsetY + finalWorldTileGridY, 
-                    current_i: i, current_j: tileGrid.offsetY + currentWorldTileGridY)
+              if (!backgroundLayer.BlocksPath(x0: i, y0: tileGrid.offsetY + finalWorldTileGridY, 
+                    x1: i, y1: tileGrid.offsetY + currentWorldTileGridY)
                   && !BlocksExplosion(tileGrid, currentTileIndex)) {
                 ExplosionClearEffect(tileGrid, depth, currentTileIndex, explodedTiles, 
                   clearEffectIndexData);
@@ -998,7 +997,7 @@ namespace Game
             trainPiece.spriteObj.transform.position = pieceLocalPosition;
             // Play a fun animation too
             trainMoveTweens.Add(
-              new FloatTweener(0f, 1f, GetTrainPieceScaleSetter(trainPiece), disableWhenDone: false).SetDuration(baseSpriteMovementDelay));
+              new FloatTweener(0f, 1f, GetTrainPieceScaleSetter(trainPiece)).SetDuration(baseSpriteMovementDelay));
           }
         } else {
 
@@ -1327,7 +1326,7 @@ namespace Game
       bool isSpawned = false;
       GamePrefs gamePrefs = sectionController.matchLogic.gamePrefs;
       GamePrefs.ItemTypeSpawningMode itemTypeSpawningMode = gamePrefs.itemTypeSpawningMode;
-      if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.SameTypeAsTrainShape && train.trainPieces.Count <= 1) {
+      if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.TrainMatchShapeBased && train.trainPieces.Count <= 1) {
         return false;
       }
       if (train.trainPieces.Count > 0) {
@@ -1344,7 +1343,7 @@ namespace Game
           piecesForSpawn.RemoveAt(index);
           if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.RandomItemTypes) {
             isSpawned = TrySpawnRandomItemAt(trainPieceForSpawn.x, trainPieceForSpawn.y, out bgBlock);
-          } else if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.SameTypeAsTrainShape) {
+          } else if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.TrainMatchShapeBased) {
             isSpawned = TrySpawnItemAt(trainPieceForSpawn.x, trainPieceForSpawn.y, GetItemTypeForTrainShape(train), out bgBlock);
           }
         } while (!isSpawned && piecesForSpawn.Count > 0);
@@ -1363,7 +1362,7 @@ namespace Game
       TileGrid tileGrid = null;
       GamePrefs gamePrefs = sectionController.matchLogic.gamePrefs;
       GamePrefs.ItemTypeSpawningMode itemTypeSpawningMode = gamePrefs.itemTypeSpawningMode;
-      if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.SameTypeAsTrainShape && train.trainPieces.Count <= 1) {
+      if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.TrainMatchShapeBased && train.trainPieces.Count <= 1) {
         return false;
       }
       foreach (TrainPiece piece in train.trainPieces) {
@@ -1395,7 +1394,7 @@ namespace Game
             if (IsTileGridSquare(x, y)) {
               if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.RandomItemTypes) {
                 isSpawned = TrySpawnRandomItemAt(x, y, out bgBlock);
-              } else if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.SameTypeAsTrainShape) {
+              } else if (itemTypeSpawningMode == GamePrefs.ItemTypeSpawningMode.TrainMatchShapeBased) {
                 isSpawned = TrySpawnItemAt(x, y, GetItemTypeForTrainShape(train), out bgBlock);
               }
             }

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using Game.Prediction;
-using Game.Train;
 using Game.Tiles;
 using Game.Tutorial;
 using App;
@@ -42,9 +40,9 @@ namespace Game
         /// a Lane target, then the lane controller's active train. May return null when none of
         /// these apply.
         /// </summary>
-        public Train.Train GetCurrentDraggedTrain()
+        public Train GetCurrentDraggedTrain()
         {
-            Train.Train dragTrain = currentDragTarget as Train.Train;
+            Train dragTrain = currentDragTarget as Train;
             if (dragTrain == null)
             {
                 Lane dragLane = currentDragTarget as Lane;
@@ -127,7 +125,7 @@ namespace Game
                         {
                             // The path is seeded with the head cell, so trainMoves always has at
                             // least one entry while a drag is live.
-                            Train.Train dragTrain = GetCurrentDraggedTrain();
+                            Train dragTrain = GetCurrentDraggedTrain();
 
                             int[] lastPosition = new int[] { dragTrain.Head.x, dragTrain.Head.y };
                             trainMoves = new List<int[]>();
@@ -479,7 +477,7 @@ namespace Game
             if (trainMoves != null && !validateTrainMove && levelSection.TrainControlEnabled &&
                 currentDragTarget != null)
             {
-                Train.Train dragTrain = GetCurrentDraggedTrain();
+                Train dragTrain = GetCurrentDraggedTrain();
 
                 if (dragTrain != null)
                 {
@@ -662,7 +660,7 @@ namespace Game
                             mouseOffset.z = 0;
                         }
                         levelSection.TrainMatchPreviewer.OnTrainLineChanged(levelSection.PathDotDisplayModule, dragTrain, trainMoves);
-                        Game.Prediction.TMPCharacterManager trainMatchPreviewController = levelSection.TrainMatchPreviewer.TrainMatchPreviewController;
+                        TMPCharacterManager trainMatchPreviewController = levelSection.TrainMatchPreviewer.TrainMatchPreviewController;
                         Vector3 trainMatchPreviewOffset = trainMatchPreviewController.GetOffsetForLinePathTip();
                         Vector3 trainMatchPreviewTrainHeadPos = trainMatchPreviewController.GetTrainHeadScreenPos();
                         ((PathLineDisplayModule)levelSection.PathDotDisplayModule).SetPathTipOffset(trainMatchPreviewOffset);

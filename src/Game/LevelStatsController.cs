@@ -1,6 +1,5 @@
 using Game.Boosters;
 using Game.Goals;
-using Game.Train;
 using Game.Tiles;
 using System.Collections.Generic;
 using UnityEngine;
@@ -176,7 +175,7 @@ namespace Game
         {
             movesUsed++;
 
-            Train.Train lastTrain = sectionController.currentSection.sectionTouchController.GetCurrentDraggedTrain();
+            Train lastTrain = sectionController.currentSection.sectionTouchController.GetCurrentDraggedTrain();
             List<int> colorsUsed = new List<int>();
             foreach (TrainPiece piece in lastTrain.trainPieces)
             {

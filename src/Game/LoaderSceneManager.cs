@@ -174,7 +174,7 @@ namespace Game
                 loaderGameObjects[sceneType].SetActive(true);
                 
                 //Invoke loaderGameObject's internal "Start"  , we'll use the cached gameobject for the cached scene.
-                if (sceneType == LoaderSceneType.LoaderMarathonScene)
+                if (sceneType == LoaderSceneType.LoaderSceneNew)
                 {
                     loaderGameObjects[sceneType].GetComponentInChildren<LevelLoaderLogic>().Start();
                 }

@@ -12,10 +12,10 @@ using Game.Goals;
 using Game.Statistics;
 using App.UI;
 using Game.Analytics;
-using Level;
 using UnityEngine.SceneManagement;
 using Game.UI;
 using Game.Tutorial;
+using App;
 
 using Object = UnityEngine.Object;
 
@@ -213,7 +213,7 @@ namespace Game {
         trainMovesLeft = gamePrefs.maxMovesTotal;
 
         HudCanvasLogic.SetLimitType(HudLogic.LimitType.Moves);
-        HudCanvasLogic.SetMoves(gamePrefs.maxMovesTotal, trainMovesLeft, kSkipAnim: true);
+        HudCanvasLogic.SetMoves(gamePrefs.maxMovesTotal, trainMovesLeft, wobble: false);
       }
       laneSupplyLeft = gamePrefs.laneSupplyLimit;
       laneMaxSupply = laneSupplyLeft;
@@ -980,7 +980,7 @@ namespace Game {
       // Only the full-match setting can spawn items. Every other frequency returns false from
       // here.
       switch (itemSpawningFrequency) {
-        case GamePrefs.ItemSpawningFrequency.FullMatchOnly:
+        case GamePrefs.ItemSpawningFrequency.OnWholeTrainMatch:
           if (gamePrefs.disableFullMatchItemSpawn) {
             shouldSpawn = false;
           }
@@ -1017,7 +1017,7 @@ namespace Game {
 
     public void RefreshMovesDisplay() {
       if (hudMultiOrientationCanvasLogic != null) {
-        HudCanvasLogic.SetMoves(gamePrefs.maxMovesTotal, trainMovesLeft, kSkipAnim: true);
+        HudCanvasLogic.SetMoves(gamePrefs.maxMovesTotal, trainMovesLeft, wobble: false);
       }
     }
 

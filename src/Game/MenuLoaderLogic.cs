@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using App;
 using App.UI;
-using App.Notifications;
 using Util;
 using Game.UI;
 
@@ -76,7 +75,7 @@ namespace Game
             // gate 3 is next, so the total is 16 + 3 * 2 = 22.
             int totalLoadingSteps = 16;
             LoaderTrigger loaderTrigger = LoaderSceneManager.Get().loaderTrigger;
-            if (loaderTrigger == LoaderTrigger.Menu || loaderTrigger == LoaderTrigger.Level) 
+            if (loaderTrigger == LoaderTrigger.LevelSelect || loaderTrigger == LoaderTrigger.Level) 
             {
                 int gateIdxGoingTo = StaticGameData.roomMetadata.GetGateProgressIndex() + 1;
                 totalLoadingSteps += gateIdxGoingTo * 2;
@@ -262,7 +261,7 @@ namespace Game
 
                     loadingScene = null;
 
-                    ((MonoBehaviour)loaderCanvas.GetCurrentCanvas()).GetComponent<LoadingScreenCanvasLogic>().Hide();
+                    loaderCanvas.GetCurrentCanvas().GetComponent<LoadingScreenCanvasLogic>().Hide();
                 }
             }
         }

@@ -6,8 +6,6 @@ using Util;
 using System;
 using App;
 using System.Linq;
-using Match3.Scripts;
-using Match3.Scripts.Scoring;
 
 namespace Game {
 

@@ -45,14 +45,26 @@ namespace Game
         private System.Collections.Generic.List<Vector3> trainMovesWorld = new System.Collections.Generic.List<Vector3>();
         #region Public interface
 
+        public PathLineDisplayModule(LevelSection levelSection) : base(levelSection)
+        {
+            GameObject line = (GameObject)Object.Instantiate(ResourcesUtility.Load("Prefabs/Game/CatmullRomTrack"));
+            pathLine = line.GetComponent<Util.CatmullRomTrackLogic>();
+            pathLine.upVector = -levelSection.gridTransform.forward;
+            pathLine.numSubdivisions = splineSegments;
+
+            PAR_XMark = new GameObject("XMark", typeof(SpriteRenderer));
+            PAR_XMark.transform.SetParent(levelSection.gridTransform, false);
+        }
+
+
         /// <summary>
         /// Drops the X mark and line objects; Update and the drag handlers dereference both, so
         /// they must not run after this.
         /// </summary>
         public override void Cleanup()
         {
-            if (PAR_XMark != null) { Destroy(PAR_XMark); PAR_XMark = null; }
-            if (pathLine != null) { Destroy(pathLine.gameObject); pathLine = null; }
+            if (PAR_XMark != null) { Object.Destroy(PAR_XMark); PAR_XMark = null; }
+            if (pathLine != null) { Object.Destroy(pathLine.gameObject); pathLine = null; }
         }
 
         public override void Refresh()

@@ -3,7 +3,7 @@ using Util;
 using UnityEngine;
 using System.Collections;
 
-using LevelDesigner.LevelCache;
+using static LevelDesigner.LevelCache;
 
 namespace Game {
 	/// <summary>

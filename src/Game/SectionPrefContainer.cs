@@ -44,7 +44,7 @@ namespace Game {
 			
 			List<int> goalAmounts = new List<int> ();
 
-			if(goalType == GoalType.ClearGoodies) {
+			if(goalType == GoalType.ClearTiles) {
 				//this is the special case where we have a multitude of tile types in one goal 
 
 				List<int> tileGoalAmounts = new List<int> {0, 0, 0, 0, 0, 0, 0};

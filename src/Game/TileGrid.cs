@@ -460,7 +460,7 @@ namespace Game {
 
 				    if(tiles[tileIdx] == -1 && levelSection.IsTileGridSquare(world_i, world_j)) {
 					    if(levelSection.HasHiddenOverlayTileAt(world_i, world_j)) {
-						    List<PooledObject> overlaySprites = levelSection.GetOverlaySpritesAt(world_i, world_j);
+						    List<PooledObject> overlaySprites = new List<PooledObject>(levelSection.GetOverlaySpritesAt(world_i, world_j));
 						    foreach(PooledObject sprite in overlaySprites) {
 							    regenAnimations.Add(GetRespawnAnimationForSprite(sprite));
 						    }
@@ -490,7 +490,7 @@ namespace Game {
 					    int world_i = offsetX + i;
 					    int world_j = offsetY + j;
 					    if(levelSection.HasHiddenOverlayTileAt(world_i, world_j)) {
-						    List<PooledObject> overlaySprites = levelSection.GetOverlaySpritesAt(world_i, world_j);
+						    List<PooledObject> overlaySprites = new List<PooledObject>(levelSection.GetOverlaySpritesAt(world_i, world_j));
 						    foreach(PooledObject sprite in overlaySprites) {
 							    regenAnimations.Add(GetRespawnAnimationForSprite(sprite));
 						    }

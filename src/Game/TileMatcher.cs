@@ -1,4 +1,3 @@
-using Persistence;
 using System;
 using System.Collections.Generic;
 using System.Linq;

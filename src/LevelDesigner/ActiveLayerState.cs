@@ -1,4 +1,3 @@
-using LevelDesigner.Play;
 using UnityEngine;
 
 namespace LevelDesigner

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using App;
 using Game;
-using Game.TileBlocks;
 using Game.Tiles;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Game.Tiles;
-using Game.TileBlocks;
 using Facebook.MiniJSON;
-using Util.Async;
 using App;
 using Game;
 using LevelDesigner.Undo;

@@ -30,6 +30,38 @@ namespace LevelDesigner
 			}
 		}
 
+		/// <summary>
+		/// Shows the message: the box fades in, stays for a few seconds, then fades out and hides.
+		/// </summary>
+		public void ShowMessage(string message)
+		{
+			errorText.text = message;
+			gameObject.SetActive(true);
+			anim = AnimateMessage();
+		}
+
+		IEnumerator AnimateMessage()
+		{
+			for (float t = 0f; t < 1f; t += Time.deltaTime * 4f)
+			{
+				canvasGroup.alpha = t;
+				yield return null;
+			}
+			canvasGroup.alpha = 1f;
+			for (float t = 0f; t < 3f; t += Time.deltaTime)
+			{
+				yield return null;
+			}
+			for (float t = 1f; t > 0f; t -= Time.deltaTime * 4f)
+			{
+				canvasGroup.alpha = t;
+				yield return null;
+			}
+			canvasGroup.alpha = 0f;
+			anim = null;
+			Destroy();
+		}
+
 		void Destroy()
 		{
 			gameObject.SetActive(false);

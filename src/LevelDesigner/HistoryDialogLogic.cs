@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Util;
-using Util.Event;
 using LevelDesigner.Undo;
 using LevelDesigner.SceneElements;
 using DevMenu;

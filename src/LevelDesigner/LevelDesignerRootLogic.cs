@@ -103,7 +103,7 @@ namespace LevelDesigner
 
             historyDialogLogic.Initialize(this);
 
-            lineGrid = Instantiate(lineGridPrefab).GetComponent<LineGridLogic>();
+            lineGrid = ((GameObject)Instantiate(lineGridPrefab)).GetComponent<LineGridLogic>();
             lineGrid.Initialize(-5, 5, Game.TileGridResources.tileSize);
 
             // The error popup canvas is created once here for the editor's lifetime.
@@ -265,7 +265,7 @@ namespace LevelDesigner
                     // Keyboard shortcut input
                     if (Input.GetKeyDown(KeyCode.C))
                     {
-                        clipboard.CopyCurrentSelection(curSection);
+                        clipboard.CopyCurrentSelection(curSection, false);
                     }
                     if (Input.GetKeyDown(KeyCode.X))
                     {
@@ -1056,7 +1056,7 @@ namespace LevelDesigner
             sectionListLogic.AddSection(sectionListLogic.sectionEntryPrefix + (idx + 1));
 
             sectionListLogic.UpdateSectionNames(idx);
-            sectionListLogic.SelectSection(idx);
+            sectionListLogic.SelectSection(idx, false);
         }
 
         private void OnClickDeleteSection()

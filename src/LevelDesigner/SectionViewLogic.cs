@@ -1,8 +1,6 @@
 using App;
 using Game;
-using Game.Props;
 using LevelDesigner.Undo;
-using LevelDesigner.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -151,7 +149,7 @@ namespace LevelDesigner
     /// treasure 10, hider 20 and so on, so the order of these lines sets stacking order rather than
     /// save order. Edge grids come after the tutorial layers and the selection grid comes last.
     /// </summary>
-    public void CreateGrids(int radius)
+    public void CreateGrids(int radius = 32)
     {
       this.radius = radius;
 

@@ -2571,7 +2571,7 @@ namespace LevelSelect
 				}
 
 				int initialLevelIdx = StaticGameData.roomMetadata.GetFirstLevelForRoom(ctrlRoomSequence);
-				controller.Initialize(initialLevelIdx);
+				controller.Initialize(initialLevelIdx, false);
 			}
 			
 			// One controller is expected per room up to and including the gate progress index,

@@ -16,7 +16,6 @@ using Game.Tutorial;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Game.Profiling;
-using Street.UI;
 using FMODUnity;
 using Util;
 using Decorator.UI;
@@ -706,7 +705,7 @@ namespace Street
                 if (item != null)
                 {
                     bool isHouseLevel = item.type == ADItemCatalog.ADItemType.HouseLevel;
-                    var tutoType = isHouseLevel ? TutorialType.NewHouse : TutorialType.FirstTimeDecorator;
+                    var tutoType = isHouseLevel ? TutorialType.NewHouse : TutorialType.FirstHouseItem;
                     tutorialCtrl.TriggerTutorial(tutoType, false);
                     tutorialCtrl.onTutorialCompleted = OnFirstHouseItemTutorialCompleted;
                     // Completing a house level overrides the first-item handler, so exactly one of

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using App.FMODManager;
+using static App.FMODManager;
 using App.UI;
 using Backend;
 using Game.UI;
@@ -71,7 +71,7 @@ namespace Street
 
 		private float skyScrollOffset;
 
-		public Object yesNoPromptPrefab;
+		public UnityEngine.Object yesNoPromptPrefab;
 		private CanvasLogic promptMenu;
 
 		private ParamEventInstance soundEvent;

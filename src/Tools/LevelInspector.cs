@@ -127,7 +127,7 @@ namespace Tools
 
                     // Only the Wall edge layer holds barriers; other edge layers are ignored. A
                     // section with no edge grids leaves edgeBlockLayers unset.
-                    if (type != EdgeBlockLayerType.Wall)
+                    if (type != EdgeBlockLayerType.Barrier)
                         continue;
 
                     for (int i = 0; i < layerData.data.Count; ++i)

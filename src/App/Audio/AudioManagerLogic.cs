@@ -1,5 +1,5 @@
-using App.Util;
-using App.Util.Tweens;
+using Util;
+using Util.Tweens;
 using Facebook.MiniJSON;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using App.Util.Tweens;
+using Util.Tweens;
 
 namespace App.Audio
 {

@@ -80,7 +80,7 @@ namespace App.Purchases
             // An online-only store counts as ready at once, even before any backend response
             // arrives.
             if(storeMode == StoreMode.OnlineOnly 
-            || IAPManager.purchasingMode == StoreMode.OnlineOnly)
+            || IAPManager.purchasingMode == IAPPurchasingMode.OnlineOnly)
             {
                 initInProgress = false;
                 initialized = true;
@@ -169,7 +169,7 @@ namespace App.Purchases
             // Readiness is withdrawn only when this store is online-only and the global purchasing
             // mode is not.
             if (storeMode == StoreMode.OnlineOnly
-            && IAPManager.purchasingMode != StoreMode.OnlineOnly)
+            && IAPManager.purchasingMode != IAPPurchasingMode.OnlineOnly)
             {
                 initialized = false;
             }

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using Debug = UnityEngine.Debug;
 using App.UI;
-using App.Game;
 
 namespace App.UI
 {

@@ -689,7 +689,7 @@ namespace App.UI
 			return null;
 		}
 		
-		public CanvasLogic SpawnCanvasLogic(UnityEngine.Object prefab, CanvasLogic.Model model)
+		public CanvasLogic SpawnCanvasLogic(UnityEngine.Object prefab, CanvasLogic.Model model = null)
 		{
 			
 			// Each canvas needs its own camera, so spawning is refused once every camera layer is

@@ -1,6 +1,5 @@
 using App;
 using UnityEngine;
-using Glossary;
 using App.UI;
 
 namespace Decorator.UI {

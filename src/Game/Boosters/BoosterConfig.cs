@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Game.Boosters;
-using Game.Persistency;
 using Game.Rewards;
 
 namespace Game.Boosters {

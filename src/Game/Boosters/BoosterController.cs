@@ -5,9 +5,6 @@ using UnityEngine.Events;
 
 using Game.Boosters;
 using App;
-using Game.Logic.Components;
-using Game.Persistency;
-using Game.Controllers;
 using Game.Rewards;
 using Game.Tutorial;
 

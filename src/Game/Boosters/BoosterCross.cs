@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using Game.Boosters;
-using Game.Data.Logger;
-using Game.Logic.Events;
 
 namespace Game.Boosters
 {

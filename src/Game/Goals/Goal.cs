@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Game.Modes;
 using UnityEngine;
 using UnityEngine.Events;
 using Game.UI;

@@ -311,10 +311,10 @@ namespace Game.Rewards
 			switch (rewardItem.rewardType)
 			{
 				case ADRewardType.Currency:
-					playerData.AddSCAmount(rewardItem.amount, isGiftReward ? CoinGainSource.Gift : CoinGainSource.Reward);
+					playerData.AddSCAmount(rewardItem.amount, isGiftReward ? CoinGainSource.ReceivedAsGift : CoinGainSource.Earned);
 				break;
 				case ADRewardType.Gems:
-					playerData.AddHCAmount(rewardItem.amount, isGiftReward ? GemGainSource.Gift : GemGainSource.Reward);
+					playerData.AddHCAmount(rewardItem.amount, isGiftReward ? GemGainSource.ReceivedAsGift : GemGainSource.Earned);
 				break;
 				case ADRewardType.GiftTicket:
 					playerData.AddGiftTicketsAmout(rewardItem.amount);
@@ -353,7 +353,7 @@ namespace Game.Rewards
 					// the item catalog.
 					ADItemCatalog.ADItemData purchaseableInventoryItem = App.StaticGameData.ItemCatalog.itemCatalogDictionary[rewardItem.itemCatalogID];
 					Booster.BoosterType type = BoosterController.ADItemTypeToBoosterType(purchaseableInventoryItem.type);
-					App.StaticGameData.CurrentProgressData.AddBooster(type, purchaseableInventoryItem.quantity, isGiftReward ? BoosterGainSource.Gift : BoosterGainSource.Reward);
+					App.StaticGameData.CurrentProgressData.AddBooster(type, purchaseableInventoryItem.quantity, isGiftReward ? BoosterGainSource.Gifted : BoosterGainSource.Earned);
 				break;
 				default:
 					Debug.LogError("Unhandled reward type");

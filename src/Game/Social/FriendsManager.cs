@@ -413,7 +413,7 @@ namespace Game.Social
             if(Input.GetKey(KeyCode.LeftControl) && Input.GetKeyUp(KeyCode.F))
             {
                 Debug.Log("Forcing Playfab connection...");
-                ADConnectionManager.Connect();
+                ADConnectionManager.Connect(null);
             }
         }
     }

@@ -93,16 +93,16 @@ namespace Game.Statistics
                 {
                     // Any reachability value not listed below is reported as NotReachable.
                     default:
-                        connectionType = ConnectionType.NotReachable.ToString();
+                        connectionType = ConnectionType.None.ToString();
                         break;
                     case NetworkReachability.ReachableViaLocalAreaNetwork:
-                        connectionType = ConnectionType.Lan.ToString();
+                        connectionType = ConnectionType.Wifi.ToString();
                         break;
                     case NetworkReachability.ReachableViaCarrierDataNetwork:
-                        connectionType = ConnectionType.Data.ToString();
+                        connectionType = ConnectionType.MobileNetwork.ToString();
                         break;
                     case NetworkReachability.NotReachable:
-                        connectionType = ConnectionType.NotReachable.ToString();
+                        connectionType = ConnectionType.None.ToString();
                         break;
                 }
 
@@ -603,7 +603,7 @@ namespace Game.Statistics
                 int sfxVolume = (int)(App.StaticGameData.FMODManager.GetSFXVolume() * 100);
                 int musicVolume = (int)(App.StaticGameData.FMODManager.GetMusicVolume() * 100);
                 // A missing key reads as 0, which is reported as disabled.
-                bool sensorEnabled = PlayerPrefs.GetInt(Game.App.UI.Settings.TiltSwitchComponent.TiltOnPlayerPrefsKey) == 0 ? false : true;
+                bool sensorEnabled = PlayerPrefs.GetInt(App.UI.Settings.TiltSwitchComponent.TiltOnPlayerPrefsKey) == 0 ? false : true;
                 bool trainMatchInfo = TrainMatchPreviewer.PreviewerEnabled();
 
                 // Always reported as false.

@@ -3,8 +3,6 @@ using Game.Tiles.Components;
 using UnityEngine;
 using UnityEngine.Events;
 using Util;
-using Logging;
-using Persistence;
 using UnityEngine.EventSystems;
 
 namespace Game.Tiles

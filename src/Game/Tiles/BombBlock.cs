@@ -1,5 +1,5 @@
 using UnityEngine;
-using Game.FX;
+using FX;
 
 namespace Game.Tiles {
 	public class BombBlock : BgBlock {

@@ -1,5 +1,3 @@
-using LevelDesigner.BlockDesigner;
-using LevelDesigner.Play;
 using UnityEngine;
 
 namespace Game.Tiles

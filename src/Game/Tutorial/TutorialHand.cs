@@ -2,7 +2,6 @@ using UnityEngine;
 using Game.Tiles;
 using UnityEngine.Events;
 using System;
-using CTF;
 namespace Game.Tutorial
 {
     /// <summary>
@@ -31,7 +30,7 @@ namespace Game.Tutorial
         const string showUpAnimName = "Hand_PressDown";
         const string hideAnimName = "Hand_Release";
 
-        HandMode handMode = HandMode.Gameplay;
+        HandMode handMode = HandMode.GameWorld;
         Camera handCamera;
         Camera uiCamera0;
 
@@ -177,7 +176,7 @@ namespace Game.Tutorial
         public void SetHandMode(HandMode handMode)
         {
             this.handMode = handMode;
-            if (handMode == HandMode.Gameplay)
+            if (handMode == HandMode.GameWorld)
             {
                 handCamera = Camera.main;
                 gameObject.SetLayerRecursively(LayerMask.NameToLayer("Default"));
@@ -199,7 +198,7 @@ namespace Game.Tutorial
         {
             // Have the "Hand" object always facing the camera, and with the correct up vector (cross against the grid's right vector)
 
-            if (handMode == HandMode.Gameplay)
+            if (handMode == HandMode.GameWorld)
             {
                 // In gameplay the hand looks along the main camera. Crossing that with the grid's
                 // right vector keeps the hand's up aligned with the grid's rows.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Game.Tiles;
-using Game.Colokit;
 namespace Game.Tutorial
 {
     /// <summary>
@@ -132,7 +131,7 @@ namespace Game.Tutorial
 
             destinationPathPointIdx = 1;
             handBusy = true;
-            if (tutorialHand.HandMode == HandMode.Gameplay)
+            if (tutorialHand.HandMode == HandMode.GameWorld)
             {
 
                 pathLine.gameObject.SetActive(true);
@@ -230,7 +229,7 @@ namespace Game.Tutorial
                     }
                 }
 
-                if (tutorialHand.HandMode == HandMode.Gameplay)
+                if (tutorialHand.HandMode == HandMode.GameWorld)
                 {
                     pathLine.positionList = pointsVisited.ToArray();
                     pathLine.GenerateMesh();
@@ -241,7 +240,7 @@ namespace Game.Tutorial
         public void SetHandMode(HandMode mode)
         {
             tutorialHand.SetHandMode(mode);
-            if (mode == HandMode.Gameplay)
+            if (mode == HandMode.GameWorld)
             {
                 currentHandMovementSpeed = HandMovementBetweenTilesTime;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Game.Tiles;
-using Game.Colokit;
 using Util.Tweens;
 namespace Game.Tutorial
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Colokit;
 using System;
 namespace Game.Tutorial
 {

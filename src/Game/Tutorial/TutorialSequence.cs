@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
-using Game.Logic;
 using Game.Boosters;
 using Util.Tweens;
 using App.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Util.Tweens;
-using App.Cinematics;
 using TMPro;
 using App.UI;
 using Game.Boosters;
@@ -146,14 +145,14 @@ namespace Game.UI
 
 			var result = shopCtrl.AttemptPurchase(productID);
 			switch(result) {
-				case PurchaseController.PurchaseStatus.Success:
+				case PurchaseController.PurchaseStatus.Succeeded:
 					SetBoosterPanelLabels();
 					return true;
 				case PurchaseController.PurchaseStatus.FailedNotEnoughCoins:
 
 					// Not enough coins opens the soft-currency shop instead of completing the
 					// purchase.
-					StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, mainPanel);
+					StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, mainPanel, null);
 
 					return false;
 				default:

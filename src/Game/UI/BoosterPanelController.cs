@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TMPro;
-using Game.Logic;
 using Game.Boosters;
 using App.UI;
 using App.Purchases;

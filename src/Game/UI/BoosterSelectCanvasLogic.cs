@@ -406,7 +406,7 @@ namespace Game.UI
             // The second argument is false. Only a successful purchase refreshes the counts; too
             // few coins opens the coin shop.
             PurchaseController.PurchaseStatus status = shopCtrl.AttemptPurchase(productID, false);
-            if (status == PurchaseController.PurchaseStatus.ProductPurchased)
+            if (status == PurchaseController.PurchaseStatus.Succeeded)
             {
                 SetBoosterPanelLabels();
                 return true;

@@ -236,7 +236,7 @@ namespace Game.UI
             // failure callback.
             DestroyFakePurchaseDialog();
             // In FAKE mode the product is granted immediately without contacting the store.
-            if (IAPManager.purchasingMode == IAPManager.PurchasingMode.FAKE)
+            if (IAPManager.purchasingMode == IAPPurchasingMode.Editor)
             {
                 OnRealPurchaseSucceeded(item.productID);
             }

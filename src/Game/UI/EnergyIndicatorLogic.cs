@@ -7,7 +7,6 @@ using App;
 using App.Purchases;
 using App.UI;
 using UnityEngine.UI;
-using Room;
 
 namespace Game.UI
 {
@@ -260,7 +259,7 @@ namespace Game.UI
 			DestroyFakePurchaseDialog();
 
 			// In Fake mode the success path runs directly without contacting the store.
-			if (IAPManager.purchasingMode == IAPManager.PurchasingMode.Fake)
+			if (IAPManager.purchasingMode == IAPPurchasingMode.Editor)
 			{
 				OnRealPurchaseSucceeded(item.productID);
 			}

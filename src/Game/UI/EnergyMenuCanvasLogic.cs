@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using TMPro;
 using UnityEngine.Events;
 using App.Purchases;
-using Game.Settings;
 
 namespace Game.UI 
 {
@@ -242,7 +241,7 @@ namespace Game.UI
             else //We let player re-charge via IAP.
             {
                 PurchaseController.PurchaseStatus status = Model.shopController.AttemptPurchase(EnergyRechargeProductID);
-                if (status == PurchaseController.PurchaseStatus.COMPLETED)
+                if (status == PurchaseController.PurchaseStatus.Succeeded)
                 {
                     onCloseCallback = Model.onFinishCallback;
                     CloseDialog(RetractBehaviour.All);
@@ -251,7 +250,7 @@ namespace Game.UI
                 {
                     // A failed recharge opens the coin shop on top of this dialog, which stays
                     // open.
-                    StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, this.gameObject);
+                    StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, this.gameObject, null);
                 }
             }
         }

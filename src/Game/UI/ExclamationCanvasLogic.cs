@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Util.Tweens;
-using UI;
 using UnityEngine.UI;
 using TMPro;
 

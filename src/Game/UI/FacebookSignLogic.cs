@@ -60,7 +60,7 @@ namespace Game.UI {
             if(!BackEndController.IsFacebookLinked && isMainPlayer)
             {
                 // The player's own sign only connects; gifting opens only from other houses.
-                ADConnectionManager.Connect();
+                ADConnectionManager.Connect(null);
             }
 
             //gift

@@ -111,7 +111,7 @@ namespace Game.UI
                     claimInProgress = false;
 
                     UnblockGoBack();
-                });
+                }, true);
         }
 
         private void OnClickInvite()

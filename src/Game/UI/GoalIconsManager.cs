@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using App.UI;
-using Util = App.Util;
 
 namespace Game.UI
 {

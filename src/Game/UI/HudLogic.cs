@@ -15,7 +15,7 @@ using Util.Tweens;
 using Game.Tutorial;
 using App.UI;
 using App.Purchases;
-using App.FMODManager;
+using static App.FMODManager;
 using Object = UnityEngine.Object;
 
 namespace Game.UI
@@ -680,7 +680,7 @@ namespace Game.UI
 			if (Model.levelPrefData != null)
 			{
 				// A level without pref data gets an empty section list and a null scene name.
-				for (int i = 0; i < Model.levelPrefData.sections.Length; ++i)
+				for (int i = 0; i < Model.levelPrefData.sections.Count; ++i)
 				{
 					sectionPrefList.Add(Model.levelPrefData.sections[i].sectionPrefs);
 				}
@@ -756,7 +756,7 @@ namespace Game.UI
 				}
 			);
 
-			PlayerStatsController.Get().OnSecretMissionHintButtonTriggered(Model.matchLogic);
+			PlayerStatsController.Get().OnSecretMissionHintButtonTriggered(Model.matchLogic, null);
 		}
 
 		public void OnClickOptionsButton()
@@ -1235,6 +1235,15 @@ namespace Game.UI
 			BoosterPanelController.AddBoosterButton(go);
 		}
 
+		/// <summary>
+		/// Shows the number of boosters left in a slot.
+		/// </summary>
+		public void UpdateBoosterSlotAmount(int slot, int amount, bool wobble = true)
+		{
+			boosterCounts[slot].gameObject.SetActive(true);
+			boosterCounts[slot].text = amount.ToString();
+		}
+
 		public void RefreshBoosters()
 		{
 			RefreshBoosterCounts();
@@ -1249,14 +1258,14 @@ namespace Game.UI
 		public bool OnAttemptBoosterPurchase(string productID)
 		{
 			PurchaseController.PurchaseStatus purchaseStatus = shopCtrl.AttemptPurchase(productID);
-			if (purchaseStatus == PurchaseController.PurchaseStatus.Success)
+			if (purchaseStatus == PurchaseController.PurchaseStatus.Succeeded)
 			{
 				RefreshBoosterCounts();
 				return true;
 			}
 			else if (purchaseStatus == PurchaseController.PurchaseStatus.FailedNotEnoughCoins)
 			{
-				StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, gameObject);
+				StoreController.SpawnCurrencyShop(CurrencyShopType.SoftCurrency, gameObject, null);
 				return false;
 			}
 			return false;

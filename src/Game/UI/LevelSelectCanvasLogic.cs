@@ -1,5 +1,4 @@
 using Facebook.Unity;
-using Stores;
 using System;
 using TMPro;
 using UnityEngine;

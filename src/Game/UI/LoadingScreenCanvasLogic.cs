@@ -258,9 +258,9 @@ namespace Game.UI {
             // are not scaled by it.
             float commonFadeTime = 0.8f * speedModifier;
 
-            Tweener torvonixFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.torvonixLogoAlpha = value).SetDuration(0.5f * speedModifier);
+            Tweener torvonixFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.torvonixLogoAlpha = value).SetDuration(0.5f * speedModifier);
             Tweener torvonixWait = new WaitTweener(0.7f);
-            Tweener torvonixFadeOut = new FloatTweener(cur: 1f, tar: 0f, setter: value => Model.torvonixLogoAlpha = value).SetDuration(0.5f * speedModifier);
+            Tweener torvonixFadeOut = new FloatTweener(origin: 1f, destination: 0f, setter: value => Model.torvonixLogoAlpha = value).SetDuration(0.5f * speedModifier);
             SequenceTweener torvonixSequence = new SequenceTweener(new Tweener[]
             {
                  torvonixFadeIn,
@@ -269,9 +269,9 @@ namespace Game.UI {
             });
 
             Tweener splashWait = new WaitTweener(0.3f);
-            Tweener splashFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.splashBGAlpha = value).SetDuration(commonFadeTime);
+            Tweener splashFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.splashBGAlpha = value).SetDuration(commonFadeTime);
             Tweener splashWait2 = new WaitTweener(0.5f);
-            Tweener splashFadeOut = new FloatTweener(cur: 1f, tar: 0f, setter: value => Model.splashBGAlpha = value).SetDuration(commonFadeTime);
+            Tweener splashFadeOut = new FloatTweener(origin: 1f, destination: 0f, setter: value => Model.splashBGAlpha = value).SetDuration(commonFadeTime);
             SequenceTweener splashSequence = new SequenceTweener(new Tweener[]
             {
                 splashWait,
@@ -283,9 +283,9 @@ namespace Game.UI {
             // A zero-length wait, used only to play the logo sound at the moment the ph sequence
             // starts. logoSound must be assigned.
             Tweener phWait = new WaitTweener(0).SetOnFinish(() => { Model.logoSound.Play(); });
-            Tweener phFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.phLogoAlpha = value).SetDuration(commonFadeTime);
+            Tweener phFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.phLogoAlpha = value).SetDuration(commonFadeTime);
             Tweener phWait2 = new WaitTweener(0.7f);
-            Tweener phFadeOut = new FloatTweener(cur: 1f, tar: 0f, setter: value => Model.phLogoAlpha = value).SetDuration(commonFadeTime);
+            Tweener phFadeOut = new FloatTweener(origin: 1f, destination: 0f, setter: value => Model.phLogoAlpha = value).SetDuration(commonFadeTime);
             SequenceTweener phSequence = new SequenceTweener(new Tweener[]
             {
                 phWait,
@@ -294,10 +294,10 @@ namespace Game.UI {
                 phFadeOut
             });
 
-            Tweener bgFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.loadingBGAlpha = value).SetDuration(commonFadeTime);
+            Tweener bgFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.loadingBGAlpha = value).SetDuration(commonFadeTime);
 
             Tweener adWait = new WaitTweener(0.3f);
-            Tweener adFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.adLogoAlpha = value).SetDuration(commonFadeTime);
+            Tweener adFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.adLogoAlpha = value).SetDuration(commonFadeTime);
             SequenceTweener adSequence = new SequenceTweener(new Tweener[]
             {
                  adWait,
@@ -305,7 +305,7 @@ namespace Game.UI {
             });
 
             Tweener barWait = new WaitTweener(0.2f);
-            Tweener barFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.loadingBarAlpha = value).SetDuration(commonFadeTime);
+            Tweener barFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.loadingBarAlpha = value).SetDuration(commonFadeTime);
             SequenceTweener barSequence = new SequenceTweener(new Tweener[]
             {
                 barWait,
@@ -373,8 +373,8 @@ namespace Game.UI {
 
             // The black fade-in runs first, then the canvas fades out. Once the canvas fade
             // starts, the background, ad logo and bar are forced to zero.
-            Tweener blackFadeIn = new FloatTweener(cur: 0.0f, tar: 1f, setter: value => Model.fadeToBlackImageAlpha = value).SetDuration(commonFadeTime);
-            Tweener canvasFadeOut = new FloatTweener(cur: 1f, tar: 0f, setter: value =>
+            Tweener blackFadeIn = new FloatTweener(origin: 0.0f, destination: 1f, setter: value => Model.fadeToBlackImageAlpha = value).SetDuration(commonFadeTime);
+            Tweener canvasFadeOut = new FloatTweener(origin: 1f, destination: 0f, setter: value =>
             {
                 Model.loadingBGAlpha = 0;
                 Model.adLogoAlpha = 0;

@@ -92,7 +92,7 @@ namespace Game.UI
 			ranOutText.text = Model.ranOutMessage;
 			moreMovesButtonText.text = Model.buttonText;
             
-			objectivesListLogic.Initialize(Model.sectionController, null, eagerlyInitializeImages:false, iconScale:1, animate:false);
+			objectivesListLogic.Initialize(Model.sectionController, null, iconsScale:1);
 		}
 		
 		
@@ -116,7 +116,7 @@ namespace Game.UI
 			string strExtraMoveProductId = GetExtraMoveProductIDForRestorableMoves();
 			var buyProductStatus = shopCtrl.AttemptPurchase(strExtraMoveProductId);
 			
-			if (buyProductStatus == PurchaseController.PurchaseStatus.Successful)
+			if (buyProductStatus == PurchaseController.PurchaseStatus.Succeeded)
             {
                 onDone = Model.onClickBuy;
 				CloseDialog(RetractBehaviour.AllButFade);

@@ -242,8 +242,8 @@ namespace Game.UI
 		{
 			// Moves in X and Z linearly toward the picture while Y rises to the arc anchor in the
 			// first half and falls back to the start height in the second, giving an arc.
-			Tweener movingTweener = new FloatTweener(from: 0, to: 1,
-				callback: (float value) =>
+			Tweener movingTweener = new FloatTweener(origin: 0, destination: 1,
+				setter: (float value) =>
 				{
 					float valueX, valueY, valueZ;
 					
@@ -268,8 +268,8 @@ namespace Game.UI
 				}).SetEasingCurve(Tweener.EasingCurve.IN_OUT_QUADRATIC);
 			
 			Vector3 currentScale = giftIcon.transform.localScale;
-			Tweener disappearingIcon = new FloatTweener(from: currentScale.x, to: 0,
-				callback: (float value) =>
+			Tweener disappearingIcon = new FloatTweener(origin: currentScale.x, destination: 0,
+				setter: (float value) =>
 				{
 					giftIcon.transform.localScale = Vector3.one * value;
 				}).SetEasingCurve(Tweener.EasingCurve.IN_OUT_BOUNCE).SetDuration(0.2f).SetOnFinish(() => {});
@@ -278,8 +278,8 @@ namespace Game.UI
 			Vector3 containerStartScale = profilePicContainer.transform.localScale;
 			// The picture container starts at 80% of its scale and springs back, as if hit by the
 			// gift.
-			Tweener containerBounceIn = new FloatTweener(from: containerStartScale.x * 0.8f, to: containerStartScale.x,
-				callback: (float value) =>
+			Tweener containerBounceIn = new FloatTweener(origin: containerStartScale.x * 0.8f, destination: containerStartScale.x,
+				setter: (float value) =>
 				{
 					profilePicContainer.localScale = Vector3.one * value;
 				}).SetEasingCurve(Tweener.EasingCurve.OUT_ELASTIC).SetDuration(0.5f);

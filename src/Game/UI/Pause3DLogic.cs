@@ -114,7 +114,7 @@ namespace Game.UI
             canvasGroup.interactable = false;
             GetComponent<UnityEngine.UI.GraphicRaycaster>().enabled = true;
             
-            objList.Initialize(Model.sectionController, sectionPrefsData, Model.levelPrefData != null ? Model.levelPrefData.levelSceneName : null, false, 1.15f, isButtonVisible: false);
+            objList.Initialize(Model.sectionController, sectionPrefsData, Model.levelPrefData != null ? Model.levelPrefData.levelSceneName : null, false, 1.15f);
             float sfx = App.StaticGameData.FMODManager.GetSFXVolume();
             float bgm = App.StaticGameData.FMODManager.GetMusicVolume();
             sfxOffIcon.SetActive(sfx == 0);

@@ -1,5 +1,6 @@
 #define UNITY_ASSERTIONS
 
+using App;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -12,13 +13,9 @@ using static App.StaticGameData;
 using Util;
 using Util.Tweens;
 using UnityEngine.Events;
-using Util.Structs;
 using System.Collections.Generic;
 using Game.Rewards;
-using Util.Common;
 using System;
-using Game.ModesAndSections;
-using HouseElements;
 #pragma warning disable 649
 
 namespace Game.UI

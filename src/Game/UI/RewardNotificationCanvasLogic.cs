@@ -1,5 +1,6 @@
 #define UNITY_ASSERTIONS
 
+using App;
 using System;
 using System.Collections.Generic;
 using App.UI;
@@ -10,7 +11,6 @@ using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Util;
-using Util.Structs;
 
 #pragma warning disable 649
 

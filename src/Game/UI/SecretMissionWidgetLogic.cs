@@ -1,5 +1,4 @@
 using UnityEngine;
-using SolnorelCore;
 using FMODUnity;
 using TMPro;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 #define UNITY_ASSERTIONS
 
+using App;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ namespace Game.UI
 {
 	using UnityEngine;
 	using UnityEngine.UI;
-	using _2048;
 	using TMPro;
 	using LevelSelect;
 	using Util.Tweens;

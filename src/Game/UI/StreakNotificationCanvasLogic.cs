@@ -15,7 +15,6 @@ using Util;
 using TMPro;
 using App.UI;
 using System;
-using App.Analytics;
 
 namespace Game.UI {
     /// <summary>

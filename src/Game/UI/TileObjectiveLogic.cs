@@ -166,6 +166,20 @@ namespace Game.UI
       }
     }
 
+    /// <summary>
+    /// Counts the shown number from oldNumber down to newNumber while the icon pops up and back;
+    /// Update drives the tween.
+    /// </summary>
+    public void UpdateNumberAndAnimate(int oldNumber, int newNumber)
+    {
+      Transform iconTransform = tileImage.transform;
+      scaleTween = new Util.Tweens.MultiTweener(
+        new Util.Tweens.NumberTextMeshProTweener(numberText, oldNumber, newNumber).SetDuration(0.4f),
+        new Util.Tweens.SequenceTweener(
+          new Util.Tweens.UniformLocalScaleTweener(iconTransform, iconTransform.localScale.x * 1.2f).SetDuration(0.2f),
+          new Util.Tweens.UniformLocalScaleTweener(iconTransform, iconTransform.localScale.x).SetDuration(0.2f)));
+    }
+
     public virtual void AnimateOnPreClear()
     {
       if (slimeAnimation != null)

@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
 using App.UI;
-using Game.Events;
 using Util.Tweens;
 using Util;
 

@@ -7,7 +7,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
 using App.UI;
-using Game.Events;
 using Util.Tweens;
 using Util;
 
@@ -120,7 +119,7 @@ namespace Game.UI
                 buyButtonIcons[i].SetActive(false);
             }
 
-            if (Model.dialogType == VMShopConfirmLayout.BUY)
+            if (Model.dialogType == VMShopConfirmLayout.PurchaseConfirm)
             {
                 title.text = Model.title;
                 description.text = Model.description;

@@ -5,8 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
 using App.UI;
-using Game.Events;
-using Life;
 using Util.Tweens;
 using Util;
 

@@ -1459,7 +1459,7 @@ namespace Game.UI
 
                 var status = shopCtrl.AttemptVMPurchase(selectedItemSlotIndex, false);
 
-                if (status == PurchaseController.PurchaseStatus.Success)
+                if (status == PurchaseController.PurchaseStatus.Succeeded)
                 {
                     if (selectedProduct != null)
                     {

@@ -1,6 +1,6 @@
 using App.UI;
-using App.Util;
-using Game.Util.Tweens;
+using Util;
+using Util.Tweens;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

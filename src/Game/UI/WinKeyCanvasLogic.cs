@@ -1,5 +1,5 @@
 using App.UI;
-using Game.Util.Tweens;
+using Util.Tweens;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
-using Message;
 
 namespace Game.UI
 {
@@ -29,9 +28,9 @@ namespace Game.UI
             public UnityEngine.Events.UnityAction onClickNoCallback;
             public UnityEngine.Events.UnityAction onClosedCallback;
             public UnityEngine.Events.UnityAction postTransitionCallback;
-            public YesNoExtraInfoType extraInfoType = YesNoExtraInfoType.NONE;
+            public YesNoExtraInfoType extraInfoType = YesNoExtraInfoType.None;
             public bool DontAutoCloseOnConfirm = false;
-            public MsgPromptWidgetType widgetToActivate = MsgPromptWidgetType.NONE;
+            public MsgPromptWidgetType widgetToActivate = MsgPromptWidgetType.None;
         }
 
         public Button bgButton;
@@ -59,7 +58,7 @@ namespace Game.UI
             promptText.text = Model.message;
             // Extra info is shown only when a config maps the type; a NONE type hides the whole
             // container if one is assigned.
-            if (Model.extraInfoType != YesNoExtraInfoType.NONE)
+            if (Model.extraInfoType != YesNoExtraInfoType.None)
             {
                 ShowExtraInfo(Model.extraInfoType);
             }
@@ -76,7 +75,7 @@ namespace Game.UI
             }
 
             // then make what we need to show active
-            if (Model.widgetToActivate != MsgPromptWidgetType.NONE && widgets != null)
+            if (Model.widgetToActivate != MsgPromptWidgetType.None && widgets != null)
             {
                 for (int i = 0; i < widgets.Count; ++i)
                 {

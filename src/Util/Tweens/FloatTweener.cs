@@ -16,6 +16,10 @@ namespace Util.Tweens {
 			this.setter = setter;
 			this.rev = rev;
 		}
+
+		public FloatTweener(FloatTweenModel model) : this(model.fromValue, model.toValue, model.onUpdate) {
+			SetDuration(model.duration);
+		}
 		
 		protected override void PerformEasing(float t) {
 			// When rev is set, time runs backwards before easing, so the value goes from

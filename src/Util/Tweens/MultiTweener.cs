@@ -20,6 +20,30 @@ namespace Util.Tweens {
 		public MultiTweener(List<Tweener> tweens) {
 			this.tweens = tweens;
 		}
+
+		// Plays loopCount times when stepped with UpdateForCoroutine (null: without end).
+		private int? loopCount = 1;
+		private int loopsPlayed;
+
+		// autoStart starts the group at once; otherwise UpdateForCoroutine waits for Start.
+		public MultiTweener(MultiTweenModel model) : this(model.tweeners) {
+			loopCount = model.loopCount;
+			if (model.autoStart) {
+				Start();
+			}
+		}
+
+		// One step for a coroutine, deltaTime being the frame's step that the children read from
+		// Time.deltaTime. A finished group that has loops left restarts from the beginning.
+		public void UpdateForCoroutine(float deltaTime) {
+			if (!started) {
+				return;
+			}
+			Update();
+			if (done && (loopCount == null || ++loopsPlayed < loopCount)) {
+				Reset();
+			}
+		}
 		
 		// Allows for changing the speed of an entire chain of events.
 		public override Tweener SetDuration(float duration) {

@@ -33,6 +33,12 @@ namespace Util.Tweens
 			tweens = objects.ToList();
 		}
 
+		public StaggeredMultiTweener(float staggerDelay, params Tweener[] objects)
+		{
+			tweens = objects.ToList();
+			this.staggerDelay = staggerDelay;
+		}
+
 		public StaggeredMultiTweener SetStaggerDelay(float staggerDelay)
 		{
 			this.staggerDelay = staggerDelay;

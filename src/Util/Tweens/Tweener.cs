@@ -46,7 +46,10 @@ namespace Util.Tweens
 			IN_OUT_BOUNCE,
 
 			ANIMATION_CURVE,
-			ANIMATION_CURVE_UNSCALED
+			ANIMATION_CURVE_UNSCALED,
+
+			LINEAR_TO_EASE_OUT_ELASTIC,
+			SHARP_ELASTIC
 		}
 
 		public delegate void Callback();
@@ -60,6 +63,7 @@ namespace Util.Tweens
 		protected bool done = false;
 		protected bool started = false;
 		protected AnimationCurve animationCurve;
+		protected ExponentialInterpolator easingInterpolator;
 
 		protected Tweener()
 		{
@@ -69,6 +73,15 @@ namespace Util.Tweens
 		{
 			this.easingCurve = easingCurve;
 			return this;
+		}
+		/// <summary>
+		/// For LINEAR_TO_EASE_OUT_ELASTIC: the interpolator, read at the tween's progress (0..1),
+		/// gives the share of the elastic curve in the blend.
+		/// </summary>
+		public virtual Tweener SetEasingCurve(EasingCurve easingCurve, ExponentialInterpolator interpolator)
+		{
+			this.easingInterpolator = interpolator;
+			return SetEasingCurve(easingCurve);
 		}
 		public virtual Tweener SetAnimationCurve(AnimationCurve animationCurve, bool unscaled = false)
 		{
@@ -284,6 +297,17 @@ namespace Util.Tweens
 						c4 = p / (2 * Mathf.PI) * Mathf.Asin(1 / a);
 					}
 					return a * Mathf.Pow(2, -10 * t) * Mathf.Sin((t - c4) * (2 * Mathf.PI) / p) + 1;
+				case EasingCurve.LINEAR_TO_EASE_OUT_ELASTIC:
+					// Linear blended with OUT_ELASTIC; the elastic share is the interpolator's value
+					// at t, or t itself without one, so the motion turns elastic toward the end.
+					float elasticShare = easingInterpolator != null ? easingInterpolator.Evaluate(t) : t;
+					return Mathf.Lerp(t, EaseValue(t, EasingCurve.OUT_ELASTIC), elasticShare);
+				case EasingCurve.SHARP_ELASTIC:
+					// OUT_ELASTIC with half the period (0.15) and twice the decay: quicker, smaller
+					// wobbles that settle sooner.
+					if (t == 0) return 0;
+					if (t == 1) return 1;
+					return Mathf.Pow(2, -20 * t) * Mathf.Sin((t - 0.0375f) * (2 * Mathf.PI) / 0.15f) + 1;
 				case EasingCurve.IN_BACK:
 					return t * t * (2.70158f * t - 1.70158f);
 				case EasingCurve.OUT_BACK:

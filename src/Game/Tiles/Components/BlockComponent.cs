@@ -1,4 +1,3 @@
-using Game.Tiles.Effects;
 using UnityEngine;
 
 namespace Game.Tiles.Components {

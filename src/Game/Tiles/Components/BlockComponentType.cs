@@ -1,4 +1,3 @@
-using LevelDesigner.BlockDesigner;
 using UnityEngine;
 
 namespace Game.Tiles.Components
