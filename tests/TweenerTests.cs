@@ -9,7 +9,7 @@ namespace Tests
         [Fact]
         public void FloatTweenerDrivenOverFramesReachesItsDestinationAndFinishesOnce()
         {
-            PlayerLoop.ResetWorld();
+            TestWorld.Fresh();
             float value = -1f;
             int finished = 0;
             Tweener tweener = new FloatTweener(0f, 10f, v => value = v).SetDuration(0.5f);

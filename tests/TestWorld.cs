@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Tests
+{
+    /// <summary>
+    /// Puts the engine stand-in and the service stand-ins back to a fresh start, with an empty
+    /// persistent-data folder of the test's own.
+    /// </summary>
+    public static class TestWorld
+    {
+        public static string Fresh()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+            PlayerLoop.ResetWorld();
+            PlayFab.PlayFabServerStandIn.Reset();
+            Facebook.Unity.FBStandIn.SignOut();
+            UnityEngine.Purchasing.BillingStandIn.Reset();
+            FMOD.Studio.StudioStandIn.Reset();
+            UnityEngine.Analytics.Analytics.SentEvents.Clear();
+            App.StaticGameData.ResetStaticData();
+            return dir;
+        }
+    }
+}
