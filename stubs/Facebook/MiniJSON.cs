@@ -30,7 +30,7 @@ namespace Facebook.MiniJSON
             }
         }
 
-        static object ToObject(JsonElement e)
+        internal static object ToObject(JsonElement e)
         {
             switch (e.ValueKind)
             {
