@@ -110,9 +110,10 @@ public static class ADConnectionManager
 	
 	public static void Connect(UnityAction onSuccess)
 	{
-		ConnectToFacebookOnLoggedIn();
-		// Invoked from OnInitialized whether or not friend data loaded.
+		// Invoked from OnInitialized whether or not friend data loaded; kept before connecting, as
+		// the connection may finish within the call.
 		onFacebookConnectionEstablished = onSuccess;
+		ConnectToFacebookOnLoggedIn();
 	}
 
 	static void ConnectToFacebookOnLoggedIn()

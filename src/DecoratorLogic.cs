@@ -6,7 +6,6 @@ using App.Purchases;
 using App.UI;
 using Game.Analytics;
 using Street;
-using Util.Tweens;
 
 /// <summary>
 /// The house decorator: raises and lowers the builder panels, switches the category tabs, scrolls
@@ -36,7 +35,6 @@ public class DecoratorLogic : MonoBehaviour
     public UIButton DecoratorOptionsButton;
     public DecoratorOrient orient;
     public DecoratorPopulate populate;
-    public Camera decoratorCamera;
 
     /// <summary>
     /// Authoring mode: colour buttons write the house's current colours back into their preset
@@ -47,8 +45,6 @@ public class DecoratorLogic : MonoBehaviour
     public Material optionsButtonActiveMaterial;
     public Material optionsButtonInactiveMaterial;
     public Material panelButtonActiveMaterial;
-
-    public float layoutAnimationDuration = 0.3f;
 
     [HideInInspector]
     public bool bBuilderUp = false;
@@ -92,7 +88,6 @@ public class DecoratorLogic : MonoBehaviour
     private int selectedCategory = -1;
     private Transform draggedPanel;
     private Vector3 tabGroupRestPosition;
-    private Dictionary<Transform, Tweener> layoutAnimations = new Dictionary<Transform, Tweener>();
 
     void Awake()
     {
@@ -136,23 +131,6 @@ public class DecoratorLogic : MonoBehaviour
         if (dirty && timeSinceLastSave >= SaveInterval)
         {
             SaveHouse();
-        }
-
-        if (layoutAnimations.Count > 0)
-        {
-            List<Transform> finished = new List<Transform>();
-            foreach (KeyValuePair<Transform, Tweener> entry in layoutAnimations)
-            {
-                entry.Value.Update();
-                if (entry.Value.IsDone)
-                {
-                    finished.Add(entry.Key);
-                }
-            }
-            foreach (Transform done in finished)
-            {
-                layoutAnimations.Remove(done);
-            }
         }
     }
 
@@ -479,8 +457,7 @@ public class DecoratorLogic : MonoBehaviour
         orient.ChangeOrientation(UIManager.Instance.CurrentOrientation);
         // ChangeOrientation puts the tab group at its closed place for the new orientation.
         tabGroupRestPosition = orient.tabGroup.localPosition;
-        StopLayoutAnimations();
-        PlaceLayout(bBuilderUp, false);
+        PlaceLayout(bBuilderUp);
 
         if (selectedCategory >= 0)
         {
@@ -488,47 +465,26 @@ public class DecoratorLogic : MonoBehaviour
         }
     }
 
-    private void PlaceLayout(bool up, bool animated = true)
+    /// <summary>
+    /// Puts the builder button, the tab group and the options button at their open or closed
+    /// places.
+    /// </summary>
+    private void PlaceLayout(bool up)
     {
         if (orient == null)
         {
             return;
         }
 
-        MoveTo(orient.decoratorButton, up ? orient.decoratorButtonUP : orient.decoratorButtonDOWN, animated);
-        MoveTo(orient.tabGroup, up ? orient.tabGroupGOAL.localPosition : tabGroupRestPosition, animated);
+        orient.decoratorButton.localPosition = up ? orient.decoratorButtonUP : orient.decoratorButtonDOWN;
+        orient.tabGroup.localPosition = up ? orient.tabGroupGOAL.localPosition : tabGroupRestPosition;
 
         if (DecoratorOptionsButton != null)
         {
             Vector3 optionsPosition = up ? orient.Options_ON_AnchorPos : orient.Options_OFF_AnchorPos;
-            MoveTo(DecoratorOptionsButton.transform, optionsPosition, animated);
+            DecoratorOptionsButton.transform.localPosition = optionsPosition;
             DecoratorOptionsButton.localStartPosition = optionsPosition;
         }
-    }
-
-    private void MoveTo(Transform target, Vector3 localPosition, bool animated)
-    {
-        if (target == null)
-        {
-            return;
-        }
-
-        layoutAnimations.Remove(target);
-        if (animated)
-        {
-            layoutAnimations[target] = new LocalPositionTweener(target, localPosition)
-                .SetEasingCurve(Tweener.EasingCurve.IN_OUT_CUBIC)
-                .SetDuration(layoutAnimationDuration);
-        }
-        else
-        {
-            target.localPosition = localPosition;
-        }
-    }
-
-    private void StopLayoutAnimations()
-    {
-        layoutAnimations.Clear();
     }
 
     // Tabs and panels ------------------------------------------------------------------------
@@ -697,7 +653,7 @@ public class DecoratorLogic : MonoBehaviour
         Camera eventCamera = button.pointerData.pressEventCamera;
         if (eventCamera == null)
         {
-            eventCamera = decoratorCamera != null ? decoratorCamera : Camera.main;
+            eventCamera = Camera.main;
         }
         if (eventCamera == null)
         {

@@ -62,9 +62,10 @@ namespace App
         // Use this for initialization
         void Start()
         {           
-            // Attribution is started before the dev-menu early return, so it runs on both boot
-            // paths.
+            // Attribution and the backend's title id are set before the dev-menu early return,
+            // so they run on both boot paths.
             AppsFlyerManager.Init();
+            Backend.BackEndController.Init();
 
             if(startInDeveloperMainMenu)
             {
@@ -211,6 +212,7 @@ namespace App
             var UIManager = App.UI.UIManager.Instance;
 
             UIManager.InitializeUIPools();
+            Game.Rewards.ADRewardManager.Get().Init();
             ResfreshLoadingScreen();
             Debug.Log("Loading step UI");
 

@@ -1347,9 +1347,8 @@ namespace App
 			return false;
 		}
 
-		public int ApplyHCDeltas(int scAmount)
+		public int ApplyHCDeltas(int hcAmount)
 	    {
-	        // This uses the hcAmount field; the argument is ignored.
 	        return Mathf.Max(0, hcAmount + (int)(hcEarnedDelta - hcSpentDelta));
 	    }
 

@@ -508,10 +508,10 @@ namespace App
         /// </summary>
         public static void InitDefaultPrefs()
         {
-            defaultPrefsLoaded = true;
             loadedGamePrefs = LoadDefaultPrefs<GamePrefs>("DefaultPrefs/gameprefs");
             loadedItemPrefs = LoadDefaultPrefs<ItemPrefs>("DefaultPrefs/itemprefs");
             loadedScoringPrefs = LoadDefaultPrefs<ScoringPrefs>("DefaultPrefs/scoringprefs");
+            defaultPrefsLoaded = true;
         }
 
         /// <summary>
@@ -583,22 +583,9 @@ namespace App
         {
             PlayerProgressData progress = CurrentProgressData;
             SyncLevelProgressWithRooms(progress);
-            string path = GetProgressFilePath();
-            string tempPath = path + ".tmp";
             try
             {
-                string folder = Path.GetDirectoryName(path);
-                if (!string.IsNullOrEmpty(folder))
-                {
-                    Directory.CreateDirectory(folder);
-                }
-                // Written aside first, so a failed write never leaves half a file behind.
-                File.WriteAllText(tempPath, progress.Serialize());
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-                File.Move(tempPath, path);
+                File.WriteAllText(GetProgressFilePath(), progress.Serialize());
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
@@ -612,7 +599,7 @@ namespace App
         /// </summary>
         public static void ObliterateProgressData()
         {
-            PopulateNeighborhood.myHouseData = null;
+            PopulateNeighborhood.myHouseData = new HouseData();
             currentProgressData = CreateFreshProgressData();
             gameDataInitialized = true;
             PlayerProgressData.dataIsLoaded = true;
@@ -638,8 +625,9 @@ namespace App
 
         /// <summary>
         /// Enters a played level's result into the progress: best score and stars, the key, the
-        /// winning streak, the energy reward, the level the map moves on to and a newly opened
-        /// gate. Then saves. Does nothing for a level with no progress key.
+        /// winning streak, the energy reward, the completed level count, the rewards earned, the
+        /// level the map moves on to and a newly opened gate. Then saves. Does nothing for a level
+        /// with no progress key.
         /// </summary>
         public static void PostGameResultData(GameResultData gameResultData)
         {
@@ -680,6 +668,13 @@ namespace App
 
                 AdvanceCurrentStreak(progress, globalLevelIdx);
                 EnergyTimeKeeper.AddLife(GetEnergyRewardForStarCount(gameResultData.stars), EnergyGainSource.WonLevel);
+                progress.totalLevelsCompleted = progress.GetTotalLevelsCompleted();
+
+                // The rewards the level end and the map then notify are queued here.
+                Game.Rewards.ADRewardManager rewardManager = Game.Rewards.ADRewardManager.Get();
+                rewardManager.CheckRewardEvent(Game.Rewards.ADRewardEventType.StarGained);
+                rewardManager.CheckRewardEvent(Game.Rewards.ADRewardEventType.KeyAcquired);
+                rewardManager.CheckRewardEvent(Game.Rewards.ADRewardEventType.LevelCompleted);
             }
 
             int gateIdxAfter = rooms.GetGateProgressIndex();
@@ -1063,6 +1058,10 @@ namespace App
         {
             levelLoaderData = new LevelLoaderData();
             levelLoaderData.levelNames.Add(levelPath);
+            // A multi-stage level loads its later stages with it, played in turn by the match.
+            MultiStageLevelsConfig stagesConfig = UnityEngine.Object.FindObjectOfType<MultiStageLevelsConfig>();
+            List<string> laterStages = stagesConfig != null ? stagesConfig.GetLevelsConnectedToLevel(levelPath) : null;
+            if (laterStages != null) levelLoaderData.levelNames.AddRange(laterStages);
             levelLoaderData.roomName = roomName;
             levelLoaderData.levelIndex = localLevelIdx;
 

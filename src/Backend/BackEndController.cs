@@ -539,7 +539,7 @@ namespace Backend
 			if (result.Data.ContainsKey("playerInventory"))
 			{
 				string rawObtainList = result.Data["playerInventory"].Value;
-				if (rawObtainList != null)
+				if (rawObtainList != null && rawObtainList != String.Empty)
 				{
 					string[] rawObtains = rawObtainList.Split('+');
 					List<int> obtains = new List<int>();
@@ -553,7 +553,7 @@ namespace Backend
 			if (result.Data.ContainsKey("previewedItems"))
 			{
 				string rawObtainList = result.Data["previewedItems"].Value;
-				if (rawObtainList != null)
+				if (rawObtainList != null && rawObtainList != String.Empty)
 				{
 					string[] rawObtains = rawObtainList.Split('+');
 					List<int> obtains = new List<int>();

@@ -439,6 +439,8 @@ namespace Game
 
 		    globalBoosterSlotLimits = new List<int>();
 		    hardGatesThresholds = new List<int>();
+		    tileDropBasePercentages = new List<List<float>>();
+		    tileDropOverridePercentages = new List<List<float>>();
 		}
 
 

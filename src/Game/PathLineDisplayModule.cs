@@ -54,6 +54,11 @@ namespace Game
 
             PAR_XMark = new GameObject("XMark", typeof(SpriteRenderer));
             PAR_XMark.transform.SetParent(levelSection.gridTransform, false);
+
+            // The X mark blinks on and off, blinkInterval seconds each way, while it shows.
+            SpriteRenderer xMarkRenderer = PAR_XMark.GetComponent<SpriteRenderer>();
+            xBlinkTweener = new Util.Tweens.LoopingSequenceTweener(
+                new Util.Tweens.PingPongFloatTweener(0f, 2f, alpha => SpriteRendererUtility.SetAlpha(xMarkRenderer, alpha)).SetDuration(blinkInterval * 2f));
         }
 
 

@@ -637,6 +637,22 @@ namespace LevelDesigner
 
     public void RestoreSelectionBuffer(SelectionBuffer selectionBuffer)
     {
+      // A full backup (BackupAllLayers) also holds every layer, written back whole; a selection
+      // backup holds only the selection grid.
+      var gridSelections = selectionBuffer.AllGridSelections.ToList();
+      int i = 0;
+      foreach (var grid in AllGridsWithoutSelection)
+      {
+        var gridSelection = gridSelections[i++];
+        if (gridSelection is SpriteGridSelection)
+        {
+          (gridSelection as SpriteGridSelection).ApplyToSpriteGridRaw(grid as SpriteGrid);
+        }
+        else if (gridSelection is EdgeGridSelection)
+        {
+          (gridSelection as EdgeGridSelection).ApplyToEdgeGridRaw(grid as EdgeGridEditor);
+        }
+      }
       selectionBuffer.selectionGridSelection.ApplyToSpriteGridRaw(selectionGrid);
     }
 

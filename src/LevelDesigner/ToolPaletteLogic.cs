@@ -59,7 +59,7 @@ namespace LevelDesigner
         {
             // T needs a public constructor that takes LevelDesignerRootLogic, or Activator throws
             // at runtime.
-            ToolPaletteIcon icon = new ToolPaletteIcon(iconName, iconSprite, (T)Activator.CreateInstance(typeof(T), levelDesignerRootLogic));
+            ToolPaletteIcon icon = new ToolPaletteIcon(iconName, iconSprite, (T)Activator.CreateInstance(typeof(T), new object[] { levelDesignerRootLogic }));
             icons.Add(icon);
             // Icon names must be unique; Dictionary.Add throws on a duplicate after the icon has
             // already gone into the list.

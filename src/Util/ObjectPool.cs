@@ -60,6 +60,8 @@ namespace Util
                 instance.name = prefab.name;
                 instance.SetActive(false);
                 PooledObject entry = new PooledObject(bucket.Count, instance, instance.transform);
+                // Callers change the sprite of a pooled skin through its entry (a bomb's idle sprite).
+                entry.spriteRendererComponent = instance.GetComponent<SpriteRenderer>();
                 bucket.Add(entry);
                 entryForInstance[instance] = entry;
             }

@@ -243,7 +243,7 @@ namespace Facebook.Unity
                     args[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "";
                 }
             string[] fields = args.ContainsKey("fields") ? args["fields"].Split(',') : new[] { "id", "name" };
-            User user = path[0] == "me" ? account : friends.Find(f => f.Id == path[0]);
+            User user = path[0] == "me" || (account != null && path[0] == account.Id) ? account : friends.Find(f => f.Id == path[0]);
 
             if (method == HttpMethod.DELETE && path.Length == 1)
             {

@@ -292,7 +292,7 @@ namespace PlayFab
         internal static GetContentDownloadUrlResult GetContentDownloadUrl(GetContentDownloadUrlRequest r)
         {
             if (string.IsNullOrEmpty(r.Key)) throw new ServerError(PlayFabErrorCode.InvalidParams, 400, "Key is required");
-            return new GetContentDownloadUrlResult { URL = "https://" + PlayFabSettings.TitleId + ".content.playfab.invalid/" + Uri.EscapeDataString(r.Key).Replace("%2F", "/") };
+            return new GetContentDownloadUrlResult { URL = "https://content.playfab.invalid/" + Uri.EscapeDataString(PlayFabSettings.TitleId ?? "") + "/" + Uri.EscapeDataString(r.Key).Replace("%2F", "/") };
         }
 
         internal static UpdatePlayerStatisticsResult UpdatePlayerStatistics(UpdatePlayerStatisticsRequest r)
@@ -427,21 +427,14 @@ namespace PlayFab
         }
     }
 
-    /// <summary>Reads the project's text data from Assets/Resources, found by walking up from the current folder.</summary>
+    /// <summary>Reads the project's text data from Assets/Resources (the folder behind Application.dataPath).</summary>
     internal static class StandInResources
     {
         internal static string ReadText(string resourcePath)
         {
-            foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
-                for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                {
-                    string resources = Path.Combine(dir.FullName, "Assets", "Resources");
-                    if (!Directory.Exists(resources)) continue;
-                    string folder = Path.Combine(resources, Path.GetDirectoryName(resourcePath));
-                    string file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(resourcePath) + ".*").FirstOrDefault(f => !f.EndsWith(".meta")) : null;
-                    return file == null ? null : File.ReadAllText(file);
-                }
-            return null;
+            string folder = Path.Combine(UnityEngine.Application.dataPath, "Resources", Path.GetDirectoryName(resourcePath));
+            string file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(resourcePath) + ".*").FirstOrDefault(f => !f.EndsWith(".meta")) : null;
+            return file == null ? null : File.ReadAllText(file);
         }
     }
 }

@@ -314,11 +314,9 @@ namespace Game.Statistics
             int lives = App.StaticGameData.EnergyTimeKeeper.CurrentLives;
 
             int sc = progress.GetSCAmount();
-            // These variable names do not match the booster types read into them; the values are
-            // passed in this order to the event.
-            int joker = progress.GetBoosterAmount(Booster.BoosterType.TrainChanger);
-            int superBooster = progress.GetBoosterAmount(Booster.BoosterType.Joker);
-            int swapper = progress.GetBoosterAmount(Booster.BoosterType.Super);
+            int joker = progress.GetBoosterAmount(Booster.BoosterType.Joker);
+            int superBooster = progress.GetBoosterAmount(Booster.BoosterType.Super);
+            int swapper = progress.GetBoosterAmount(Booster.BoosterType.TrainChanger);
 
             AnalyticsManager.Event_LevelSelectEntered(levelsAccessible, lives, sc, stars, keys, joker, superBooster, swapper);
         }

@@ -78,6 +78,11 @@ namespace Game.UI {
             anim = new UninterruptibleAnimation(this, Animate());
         }
 
+        // Steps the show-up animation each frame; onFinish runs when it ends.
+        public override void Update() {
+            if (anim != null) anim.Update();
+        }
+
         IEnumerator Animate() {
 
             mainPanelCanvasGroup.alpha = 0f;

@@ -993,6 +993,13 @@ namespace Game.UI
 			Model.fadeAnimation = new UninterruptibleAnimation(this, AnimateFade(0f, 1f, onFinish));
 		}
 
+		// Steps the fade and the bar retract animations each frame.
+		public override void Update()
+		{
+			if (Model != null && Model.fadeAnimation != null) Model.fadeAnimation.Update();
+			if (retractAnimation != null) retractAnimation.Update();
+		}
+
 		public void InitBoosterPanel()
 		{
 			if (!boostersInitialized)
@@ -1139,6 +1146,8 @@ namespace Game.UI
 				if (boosterTutorialCanPresent)
 				{
 					Model.BoosterPanelCtrl.ShowBoosters(true);
+					// Shown boosters take drags; their buttons start disabled (BoosterButtonLogic.Awake).
+					Model.BoosterPanelCtrl.EnableButtons(true);
 				}
 				else
 				{

@@ -47,8 +47,8 @@ namespace Util.Tweens {
 		public override void Update() {
 			if(!done) {
                 // Leading null entries are skipped in one frame; the while stops at the last index
-                // so the index stays in range.
-                Tweener currentTweener = tweens[currentIdx];
+                // so the index stays in range. An empty sequence has no current step and ends at once.
+                Tweener currentTweener = currentIdx < tweens.Count ? tweens[currentIdx] : null;
                 while (currentTweener == null && currentIdx < tweens.Count - 1) {
                     currentIdx += 1;
                     currentTweener = tweens[currentIdx];

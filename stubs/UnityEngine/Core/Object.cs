@@ -192,6 +192,14 @@ namespace UnityEngine
 
         internal static void CopyFields(object src, object dst, Dictionary<object, object> map)
         {
+            // As the engine's serialization does: the source writes out its fields, the copy reads them in.
+            if (src is ISerializationCallbackReceiver before && !ReferenceEquals(src, dst)) before.OnBeforeSerialize();
+            CopyFieldValues(src, dst, map);
+            if (dst is ISerializationCallbackReceiver after && !ReferenceEquals(src, dst)) after.OnAfterDeserialize();
+        }
+
+        static void CopyFieldValues(object src, object dst, Dictionary<object, object> map)
+        {
             for (Type t = src.GetType(); t != null && !IsCoreType(t); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

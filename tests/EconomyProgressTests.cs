@@ -1,0 +1,203 @@
+using System.Collections.Generic;
+using System.Linq;
+using App;
+using App.UI;
+using Game;
+using Game.Boosters;
+using Game.Rewards;
+using Game.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// J12 winning streak, J13 rewards, J14 map progress, J30 rate prompt and J32 extra-asset
+    /// bundle, on the rooms of EconomyWorld.
+    /// </summary>
+    public class EconomyProgressTests : EconomyWorld
+    {
+        [Fact]
+        public void StreakStartedAdvancedAndCompletedPaysItsReward()
+        {
+            ADRewardManager rewards = InitRewardManager();
+
+            PlayLevel(0, true);
+            Assert.Equal("EcoA/streak/0", Progress.currentStreakInfo.GetStringKey());
+            Assert.Equal(1, Progress.currentStreakInfo.streakProgress);
+            Assert.False(Progress.CheckForStreakBreaks(1));
+            PlayLevel(1, true);
+            Assert.True(Progress.IsCurrentStreakCompleted());
+
+            // The map on return: the reward goes pending, the streak ends, the notice claims it.
+            rewards.CheckRewardEvent(ADRewardEventType.StreakCompleted);
+            Progress.DiscardCurrentStreak();
+            ADReward reward = rewards.GetFirstPendingRewardForEvent(ADRewardEventType.StreakCompleted);
+            rewards.ClaimReward(reward);
+            Assert.Equal(10, Progress.GetHCAmount());
+            Assert.True(Progress.IsStreakRewardEarned("EcoA", 0));
+            Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Key.Contains("Streak"));
+
+            // Its reward earned, the streak does not start again.
+            PlayLevel(0, true);
+            Assert.Null(Progress.currentStreakInfo);
+        }
+
+        [Fact]
+        public void StreakIsBrokenByALossOrByPlayingAnotherLevel()
+        {
+            PlayLevel(0, true);
+            Assert.True(Progress.CheckForStreakBreaks(2));
+            PlayLevel(1, false);
+            Assert.Null(Progress.currentStreakInfo);
+            Assert.False(Progress.CheckForStreakBreaks(1));
+        }
+
+        [Fact]
+        public void LevelResultsQueueTheRewardsReachedAndClaimingPaysEachType()
+        {
+            ADRewardManager rewards = InitRewardManager();
+            PlayLevel(0, true, stars: 2, key: true);
+            PlayLevel(1, true, stars: 2);
+            Assert.Equal(new[] { 1, 3, 2, 4 }, Progress.pendingRewards);
+
+            foreach (ADRewardEventType rewardEvent in new[] { ADRewardEventType.StarGained, ADRewardEventType.StarGained, ADRewardEventType.KeyAcquired, ADRewardEventType.LevelCompleted })
+            {
+                rewards.ClaimReward(rewards.GetFirstPendingRewardForEvent(rewardEvent));
+            }
+            Assert.Empty(Progress.pendingRewards);
+            Assert.Equal(100, Progress.GetSCAmount());
+            Assert.Equal(5, Progress.GetHCAmount());
+            Assert.Equal(2, Progress.GetBoosterAmount(Booster.BoosterType.Joker));
+            Assert.Equal(2, Progress.GiftTicketsAmount);
+            Assert.Equal(StaticGameData.InitialPropertyValue + 300, Progress.PropertyValue);
+
+            // Property value reaching a threshold queues its house item, the first one sends the
+            // player to the street to see it.
+            Progress.UpdatePropertyValue(200);
+            rewards.ClaimReward(rewards.GetFirstPendingRewardForEvent(ADRewardEventType.PropertyValueIncreased));
+            Assert.Contains(40, Progress.playerInventory);
+            Assert.True(StaticGameData.sendToStreetForItemDisplay);
+            Assert.Equal(40, StaticGameData.streetItemToDisplayID);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Progress.claimedRewards.OrderBy(id => id));
+
+            // A claimed reward that meets its condition again is dropped from pending by the notice.
+            PlayLevel(2, true);
+            Assert.Contains(3, Progress.pendingRewards);
+            System.Collections.IEnumerator notice = rewards.CheckRewardNoficationEvent(ADRewardEventType.KeyAcquired);
+            while (notice.MoveNext()) { }
+            Assert.DoesNotContain(3, Progress.pendingRewards);
+        }
+
+        [Theory]
+        [InlineData(false, true)]   // still at the reward's key count: queued again
+        [InlineData(true, false)]   // past it: not queued
+        public void KeyRewardIsQueuedOnlyAtItsExactKeyCount(bool secondKey, bool queued)
+        {
+            PlayLevel(0, true, key: true);
+            Progress.pendingRewards.Clear();
+            PlayLevel(1, true, key: secondKey);
+            Assert.Equal(queued, Progress.pendingRewards.Contains(3));
+        }
+
+        [Fact]
+        public void WinningALevelOpensTheNextAndMovesTheMapOn()
+        {
+            RoomMetadata rooms = StaticGameData.roomMetadata;
+            rooms.UpdateLevelAvailabilities();
+            Assert.Equal(0, rooms.GetLastAvailableLevelIndex());
+            Assert.True(rooms.GetLevelAttributes(1).unavailable);
+
+            PlayLevel(0, true);
+            Assert.Equal(1, Progress.lastPlayedLevelIdx);
+            Assert.Equal(1, rooms.GetLastAvailableLevelIndex());
+            Assert.Equal(0, StaticGameData.lastPlaySession.lastPassedLevel);
+            Assert.True(StaticGameData.lastPlaySession.displayTransition);
+
+            PlayLevel(1, false);
+            Assert.Equal(1, Progress.lastPlayedLevelIdx);
+            Assert.Equal(1, rooms.GetLastAvailableLevelIndex());
+            Assert.Equal("EcoB", rooms.GetRoomForGlobalLevelIdx(3).name);
+        }
+
+        [Theory]
+        [InlineData(1, 2, -1)]   // one key short: the next room stays closed behind its gate
+        [InlineData(2, 3, 0)]    // the second key opens gate 0
+        public void GateOpensAtItsKeyCount(int keys, int lastAvailableLevel, int pendingGate)
+        {
+            PlayLevel(0, true, key: true);
+            PlayLevel(2, true);
+            PlayLevel(1, true, key: keys == 2);
+
+            Assert.Equal(keys - 1, StaticGameData.roomMetadata.GetGateProgressIndex());
+            Assert.Equal(lastAvailableLevel, StaticGameData.roomMetadata.GetLastAvailableLevelIndex());
+            Assert.Equal(pendingGate, StaticGameData.pendingGateUnlockID);
+        }
+
+        [Fact]
+        public void RatePromptComesAfterTwelveLevelsAndTheAnswerIsSaved()
+        {
+            GameRatePrompter prompter = new GameRatePrompter();
+            for (int i = 0; i < 11; i++)
+            {
+                PlayLevel(i, true);
+            }
+            Assert.False(prompter.ShouldPromptRating());
+            PlayLevel(11, true);
+            Assert.True(prompter.ShouldPromptRating());
+
+            Progress.gameRunCount = 3;
+            prompter.SpawnGameOpinion();
+            prompter.OnGameOpinionNegative();
+            StaticGameData.ResetStaticData();
+            Assert.Equal(12, Progress.lastLevelRateAsked);
+            Assert.Equal(3, Progress.lastGameRunRateAsked);
+            Assert.False(prompter.ShouldPromptRating());
+        }
+
+        [Theory]
+        [InlineData(6, false, false, false)]
+        [InlineData(7, false, false, true)]    // asked again after seven more runs
+        [InlineData(7, true, false, false)]    // never after "don't ask again"
+        [InlineData(7, false, true, false)]    // never after a rating
+        public void RatePromptAsksAgainOnlyAfterEnoughRuns(int runsSinceAsked, bool dontAsk, bool rated, bool prompt)
+        {
+            Progress.lastGameRunRateAsked = 2;
+            Progress.gameRunCount = 2 + runsSinceAsked;
+            Progress.dontAskForRateFlag = dontAsk;
+            Progress.gameRated = rated;
+            Assert.Equal(prompt, new GameRatePrompter().ShouldPromptRating());
+        }
+
+        [Fact]
+        public void ExtraAssetsAreReadyBelowEightKeysAndOtherwiseDownloadedWithARetry()
+        {
+            GameObject prompt = StreetRig.Asset("InfoDialog", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster), typeof(OKMessageCanvasLogic));
+            StreetRig.Dim(prompt.GetComponent<OKMessageCanvasLogic>());
+            StreetRig.Boot(new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.InfoDialog, prompt } });
+            int prompts = 0;
+            UIManager.Instance.OnCanvasSpawnedCallback = canvas => prompts++;
+            AssetBundleManager bundles = AssetBundleManager.Instance;
+            bundles.CheckAssetBundleState();
+            Assert.True(bundles.BundleReady);
+
+            foreach (LevelProgressData level in Progress.levelProgress.Values.Take(8))
+            {
+                level.key = true;
+            }
+            Backend.BackEndController.LoginUsingCustomID(null, null);
+            PlayFab.PlayFabServerStandIn.SetTitleData("extra_assets_hash_" + Application.platform, "0123456789abcdef0123456789abcdef");
+            bundles.CheckAssetBundleState();
+            RunUntil(() => prompts == 1);
+            Assert.False(bundles.BundleReady);
+
+            // The prompt's button starts the download again, which fails again.
+            OKMessageCanvasLogic shown = Object.FindObjectOfType<OKMessageCanvasLogic>();
+            RunUntil(() => shown.GetComponent<CanvasGroup>().interactable);
+            StreetRig.Tap(shown.backButton);
+            RunUntil(() => prompts == 2);
+            Assert.False(bundles.BundleReady);
+        }
+    }
+}

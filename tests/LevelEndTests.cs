@@ -1,0 +1,56 @@
+using App;
+using Game;
+using Game.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class LevelEndTests
+    {
+        [Fact]
+        public void AWinPostsScoreStarsAndKeyIntoProgress()
+        {
+            TestWorld.Fresh();
+            LevelRig rig = new LevelRig();
+            rig.Launch("level3", "Room1", 2);
+            rig.Move(LevelRig.Across(4));
+            rig.Move(LevelRig.Across(4));
+            Assert.True(rig.RunUntil(() => App.UI.UIManager.Instance.FindCanvas("ResultsScreen") != null));
+
+            Assert.True(rig.match.scoreController.gameWon);
+            LevelProgressData progress = StaticGameData.GetLevelProgressData(2);
+            Assert.Equal(rig.match.scoreController.score, progress.score);
+            Assert.Equal(3, progress.numStars);
+            Assert.True(progress.key);
+            Assert.Empty(rig.errors);
+        }
+
+        [Fact]
+        public void OutOfMovesOffersMovesForCoinsOnlyWhenTheBalanceCoversThem()
+        {
+            TestWorld.Fresh();
+            LevelRig rig = new LevelRig();
+            rig.Launch("level2", "Room1", 1);
+            for (int i = 0; i < 3; i++) rig.Move(LevelRig.Across(4));
+            Assert.True(rig.RunUntil(() => App.UI.UIManager.Instance.FindCanvas("MoreMoves") != null));
+            MoreMovesCanvasLogic offer = App.UI.UIManager.Instance.FindCanvas("MoreMoves").GetCurrentCanvas().GetComponent<MoreMovesCanvasLogic>();
+            Assert.False(rig.match.scoreController.gameWon);
+            Assert.Equal(0, rig.match.trainMovesLeft);
+
+            PlayerProgressData player = StaticGameData.CurrentProgressData;
+            player.AddSCAmount(-player.GetSCAmount() + 100, Game.Statistics.CoinGainSource.Earned);
+            offer.moreMovesButton.onClick.Invoke();
+            rig.RunUntil(() => false, 60);
+            Assert.Equal(100, player.GetSCAmount());
+            Assert.Equal(0, rig.match.trainMovesLeft);
+
+            player.AddSCAmount(1000, Game.Statistics.CoinGainSource.Earned);
+            int price = offer.GetExtraMovesPrice();
+            offer.moreMovesButton.onClick.Invoke();
+            Assert.True(rig.RunUntil(() => rig.Section.TrainControlEnabled));
+            Assert.Equal(1100 - price, player.GetSCAmount());
+            Assert.Equal(3, rig.match.trainMovesLeft);
+        }
+    }
+}

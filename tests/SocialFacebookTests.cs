@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using System.Linq;
+using App;
+using App.UI;
+using Backend;
+using Facebook.Unity;
+using Game.Social;
+using Game.UI;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J21 and J22: Facebook connect and disconnect, and the friends it brings as neighbours.</summary>
+    public class SocialFacebookTests : SocialWorld
+    {
+        /// <summary>The phone has this Facebook account; the game is not connected to it yet.</summary>
+        static void DeviceAccount(params FBStandIn.User[] friends)
+        {
+            FBStandIn.SignIn("100", "token-100", "Ann", "Lee", friends);
+            FB.LogOut();
+        }
+
+        static GameObject Dialog<T>() where T : BaseDialogLogic
+        {
+            GameObject dialog = StreetRig.Asset(typeof(T).Name, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster), typeof(T));
+            if (dialog.GetComponent<T>() is PopUpDialogLogic popUp) StreetRig.Dim(popUp);
+            if (dialog.GetComponent<T>() is FacebookConnectCanvasLogic connect) StreetRig.Add(connect.vignette, typeof(Image));
+            return dialog;
+        }
+
+        [Fact]
+        public void ConnectWithNobodySignedInShowsTheErrorAndKeepsTheDevicePlayer()
+        {
+            StreetRig.Boot(new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.InfoDialog, Dialog<OKMessageCanvasLogic>() }, { UIPrefabKey.FacebookConnect, Dialog<FacebookConnectCanvasLogic>() } });
+            ADConnectionManager.TryAutoLogin();
+            string devicePlayer = BackEndController.playFabId;
+            bool connected = false;
+
+            ADConnectionManager.Connect(() => connected = true);
+            PlayerLoop.RunFor(1);
+
+            Assert.False(connected);
+            Assert.False(BackEndController.IsFacebookLinked);
+            Assert.False(ADConnectionManager.PendingConnection);
+            Assert.Equal(devicePlayer, BackEndController.playFabId);
+            Assert.NotNull(Object.FindObjectOfType<OKMessageCanvasLogic>());
+        }
+
+        [Fact]
+        public void ConnectLinksTheFacebookPlayerAndLogoutReturnsToTheDevicePlayer()
+        {
+            RegisterGiftingManager();
+            DeviceAccount();
+            ADConnectionManager.TryAutoLogin();
+            string devicePlayer = BackEndController.playFabId;
+            var linked = new List<bool>();
+            BackEndController.OnFacebookLinked = linked.Add;
+            bool connected = false;
+
+            ADConnectionManager.Connect(() => connected = true);
+
+            Assert.True(connected);
+            Assert.Equal(new[] { true }, linked);
+            Assert.NotEqual(devicePlayer, BackEndController.playFabId);
+            Assert.Equal(BackEndController.playFabId, StaticGameData.CurrentProgressData.lastLoginId);
+            Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Key == "FBConnected");
+            // The friends' houses come from a server script the title lacks: the link is dropped.
+            Assert.False(BackEndController.IsFacebookLinked);
+            Assert.False(FB.IsLoggedIn);
+            Assert.False(ADConnectionManager.PendingConnection);
+
+            ADConnectionManager.LogoutFromFacebook(null);
+            Assert.Equal(devicePlayer, BackEndController.playFabId);
+            Assert.Equal(new[] { true, false }, linked);
+            Assert.Empty(FriendsManager.Instance.neighbours);
+        }
+
+        [Fact]
+        public void FriendsWhoPlayBecomeNeighboursByTheirPlayFabId()
+        {
+            // Bob already plays the game with his Facebook account.
+            FBStandIn.SignIn("201", "token-201", "Bob", "Young");
+            string bobPlayer = null;
+            PlayFabClientAPI.LoginWithFacebook(new LoginWithFacebookRequest { AccessToken = "token-201", TitleId = "T", CreateAccount = true }, r => bobPlayer = r.PlayFabId, null);
+            DeviceAccount(new FBStandIn.User("201", "Bob", "Young"), new FBStandIn.User("202", "Cid", "Adams"));
+            ADConnectionManager.TryAutoLogin();
+            bool? loaded = null;
+            bool connected = false;
+            FriendsManager.Instance.OnInitialized = ok => loaded = ok;
+
+            ADConnectionManager.Connect(() => connected = true);
+            Assert.True(connected);
+
+            FriendsManager friends = FriendsManager.Instance;
+            Assert.Equal(new[] { "Adams", "Young" }, friends.allFriends.Select(f => f.lastName));
+            Assert.Equal(new[] { bobPlayer }, friends.neighbours.Keys);
+            Assert.Equal("Bob Young", friends.neighbours[bobPlayer].FullName);
+            Assert.Equal("Ann Lee", friends.playerFbInfo.firstName);
+            Assert.Equal(BackEndController.playFabId, friends.playerFbInfo.playfabId);
+            // House and progress look-ups are server scripts the title lacks: reported as failed.
+            Assert.False(loaded);
+            Assert.Null(friends.neighbours[bobPlayer].HouseInfo);
+            Assert.True(friends.initialized);
+        }
+    }
+}
