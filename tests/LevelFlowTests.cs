@@ -44,10 +44,18 @@ namespace Tests
             if (earlierLevelsDone)
                 for (int i = 0; i < 2; i++) StaticGameData.CurrentProgressData.levelProgress[StaticGameData.GetLevelProgressKey(i)].score = 100;
 
-            results.doorsButton.onClick.Invoke();
-            Assert.True(rig.RunUntil(() => LoaderSceneManager.Get().currentLoaderScene == LoaderSceneType.LoaderMenuScene));
-            Assert.Equal(destination, StaticGameData.menuLoaderSceneName);
-            Assert.True(rig.match == null || rig.match.sectionController == null);
+            try
+            {
+                results.doorsButton.onClick.Invoke();
+                Assert.True(rig.RunUntil(() => LoaderSceneManager.Get().currentLoaderScene == LoaderSceneType.LoaderMenuScene));
+                Assert.Equal(destination, StaticGameData.menuLoaderSceneName);
+                Assert.True(rig.match == null || rig.match.sectionController == null);
+            }
+            finally
+            {
+                // The map clears this once its rooms are up; the fresh world does not.
+                StaticGameData.delayMenuLoaderFinish = false;
+            }
         }
 
         [Fact]

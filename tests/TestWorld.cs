@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 namespace Tests
@@ -22,6 +23,12 @@ namespace Tests
             FMOD.Studio.StudioStandIn.Reset();
             UnityEngine.Analytics.Analytics.SentEvents.Clear();
             App.StaticGameData.ResetStaticData();
+            // The flags the scenes pass each other and the chosen universe, as at the program's start.
+            App.StaticGameData.delayMenuLoaderFinish = false;
+            App.StaticGameData.goBackToLevelDesigner = false;
+            App.StaticGameData.sendToStreetForItemDisplay = false;
+            App.StaticGameData.menuLoaderSceneName = "AmbitiousStreet";
+            typeof(App.StaticGameData).GetField("universeSettings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             return dir;
         }
     }
