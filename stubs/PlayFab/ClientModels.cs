@@ -49,12 +49,6 @@ namespace PlayFab.ClientModels
     public class StatisticUpdate { public string StatisticName; public int Value; public uint? Version; }
     public class UpdatePlayerStatisticsRequest : PlayFabRequestCommon { public List<StatisticUpdate> Statistics; }
     public class UpdatePlayerStatisticsResult : PlayFabResultCommon { }
-    public class StatisticValue { public string StatisticName; public int Value; public uint Version; }
-    public class GetPlayerStatisticsRequest : PlayFabRequestCommon { public List<string> StatisticNames; }
-    public class GetPlayerStatisticsResult : PlayFabResultCommon { public List<StatisticValue> Statistics; }
-    public class GetLeaderboardRequest : PlayFabRequestCommon { public string StatisticName; public int StartPosition; public int? MaxResultsCount; }
-    public class GetLeaderboardResult : PlayFabResultCommon { public List<PlayerLeaderboardEntry> Leaderboard; }
-    public class PlayerLeaderboardEntry { public string PlayFabId; public int StatValue; public int Position; }
 
     // ---- cloud script ----
     public class ExecuteCloudScriptRequest : PlayFabRequestCommon { public string FunctionName; public object FunctionParameter; public bool? GeneratePlayStreamEvent; }

@@ -49,12 +49,6 @@ namespace PlayFab
         public static void UpdatePlayerStatistics(UpdatePlayerStatisticsRequest request, Action<UpdatePlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         { PlayFabServerStandIn.Call(request, resultCallback, errorCallback, customData, true, PlayFabServerStandIn.UpdatePlayerStatistics); }
 
-        public static void GetPlayerStatistics(GetPlayerStatisticsRequest request, Action<GetPlayerStatisticsResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
-        { PlayFabServerStandIn.Call(request, resultCallback, errorCallback, customData, true, PlayFabServerStandIn.GetPlayerStatistics); }
-
-        public static void GetLeaderboard(GetLeaderboardRequest request, Action<GetLeaderboardResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
-        { PlayFabServerStandIn.Call(request, resultCallback, errorCallback, customData, true, PlayFabServerStandIn.GetLeaderboard); }
-
         public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null)
         { PlayFabServerStandIn.Call(request, resultCallback, errorCallback, customData, true, PlayFabServerStandIn.ExecuteCloudScript); }
 
@@ -300,26 +294,6 @@ namespace PlayFab
             if (r.Statistics == null) throw new ServerError(PlayFabErrorCode.InvalidParams, 400, "Statistics is required");
             foreach (StatisticUpdate s in r.Statistics) session.Statistics[s.StatisticName] = s.Value;
             return new UpdatePlayerStatisticsResult();
-        }
-
-        internal static GetPlayerStatisticsResult GetPlayerStatistics(GetPlayerStatisticsRequest r)
-        {
-            var stats = new List<StatisticValue>();
-            foreach (KeyValuePair<string, int> kv in session.Statistics)
-                if (r.StatisticNames == null || r.StatisticNames.Count == 0 || r.StatisticNames.Contains(kv.Key))
-                    stats.Add(new StatisticValue { StatisticName = kv.Key, Value = kv.Value });
-            return new GetPlayerStatisticsResult { Statistics = stats };
-        }
-
-        internal static GetLeaderboardResult GetLeaderboard(GetLeaderboardRequest r)
-        {
-            var ranked = players.Where(p => r.StatisticName != null && p.Statistics.ContainsKey(r.StatisticName))
-                .OrderByDescending(p => p.Statistics[r.StatisticName]).ToList();
-            var board = new List<PlayerLeaderboardEntry>();
-            int count = Math.Min(r.MaxResultsCount ?? 10, 100);
-            for (int i = Math.Max(r.StartPosition, 0); i < ranked.Count && board.Count < count; i++)
-                board.Add(new PlayerLeaderboardEntry { PlayFabId = ranked[i].Id, StatValue = ranked[i].Statistics[r.StatisticName], Position = i });
-            return new GetLeaderboardResult { Leaderboard = board };
         }
 
         /// <summary>The title has no server scripts: the answer is the service's one for an unknown function.</summary>
