@@ -125,7 +125,7 @@ namespace Tools
                     LevelLoaderLogic.Layer layerData = entry.Value;
                     EdgeBlockLayerType type = entry.Key;
 
-                    // Only the Wall edge layer holds barriers; other edge layers are ignored. A
+                    // Only the Barrier edge layer holds barriers; other edge layers are ignored. A
                     // section with no edge grids leaves edgeBlockLayers unset.
                     if (type != EdgeBlockLayerType.Barrier)
                         continue;

@@ -91,7 +91,7 @@ namespace Game.Statistics
 
                 switch (reachability)
                 {
-                    // Any reachability value not listed below is reported as NotReachable.
+                    // Any reachability value not listed below is reported as None.
                     default:
                         connectionType = ConnectionType.None.ToString();
                         break;
