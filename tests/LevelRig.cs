@@ -308,6 +308,26 @@ namespace Tests
             logic.textOverlayCanvas.AddComponent<RectTransform>();
             logic.textOverlayCanvas.AddComponent<Canvas>();
             logic.trainMatchPreviewCharacter = Prefab("TrainMatchPreviewCharacter", typeof(MeshRenderer), typeof(TMPCharacter));
+            GameObject tutorialCanvas = Prefab("TutorialCanvasLandscape", typeof(Canvas), typeof(Game.UI.TutorialCanvasLogic));
+            // The content comes from its own prefab when the canvas initializes.
+            UnityEngine.Object.DestroyImmediate(tutorialCanvas.GetComponent<Game.UI.TutorialCanvasLogic>().contentCtrl.gameObject);
+            logic.tutorialCanvasLandscapePrefab = tutorialCanvas;
+            GameObject content = new GameObject("Tutorial3DContent", typeof(Game.UI.TutorialUIAnimEventForwarder), typeof(BubbleAnimationEvents));
+            content.SetActive(false);
+            Game.Tutorial.Tutorial3DContentController contentCtrl = content.AddComponent<Game.Tutorial.Tutorial3DContentController>();
+            GameObject tutorialCharacter = new GameObject("Character");
+            tutorialCharacter.SetActive(false);
+            tutorialCharacter.transform.SetParent(content.transform, false);
+            contentCtrl.charAnimationPreset = Model(tutorialCharacter).GetComponent<CharacterAnimationPreset>();
+            tutorialCharacter.SetActive(true);
+            Wire(contentCtrl);
+            content.SetActive(true);
+            logic.tutorial3DContentPrefab = content;
+            GameObject vignette = Prefab("TutorialVignette", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+            new GameObject("Masked", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(vignette.transform, false);
+            logic.tutorialVignettePrefab = vignette;
+            logic.tutorialUITapHandPrefab = Prefab("TapHand", typeof(RectTransform), typeof(Game.Tutorial.TapZoneNodeHandController));
+            logic.tutorialUITapZonePrefab = Prefab("TapZone", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
             return grid;
         }
 
@@ -325,6 +345,24 @@ namespace Tests
             }
             logic.objectivesListPrefab = Prefab("ObjectivesList", typeof(RectTransform), typeof(Game.UI.ObjectivesListLogic));
             return hud;
+        }
+
+        /// <summary>
+        /// The tutorial configs prefab with one sequence of the given steps, and the hand prefabs.
+        /// </summary>
+        public static void Tutorial(Game.Tutorial.TutorialType type, params Game.Tutorial.TutorialNode[] nodes)
+        {
+            GameObject configs = Prefab("TutorialConfigs", typeof(Game.Tutorial.TutorialConfig));
+            Game.Tutorial.TutorialConfig config = configs.GetComponent<Game.Tutorial.TutorialConfig>();
+            config.defaultCharacter = Model(Prefab("TutorialCharacter", typeof(FX.CharacterShadowController)));
+            config.defaultPreset = Model(Prefab("TutorialPreset"));
+            config.tutorialAnimator = Prefab("TutorialAnimator", typeof(Animator));
+            config.tutorialEyesAnimator = Prefab("TutorialEyesAnimator", typeof(Animator));
+            Game.Tutorial.TutorialSequence sequence = new Game.Tutorial.TutorialSequence { tutorialNodes = new List<Game.Tutorial.TutorialNode>(nodes), trainGenRestrictions = new List<Game.Tutorial.TutotrialTrainGenOverrides>(), slimeGenRestrictions = new List<Game.Tutorial.TutorialSlimeGenRestriction>() };
+            config.tutorialConfigs.Add(new Game.Tutorial.TutorialConfigPair { tutorialType = type, tutorialSequence = sequence });
+            Resources.Register("Prefabs/Tutorial/TutorialConfigs", configs);
+            Resources.Register("Prefabs/Tutorial/TutorialHand", Prefab("TutorialHand", typeof(Animator), typeof(Game.Tutorial.TutorialHand)));
+            Resources.Register("Prefabs/Tutorial/TutorialHandBooster", Prefab("TutorialHandBooster", typeof(Game.Tutorial.TutorialHandBooster)));
         }
 
         /// <summary>
@@ -427,6 +465,21 @@ namespace Tests
         {
             Animator animator = GetComponent<Animator>();
             if (!animator.GetCurrentAnimatorStateInfo(0).IsName("MoveDown")) animator.Play("MoveDown", 0);
+        }
+    }
+
+    /// <summary>
+    /// Does the part of the tutorial bubble's animation clips: their events report the bubble's
+    /// appear and disappear animations finished.
+    /// </summary>
+    public class BubbleAnimationEvents : MonoBehaviour
+    {
+        void LateUpdate()
+        {
+            AnimatorStateInfo state = GetComponent<Game.Tutorial.Tutorial3DContentController>().animator.GetCurrentAnimatorStateInfo(0);
+            Game.UI.TutorialUIAnimEventForwarder events = GetComponent<Game.UI.TutorialUIAnimEventForwarder>();
+            if (state.IsName("Tutorial_Incomming")) events.OnAnimEvent("OnTutorialIncommingFinished");
+            if (state.IsName("Tutorial_Outgoing")) events.OnAnimEvent("OnTutorialOutgoingFinished");
         }
     }
 }

@@ -174,13 +174,15 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        static bool Collect<T>(GameObject go, bool includeInactive, List<T> r, bool firstOnly)
+        // The object the search is called on is always searched; below it, inactive children are
+        // skipped unless includeInactive.
+        static bool Collect<T>(GameObject go, bool includeInactive, List<T> r, bool firstOnly, bool root = true)
         {
-            if (!includeInactive && !go.activeInHierarchy) return false;
+            if (!includeInactive && !root && !go.activeSelf) return false;
             foreach (Component c in go.m_Components)
                 if (c is T t && !c.m_Destroyed) { r.Add(t); if (firstOnly) return true; }
             foreach (Transform child in go.m_Transform.m_Children)
-                if (Collect(child.gameObject, includeInactive, r, firstOnly) && firstOnly) return true;
+                if (Collect(child.gameObject, includeInactive, r, firstOnly, false) && firstOnly) return true;
             return false;
         }
 
