@@ -136,5 +136,50 @@ namespace Tests
             Assert.Null(inspector.InitFromString("[1]"));
             Assert.Empty(ToolsRig.Exceptions);
         }
+
+        [Fact]
+        public void ImmediateModeToolsCrawlLevelsScanRoomsAndTimeSceneLoads()
+        {
+            TestWorld.Fresh();
+            LevelRig rig = new LevelRig();
+            Util.SceneCrawler crawler = Util.SceneCrawler.Get();
+            crawler.ShowMenu(true);
+            GUI.Press("LEVEL -> LEVEL");
+            PlayerLoop.RunFrame();
+            rig.Launch("level1");
+            // After its delay in the first level, the crawler jumps to the level at global index 2.
+            Assert.True(rig.RunUntil(() => StaticGameData.levelLoaderData.levelNames[0] == "LevelFiles/level3", 600));
+            Assert.Equal("Room1", StaticGameData.levelLoaderData.roomName);
+            GUI.Press("HIDE");
+            PlayerLoop.RunFrame();
+
+            // Four rooms, as the scan reads, each the shipped room's levels; the second level with
+            // two blockers.
+            string level2 = Resources.Load<TextAsset>("LevelFiles/level2").text;
+            Resources.Register("LevelFiles/level2", new TextAsset(level2.Replace("0,0,15,15,15,15,0, 0,0,15,15,15,15,0, 0,0,0", "0,0,25,26,15,15,0, 0,0,15,15,15,15,0, 0,0,0")));
+            StaticGameData.LoadRoomsFromUniverse();
+            for (int i = 0; i < 3; i++) StaticGameData.roomMetadata.rooms.Add(StaticGameData.roomMetadata.rooms[0]);
+            Tools.LevelInspector inspector = new GameObject("LevelInspector").AddComponent<Tools.LevelInspector>();
+            PlayerLoop.RunFrame();
+            GUI.Press("Scan rooms");
+            PlayerLoop.RunFrame();
+            var max = (System.Collections.IDictionary)typeof(Tools.LevelInspector).GetField("maxBlockAmounts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(inspector);
+            Tools.LevelAmountPair blockers = (Tools.LevelAmountPair)max["Blocker1"];
+            Assert.Equal(("level2", 2), (blockers.level, blockers.amount));
+
+            Tools.SceneLoadTimeTester tester = new GameObject("SceneLoadTimeTester").AddComponent<Tools.SceneLoadTimeTester>();
+            PlayerLoop.RunFrame();
+            GUI.Press("AmbitiousStreet");
+            PlayerLoop.RunFor(0.5f);
+            Assert.True(SceneManager.GetSceneByName("AmbitiousStreet").isLoaded);
+            int scenes = SceneManager.sceneCount;
+            GUI.Press("Load street async delay");
+            PlayerLoop.RunFor(0.5f);
+            Assert.Equal(scenes, SceneManager.sceneCount);
+            GUI.Press("Start integration");
+            PlayerLoop.RunFor(0.5f);
+            Assert.Equal(scenes + 1, SceneManager.sceneCount);
+            Assert.Empty(rig.errors);
+        }
     }
 }

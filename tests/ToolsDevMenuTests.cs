@@ -101,6 +101,12 @@ namespace Tests
             ToolsRig.Press(menu, "Go to Next Level (2)");
             Assert.Equal("LevelFiles/level2", StaticGameData.levelLoaderData.levelNames[0]);
             Assert.True(rig.RunUntil(() => UnityEngine.Object.FindObjectOfType<Game.MatchLogic>()?.globalLevelIdx == 1, 300));
+            Game.MatchLogic level2 = UnityEngine.Object.FindObjectOfType<Game.MatchLogic>();
+            rig.RunUntil(() => level2.sectionController?.currentSection?.TrainControlEnabled == true);
+            menu = ToolsRig.InGameDevMenu();
+            menu.Show(true);
+            ToolsRig.Press(menu, "WIN");
+            Assert.True(rig.RunUntil(() => StaticGameData.GetLevelProgressData(StaticGameData.GetLevelProgressKey(1)).score > 1));
 
             LoggerLogic logger = new GameObject("Logger").AddComponent<LoggerLogic>();
             logger.Init();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (player loop and Time): host/test entry that runs one frame on a fake clock: loads, FixedUpdate, Start, Update, coroutines, Invoke, LateUpdate, end-of-frame destroys.
+// Stand-in for the Unity engine (player loop and Time): host/test entry that runs one frame on a fake clock: loads, FixedUpdate, Start, Update, coroutines, Invoke, LateUpdate, OnGUI, end-of-frame destroys.
 using System;
 using UnityEngine.SceneManagement;
 
@@ -101,6 +101,7 @@ namespace UnityEngine
                 Invokes.Run();
                 World.RunStarts();
                 World.CallAll(Msg.LateUpdate);
+                World.CallAll(Msg.OnGUI);
                 Coroutines.Resume(Coroutine.Wait.EndOfFrame);
                 World.ProcessDestroys();
                 Coroutines.Compact();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (immediate-mode GUI and gizmos): styles keep their settings; nothing is drawn, no button is ever pressed and fields return the values they were given.
+// Stand-in for the Unity engine (immediate-mode GUI and gizmos): styles keep their settings; nothing is drawn, a button reports pressed only once a test's Press names its label, and fields return the values they were given.
 namespace UnityEngine
 {
     public class GUIStyleState
@@ -85,6 +85,17 @@ namespace UnityEngine
     public class GUI
     {
         private static GUISkin current;
+        private static string pressed;
+
+        /// Test entry: the next button drawn with this label reports one press.
+        public static void Press(string label) { pressed = label; }
+
+        internal static bool Pressed(string label)
+        {
+            if (label == null || label != pressed) return false;
+            pressed = null;
+            return true;
+        }
 
         public static GUISkin skin
         {
@@ -102,8 +113,8 @@ namespace UnityEngine
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Box(Rect position, string text) { }
-        public static bool Button(Rect position, string text) { return false; }
-        public static bool Button(Rect position, string text, GUIStyle style) { return false; }
+        public static bool Button(Rect position, string text) { return Pressed(text); }
+        public static bool Button(Rect position, string text, GUIStyle style) { return Pressed(text); }
         public static string TextField(Rect position, string text) { return text; }
         public static bool Toggle(Rect position, bool value, string text) { return value; }
         public static void DrawTexture(Rect position, Texture image) { }
@@ -121,8 +132,8 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Box(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) { return false; }
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return false; }
+        public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.Pressed(text); }
         public static string TextField(string text, params GUILayoutOption[] options) { return text; }
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
         public static string TextArea(string text, params GUILayoutOption[] options) { return text; }
