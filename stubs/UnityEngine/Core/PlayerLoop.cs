@@ -132,7 +132,7 @@ namespace UnityEngine
         public static void SetInternetReachability(NetworkReachability value) { Application.s_Reachability = value; }
 
         /// Destroys every object of every scene (also DontDestroyOnLoad) at once, leaves one empty active scene
-        /// and resets Time, pending invokes, coroutines, loads, input, cached resources and the quit flag.
+        /// and resets Time, pending invokes, coroutines, loads, input, IMGUI presses, cached resources and the quit flag.
         public static void ResetWorld()
         {
             if (s_InFrame) throw new InvalidOperationException("PlayerLoop.ResetWorld called from inside a frame.");
@@ -143,6 +143,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();
+            GUI.Press(null);
             Screen.Reset();
             Resources.Reset();
             PlayerPrefs.Reload();
