@@ -61,14 +61,16 @@ namespace Tests
             DropBoosterOnTrain(rig, 2);
             Assert.Equal(1, StaticGameData.CurrentProgressData.boosterInventory[Booster.BoosterType.Super]);
             rig.Move(LevelRig.Across(4));
-            int plainMove = rig.match.scoreController.score;
 
             DropBoosterOnTrain(rig, 2);
             Assert.Equal(0, StaticGameData.CurrentProgressData.boosterInventory[Booster.BoosterType.Super]);
             TrainPiece head = rig.Section.laneController.TrainLanes[0].draggableTrain.trainPieces[0];
             Assert.True(head.HasSpecialProperty(TrainPiece.SpecialProperties.HorizontalLineBomb | TrainPiece.SpecialProperties.VerticalLineBomb | TrainPiece.SpecialProperties.MatchAnyColor));
+            int cleared = rig.match.levelStatsController.TilesCleared;
             rig.Move(LevelRig.Across(4));
-            Assert.True(rig.match.scoreController.score - plainMove > plainMove);
+            // The super piece clears the tiles of its row and column, whatever their colours: more
+            // than the three pieces' own matches could.
+            Assert.InRange(rig.match.levelStatsController.TilesCleared - cleared, 7, 49);
             Assert.Empty(rig.errors);
         }
 
