@@ -110,10 +110,9 @@ public static class ADConnectionManager
 	
 	public static void Connect(UnityAction onSuccess)
 	{
-		// Invoked from OnInitialized whether or not friend data loaded; kept before connecting, as
-		// the connection may finish within the call.
-		onFacebookConnectionEstablished = onSuccess;
 		ConnectToFacebookOnLoggedIn();
+		// Invoked from OnInitialized whether or not friend data loaded.
+		onFacebookConnectionEstablished = onSuccess;
 	}
 
 	static void ConnectToFacebookOnLoggedIn()

@@ -34,6 +34,7 @@ namespace Tests
             StoreController stores = StoreController.Get();
             stores.Initialize();
             BackEndController.LoginUsingCustomID(null, null);
+            RunUntil(() => IAPManager.Get().IsInitialized() && stores.StoreAvailable(StoreType.GemStore));
             return stores;
         }
 
@@ -129,14 +130,13 @@ namespace Tests
         public void PaidGemPackIsValidatedThenGranted()
         {
             StoreController stores = OpenStores();
-            Assert.True(stores.StoreAvailable(StoreType.GemStore));
-            Assert.True(IAPManager.Get().IsInitialized());
             Assert.Equal("$0.99", IAPManager.Get().GetLocalizedPriceStringForProductID("Gems_20"));
 
             string bought = null;
             BillingStandIn.PayNextPurchase();
             // As the currency shop's confirm button: the success callback fulfils the product.
             stores.AttemptProductPurchase("Gems_20", id => { bought = id; stores.FullfillProduct(id); }, id => Assert.Fail("purchase failed"));
+            RunUntil(() => bought != null);
 
             Assert.Equal("Gems_20", bought);
             Assert.Equal(20, Progress.GetHCAmount());

@@ -16,6 +16,7 @@ namespace Tests
         static void LogIn()
         {
             ADConnectionManager.TryAutoLogin();
+            Answers();
             Assert.True(BackEndController.LoggedIn);
         }
 
@@ -47,6 +48,7 @@ namespace Tests
 
             StaticGameData.ObliterateProgressData();
             PlayerProgressData.LoadDataFromPlayFab();
+            Answers();
 
             PlayerProgressData loaded = StaticGameData.CurrentProgressData;
             Assert.Equal(1200, StaticGameData.GetLevelProgressData(0).score);
@@ -99,6 +101,7 @@ namespace Tests
 
             StaticGameData.ObliterateProgressData();
             PlayerProgressData.LoadDataFromPlayFab();
+            Answers();
             level = StaticGameData.GetLevelProgressData(1);
             Assert.Equal(scoreBack, level.score);
             Assert.Equal(stars, level.numStars);
@@ -128,6 +131,7 @@ namespace Tests
 
             if (afterFacebookLogin) BackEndController.CompareProgressAndLoad();
             else BackEndController.CompareProgressAndSave();
+            Answers();
 
             int winner = localWins ? localLevels : remoteLevels;
             Assert.Equal(winner, StaticGameData.CurrentProgressData.GetTotalLevelsCompleted());

@@ -37,6 +37,7 @@ namespace Tests
         {
             StreetRig.Boot(new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.InfoDialog, Dialog<OKMessageCanvasLogic>() }, { UIPrefabKey.FacebookConnect, Dialog<FacebookConnectCanvasLogic>() } });
             ADConnectionManager.TryAutoLogin();
+            Answers();
             string devicePlayer = BackEndController.playFabId;
             bool connected = false;
 
@@ -56,54 +57,66 @@ namespace Tests
             RegisterGiftingManager();
             DeviceAccount();
             ADConnectionManager.TryAutoLogin();
+            Answers();
             string devicePlayer = BackEndController.playFabId;
             var linked = new List<bool>();
             BackEndController.OnFacebookLinked = linked.Add;
             bool connected = false;
 
             ADConnectionManager.Connect(() => connected = true);
+            RunUntil(() => connected);
 
-            Assert.True(connected);
             Assert.Equal(new[] { true }, linked);
             Assert.NotEqual(devicePlayer, BackEndController.playFabId);
             Assert.Equal(BackEndController.playFabId, StaticGameData.CurrentProgressData.lastLoginId);
             Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Key == "FBConnected");
-            // The friends' houses come from a server script the title lacks: the link is dropped.
-            Assert.False(BackEndController.IsFacebookLinked);
-            Assert.False(FB.IsLoggedIn);
+            Assert.True(BackEndController.IsFacebookLinked);
+            Assert.True(FB.IsLoggedIn);
             Assert.False(ADConnectionManager.PendingConnection);
 
             ADConnectionManager.LogoutFromFacebook(null);
+            Answers();
             Assert.Equal(devicePlayer, BackEndController.playFabId);
             Assert.Equal(new[] { true, false }, linked);
             Assert.Empty(FriendsManager.Instance.neighbours);
         }
 
         [Fact]
-        public void FriendsWhoPlayBecomeNeighboursByTheirPlayFabId()
+        public void FriendsWhoPlayBecomeNeighboursWithTheHousesAndStarsTheySaved()
         {
-            // Bob already plays the game with his Facebook account.
+            // Bob already plays the game with his Facebook account; his phone saved his house and levels.
             FBStandIn.SignIn("201", "token-201", "Bob", "Young");
             string bobPlayer = null;
             PlayFabClientAPI.LoginWithFacebook(new LoginWithFacebookRequest { AccessToken = "token-201", TitleId = "T", CreateAccount = true }, r => bobPlayer = r.PlayFabId, null);
+            Answers();
+            PopulateNeighborhood.myHouseData = new HouseData { color = 4, roof = 2 };
+            BackEndController.SaveHouseData();
+            SetLevels(StaticGameData.CurrentProgressData, (900, 2, false), (300, 3, false));
+            StaticGameData.CurrentProgressData.SaveDataToPlayFab();
+            StaticGameData.ObliterateProgressData();
+            PopulateNeighborhood.myHouseData = new HouseData();
+
             DeviceAccount(new FBStandIn.User("201", "Bob", "Young"), new FBStandIn.User("202", "Cid", "Adams"));
             ADConnectionManager.TryAutoLogin();
+            Answers();
             bool? loaded = null;
             bool connected = false;
             FriendsManager.Instance.OnInitialized = ok => loaded = ok;
 
             ADConnectionManager.Connect(() => connected = true);
-            Assert.True(connected);
+            RunUntil(() => connected);
 
             FriendsManager friends = FriendsManager.Instance;
+            Assert.True(loaded);
+            Assert.True(BackEndController.IsFacebookLinked);
             Assert.Equal(new[] { "Adams", "Young" }, friends.allFriends.Select(f => f.lastName));
             Assert.Equal(new[] { bobPlayer }, friends.neighbours.Keys);
             Assert.Equal("Bob Young", friends.neighbours[bobPlayer].FullName);
             Assert.Equal("Ann Lee", friends.playerFbInfo.firstName);
             Assert.Equal(BackEndController.playFabId, friends.playerFbInfo.playfabId);
-            // House and progress look-ups are server scripts the title lacks: reported as failed.
-            Assert.False(loaded);
-            Assert.Null(friends.neighbours[bobPlayer].HouseInfo);
+            Assert.Equal((4, 2), (friends.neighbours[bobPlayer].HouseInfo.color, friends.neighbours[bobPlayer].HouseInfo.roof));
+            Game.LevelProgressData.RealScoreData bobOnFirst = Assert.Single(StaticGameData.GetLevelProgressData(0).realHighScores);
+            Assert.Equal((bobPlayer, 900, 2), (bobOnFirst.playfabID, bobOnFirst.score, bobOnFirst.stars));
             Assert.True(friends.initialized);
         }
     }

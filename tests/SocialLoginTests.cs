@@ -17,9 +17,8 @@ namespace Tests
             StaticGameData.InitializeNetworkManager();
             NetworkManagerLogic network = Object.FindObjectOfType<NetworkManagerLogic>();
 
-            RunUntil(() => network.CurrentState == NetworkManagerLogic.State.InternetConnectivity);
+            RunUntil(() => network.CurrentState == NetworkManagerLogic.State.InternetConnectivity && BackEndController.LoggedIn);
 
-            Assert.True(BackEndController.LoggedIn);
             Assert.True(PlayFabClientAPI.IsClientLoggedIn());
             Assert.NotEqual(string.Empty, BackEndController.playFabId);
             Assert.Equal(1, raised);
@@ -40,7 +39,7 @@ namespace Tests
 
             PlayerLoop.SetInternetReachability(NetworkReachability.ReachableViaCarrierDataNetwork);
             RunUntil(() => network.ConnectionGainedThisFrame);
-            Assert.True(BackEndController.LoggedIn);
+            RunUntil(() => BackEndController.LoggedIn);
 
             PlayerLoop.SetInternetReachability(NetworkReachability.NotReachable);
             PlayerLoop.RunFrame();

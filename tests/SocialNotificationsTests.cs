@@ -47,6 +47,7 @@ namespace Tests
             host.SetActive(true);
 
             FirebaseMessagingStandIn.RaiseTokenReceived("push-token-1");
+            PlayerLoop.RunFrame();
 
             Assert.Equal("push-token-1", NotificationsScheduler.pushToken);
             Assert.Contains("## NOTIFICATION ## Registration success!", log);

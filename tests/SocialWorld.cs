@@ -70,11 +70,19 @@ namespace Tests
             }
         }
 
-        /// <summary>The logged-in player's user data on the server.</summary>
+        /// <summary>Runs the frames on which the services' answers, and the calls that they chain, arrive.</summary>
+        protected static void Answers()
+        {
+            PlayerLoop.RunFor(0.2f);
+        }
+
+        /// <summary>The logged-in player's user data on the server, once the pending answers arrived.</summary>
         protected static Dictionary<string, string> ServerData()
         {
+            Answers();
             var data = new Dictionary<string, string>();
             PlayFabClientAPI.GetUserData(new GetUserDataRequest(), r => { foreach (var kv in r.Data) data[kv.Key] = kv.Value.Value; }, e => throw new Exception(e.ErrorMessage));
+            PlayerLoop.RunFrame();
             return data;
         }
 

@@ -85,25 +85,28 @@ namespace Facebook.Unity
             if (onInitComplete != null) onInitComplete();
         }
 
-        /// <summary>Succeeds only for the account a test signed in; otherwise the dialog is cancelled.</summary>
+        /// <summary>Succeeds only for the account a test signed in; otherwise the dialog is cancelled. Answers on the next frame, after the dialog.</summary>
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            Result result;
-            if (!IsInitialized) result = Result.Failed("FB.Init() has not been called");
-            else if (FBStandIn.account == null) result = Result.Cancel();
-            else
+            PlayerLoop.Later(() =>
             {
-                FBStandIn.IssueToken(permissions ?? new string[0]);
-                AccessToken token = AccessToken.CurrentAccessToken;
-                result = Result.Of(new Dictionary<string, object>
+                Result result;
+                if (!IsInitialized) result = Result.Failed("FB.Init() has not been called");
+                else if (FBStandIn.account == null) result = Result.Cancel();
+                else
                 {
-                    { "access_token", token.TokenString }, { "user_id", token.UserId },
-                    { "permissions", token.Permissions.ToCommaSeparateList() },
-                    { "expiration_timestamp", new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture) }
-                });
-                result.AccessToken = token;
-            }
-            if (callback != null) callback(result);
+                    FBStandIn.IssueToken(permissions ?? new string[0]);
+                    AccessToken token = AccessToken.CurrentAccessToken;
+                    result = Result.Of(new Dictionary<string, object>
+                    {
+                        { "access_token", token.TokenString }, { "user_id", token.UserId },
+                        { "permissions", token.Permissions.ToCommaSeparateList() },
+                        { "expiration_timestamp", new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture) }
+                    });
+                    result.AccessToken = token;
+                }
+                if (callback != null) callback(result);
+            });
         }
 
         public static void LogOut()
@@ -118,41 +121,27 @@ namespace Facebook.Unity
             if (callback != null) callback(result);
         }
 
-        /// <summary>Sends to the given ids, or (no dialog to pick in) to the signed-in user's friends, up to maxRecipients.</summary>
+        /// <summary>The request dialog, where the user would pick the recipients: nobody picks here, so it is cancelled on the next frame.</summary>
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
             int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
-            Result result;
-            if (!IsLoggedIn) result = Result.Failed("An active access token must be used to send app requests.");
-            else
-            {
-                List<string> recipients = (to ?? FBStandIn.FriendIdsOf(AccessToken.CurrentAccessToken.UserId))
-                    .Where(id => excludeIds == null || !excludeIds.Contains(id)).Take(maxRecipients ?? int.MaxValue).ToList();
-                if (recipients.Count == 0) result = Result.Cancel();
-                else
-                {
-                    string requestId = FBStandIn.SendRequest(recipients, message, data, title);
-                    result = Result.Of(new Dictionary<string, object> { { "request", requestId }, { "to", recipients.Cast<object>().ToList() } });
-                    result.RequestID = requestId;
-                    result.To = recipients;
-                }
-            }
-            if (callback != null) callback(result);
+            Result result = IsLoggedIn ? Result.Cancel() : Result.Failed("An active access token must be used to send app requests.");
+            if (callback != null) PlayerLoop.Later(() => callback(result));
         }
 
         public static class Mobile
         {
-            /// <summary>The invite dialog has nobody to pick recipients: it is cancelled.</summary>
+            /// <summary>The invite dialog has nobody to pick recipients: it is cancelled on the next frame.</summary>
             public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null)
             {
-                if (callback != null) callback(Result.Cancel());
+                if (callback != null) PlayerLoop.Later(() => callback(Result.Cancel()));
             }
         }
     }
 
     /// <summary>
     /// The sign-in service behind FB. Test-only entries: SignIn (the device's Facebook account, logged in,
-    /// with its friends), SignOut, AddAppRequest (a request received by the signed-in user), SentRequests.
+    /// with its friends), SignOut, AddAppRequest (a request received by the signed-in user).
     /// </summary>
     public static class FBStandIn
     {
@@ -166,8 +155,7 @@ namespace Facebook.Unity
 
         public sealed class AppRequestRecord
         {
-            public string Id, FromId, FromName, Message, Data, Title;
-            public List<string> To;
+            public string Id, FromId, FromName, Message, Data;
         }
 
         internal static User account;
@@ -175,10 +163,6 @@ namespace Facebook.Unity
         static List<User> friends = new List<User>();
         static readonly Dictionary<string, string> issuedTokens = new Dictionary<string, string>();
         static readonly List<AppRequestRecord> inbox = new List<AppRequestRecord>();
-        static readonly List<AppRequestRecord> sent = new List<AppRequestRecord>();
-        static int requestCount;
-
-        public static IReadOnlyList<AppRequestRecord> SentRequests { get { return sent; } }
 
         public static void SignIn(string userId, string token, string firstName, string lastName, params User[] userFriends)
         {
@@ -195,7 +179,6 @@ namespace Facebook.Unity
             AccessToken.CurrentAccessToken = null;
             friends = new List<User>();
             inbox.Clear();
-            sent.Clear();
             issuedTokens.Clear();
         }
 
@@ -220,13 +203,6 @@ namespace Facebook.Unity
         internal static IEnumerable<string> FriendIdsOf(string userId)
         {
             return account != null && account.Id == userId ? friends.Select(f => f.Id).ToList() : new List<string>();
-        }
-
-        internal static string SendRequest(List<string> to, string message, string data, string title)
-        {
-            var record = new AppRequestRecord { Id = (++requestCount).ToString(CultureInfo.InvariantCulture), FromId = account.Id, FromName = Name(account), Message = message, Data = data, Title = title, To = to };
-            sent.Add(record);
-            return record.Id;
         }
 
         static string Name(User u) { return u.FirstName + " " + u.LastName; }

@@ -1,4 +1,4 @@
-// Stand-in for the PlayFab client API (PlayFab): an in-process game server with no network; players, user/title data, statistics, inventory, catalog and stores live in memory, callbacks fire at once.
+// Stand-in for the PlayFab client API (PlayFab): an in-process game server with no network; players, user/title data, statistics, inventory, catalog and stores live in memory; a request is handled when it is made, and its callback fires on the next frame of the player loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -145,12 +145,12 @@ namespace PlayFab
             }
             if (error != null)
             {
-                if (onError != null) onError(error);
+                if (onError != null) UnityEngine.PlayerLoop.Later(() => onError(error));
                 return;
             }
             result.Request = request;
             result.CustomData = customData;
-            if (onSuccess != null) onSuccess(result);
+            if (onSuccess != null) UnityEngine.PlayerLoop.Later(() => onSuccess(result));
         }
 
         static string NewId() { return (0x4A5F000000000000L + nextId++).ToString("X16"); }
@@ -296,15 +296,66 @@ namespace PlayFab
             return new UpdatePlayerStatisticsResult();
         }
 
-        /// <summary>The title has no server scripts: the answer is the service's one for an unknown function.</summary>
+        /// <summary>
+        /// The title's server functions that the game calls, answered from what the stand-in keeps; any
+        /// other name answers as the service does for an unknown function. The parameter reaches the
+        /// function as JSON, as it would on the server.
+        /// </summary>
         internal static ExecuteCloudScriptResult ExecuteCloudScript(ExecuteCloudScriptRequest r)
         {
             if (string.IsNullOrEmpty(r.FunctionName)) throw new ServerError(PlayFabErrorCode.InvalidParams, 400, "FunctionName is required");
-            return new ExecuteCloudScriptResult
+            object args = JsonWrapper.DeserializeObject(JsonWrapper.SerializeObject(r.FunctionParameter));
+            var result = new ExecuteCloudScriptResult { FunctionName = r.FunctionName };
+            switch (r.FunctionName)
             {
-                FunctionName = r.FunctionName,
-                Error = new ScriptExecutionError { Error = "CloudScriptNotFound", Message = "No function named " + r.FunctionName + " was found to execute", StackTrace = "" }
-            };
+                case "GetHouseDataForPlayers":
+                    result.FunctionResult = PlayersData(args, key => key.StartsWith("MyHouse", StringComparison.Ordinal));
+                    break;
+                case "GetBasicProgressDataForPlayers":
+                    result.FunctionResult = PlayersData(args, key => key == "highScores" || key == "starsKeys");
+                    break;
+                case "GiftPlayer":
+                    result.Error = GiftPlayer(args as Dictionary<string, object>);
+                    break;
+                case "CheckDailyGift":
+                case "NotifyFriends":
+                case "SendPushNote":
+                    break;
+                default:
+                    result.Error = new ScriptExecutionError { Error = "CloudScriptNotFound", Message = "No function named " + r.FunctionName + " was found to execute", StackTrace = "" };
+                    break;
+            }
+            return result;
+        }
+
+        /// <summary>For each known player of the id list: its id and the values of its saved user data whose keys are asked for.</summary>
+        static List<object> PlayersData(object ids, Func<string, bool> keys)
+        {
+            var result = new List<object>();
+            foreach (object id in ids as List<object> ?? new List<object>())
+            {
+                Player p = players.Find(x => x.Id == id as string);
+                if (p == null) continue;
+                var data = new Dictionary<string, object>();
+                foreach (KeyValuePair<string, UserDataRecord> kv in p.Data)
+                    if (keys(kv.Key)) data[kv.Key] = kv.Value.Value;
+                result.Add(new Dictionary<string, object> { { "PlayFabId", p.Id }, { "Data", data } });
+            }
+            return result;
+        }
+
+        /// <summary>Puts the catalog's gift box, with its giver, into the recipient's inventory; a missing recipient fails the function.</summary>
+        static ScriptExecutionError GiftPlayer(Dictionary<string, object> args)
+        {
+            object recipient = null, giver = null;
+            if (args != null) { args.TryGetValue("recipientPlayfabId", out recipient); args.TryGetValue("giverId", out giver); }
+            Player player = players.Find(p => p.Id == recipient as string);
+            if (player == null)
+                return new ScriptExecutionError { Error = "CloudScriptAPIRequestError", Message = "The script called a PlayFab API, which returned an error. Code: AccountNotFound. User not found", StackTrace = "" };
+            CatalogItem box = Catalog().Find(c => c.ItemClass == "Gift");
+            ItemInstance gift = Grant(player, box.ItemId);
+            gift.CustomData = new Dictionary<string, string> { { "Giver", giver as string ?? session.Id } };
+            return null;
         }
 
         internal static GetCatalogItemsResult GetCatalogItems(GetCatalogItemsRequest r)

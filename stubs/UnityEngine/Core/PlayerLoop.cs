@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (player loop and Time): host/test entry that runs one frame on a fake clock: loads, FixedUpdate, Start, Update, coroutines, Invoke, LateUpdate, OnGUI, end-of-frame destroys.
+// Stand-in for the Unity engine (player loop and Time): host/test entry that runs one frame on a fake clock: loads, FixedUpdate, Start, the SDK stand-ins' answers, Update, coroutines, Invoke, LateUpdate, OnGUI, end-of-frame destroys.
 using System;
 using UnityEngine.SceneManagement;
 
@@ -60,6 +60,10 @@ namespace UnityEngine
         public const float DefaultDeltaTime = 1f / 60f;
         internal static bool s_InFrame;
         static float s_FixedAccumulator;
+        static readonly System.Collections.Generic.List<Action> s_Answers = new System.Collections.Generic.List<Action>();
+
+        /// For the SDK stand-ins: runs an answer on the next frame, before the scripts' Update, as an SDK's own update delivers it.
+        internal static void Later(Action answer) { s_Answers.Add(answer); }
 
         /// True once Application.Quit was called and not cancelled by a script's OnApplicationQuit.
         public static bool QuitRequested { get { return Application.s_QuitRequested; } }
@@ -96,6 +100,12 @@ namespace UnityEngine
                 if (s_FixedAccumulator > Time.s_FixedDeltaTime) s_FixedAccumulator = 0f;
 
                 World.RunStarts();
+                Action[] answers = s_Answers.ToArray();
+                s_Answers.Clear();
+                foreach (Action answer in answers)
+                {
+                    try { answer(); } catch (Exception e) { Debug.LogException(e); }
+                }
                 World.CallAll(Msg.Update);
                 Coroutines.Resume(Coroutine.Wait.Frame);
                 Invokes.Run();
@@ -139,6 +149,7 @@ namespace UnityEngine
             World.DestroyEverything();
             Coroutines.Clear();
             Invokes.Clear();
+            s_Answers.Clear();
             AsyncOps.Clear();
             SceneManager.Reset();
             Time.Reset();
