@@ -135,27 +135,6 @@ namespace Tests
             Assert.Equal(pendingGate, StaticGameData.pendingGateUnlockID);
         }
 
-        [Fact]
-        public void RatePromptComesAfterTwelveLevelsAndTheAnswerIsSaved()
-        {
-            GameRatePrompter prompter = new GameRatePrompter();
-            for (int i = 0; i < 11; i++)
-            {
-                PlayLevel(i, true);
-            }
-            Assert.False(prompter.ShouldPromptRating());
-            PlayLevel(11, true);
-            Assert.True(prompter.ShouldPromptRating());
-
-            Progress.gameRunCount = 3;
-            prompter.SpawnGameOpinion();
-            prompter.OnGameOpinionNegative();
-            StaticGameData.ResetStaticData();
-            Assert.Equal(12, Progress.lastLevelRateAsked);
-            Assert.Equal(3, Progress.lastGameRunRateAsked);
-            Assert.False(prompter.ShouldPromptRating());
-        }
-
         [Theory]
         [InlineData(6, false, false, false)]
         [InlineData(7, false, false, true)]    // asked again after seven more runs

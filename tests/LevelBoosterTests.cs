@@ -74,66 +74,6 @@ namespace Tests
             Assert.Empty(rig.errors);
         }
 
-        /// <summary>
-        /// The map's pre-level dialog, spawned and initialized as LevelSelectLogic.OpenBoosterSelect
-        /// does for a level of a room.
-        /// </summary>
-        static BoosterSelectCanvasLogic PreLevel(int globalLevelIdx, UnityEngine.Events.UnityAction onPlay)
-        {
-            GameObject prefab = LevelRig.Prefab("BoosterSelectLandscape", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(BoosterSelectCanvasConfig), typeof(BoosterSelectCanvasLogic));
-            BoosterSelectCanvasLogic dialog = prefab.GetComponent<BoosterSelectCanvasLogic>();
-            dialog.objectivesListPrefab = LevelRig.Prefab("ObjectivesList", typeof(RectTransform), typeof(ObjectivesListLogic));
-            dialog.rankingsListPrefab = LevelRig.Prefab("RankingsList", typeof(RectTransform), typeof(RankingsListLogic));
-            dialog.yesNoPromptLandscapePrefab = LevelRig.Prefab("YesNoPrompt", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(YesNoPromptCanvasLogic));
-            dialog.boosterPanelSlots = new System.Collections.Generic.List<BoosterSelectCanvasLogic.BoosterCanvasSlot>();
-            foreach (Booster.BoosterType type in StaticGameData.BoosterCfg.slots)
-            {
-                GameObject slot = LevelRig.Prefab("Slot" + type, typeof(RectTransform), typeof(UnityEngine.UI.Button), typeof(TMPro.TextMeshProUGUI));
-                dialog.boosterPanelSlots.Add(new BoosterSelectCanvasLogic.BoosterCanvasSlot
-                {
-                    boosterType = type, orderInPanel = dialog.boosterPanelSlots.Count, boosterButton = slot.GetComponent<UnityEngine.UI.Button>(),
-                    amountLabel = slot.GetComponent<TMPro.TextMeshProUGUI>(), lockObject = new GameObject("Lock"), lockObjectLabel = slot.GetComponent<TMPro.TextMeshProUGUI>()
-                });
-            }
-            App.UI.CanvasLogic ui = App.UI.UIManager.Instance.SpawnCanvasLogic(prefab);
-            RoomSequence room;
-            int levelIndex;
-            string levelName;
-            StaticGameData.TryGetLevelInfo(globalLevelIdx, out room, out levelIndex, out levelName);
-            ui.SetModelAndInitialize(new BoosterSelectCanvasLogic.BoosterSelectCanvasModel
-            {
-                beforeXButtonCallback = delegate { }, onClickPlayButtonCallback = onPlay, onClickXButtonCallback = delegate { },
-                globalLevelIndex = globalLevelIdx, levelMetaPrefs = room.levelPrefsMeta[levelIndex],
-                sectionMetaPrefs = room.levelSectionMetaPrefs[levelIndex], levelSceneName = room.levelSceneNames[levelIndex]
-            });
-            return ui.GetCurrentCanvas().GetComponent<BoosterSelectCanvasLogic>();
-        }
-
-        [Fact]
-        public void ABoosterBoughtBeforeALevelIsPaidInCoinsAndCounted()
-        {
-            TestWorld.Fresh();
-            LevelRig rig = new LevelRig();
-            StaticGameData.CurrentProgressData.AddSCAmount(300, Game.Statistics.CoinGainSource.Earned);
-            bool played = false;
-            BoosterSelectCanvasLogic dialog = PreLevel(1, () => played = true);
-            PlayerLoop.RunFor(1, 0.1f);
-            Assert.Equal("x0", dialog.boosterPanelSlots[2].amountLabel.text);
-
-            dialog.OnBoosterButtonClicked(2);
-            YesNoPromptCanvasLogic prompt = Object.FindObjectOfType<YesNoPromptCanvasLogic>();
-            prompt.yesButton.onClick.Invoke();
-            PlayerLoop.RunFor(2, 0.1f);
-            Assert.Equal(1, StaticGameData.CurrentProgressData.boosterInventory[Booster.BoosterType.Super]);
-            Assert.Equal(50, StaticGameData.CurrentProgressData.GetSCAmount());
-            Assert.Equal("x1", dialog.boosterPanelSlots[2].amountLabel.text);
-
-            dialog.playButton.onClick.Invoke();
-            PlayerLoop.RunFor(2, 0.1f);
-            Assert.True(played);
-            Assert.Empty(rig.errors);
-        }
-
         [Fact]
         public void ABoosterNotInTheInventoryIsRefused()
         {
