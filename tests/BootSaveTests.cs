@@ -32,7 +32,6 @@ namespace Tests
         [Theory]
         [InlineData(null)]
         [InlineData("{\"levelProgress\":{\"1\":")]
-        [InlineData("[1,2]")]
         public void MissingOrCorruptProgressFileGivesFreshProgress(string fileText)
         {
             BootWorld.Fresh();

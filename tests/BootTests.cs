@@ -56,7 +56,10 @@ namespace Tests
             Assert.Empty(errors);
             Assert.True(SceneManager.GetSceneByName("AmbitiousStreet").isLoaded);
             Assert.Equal(3, StaticGameData.roomMetadata.TotalLevels());
+            Assert.Equal("English", PlayerPrefs.GetString(LanguageStringDatabase.PlayerSelectedLanguageKey));
             Assert.Equal("Quit the game?", StringUtility.Translate("ExitConfirmation"));
+            Assert.Equal("Level 4", StringUtility.Translate("BoosterSelectLevelName", 4));
+            Assert.Equal("NoSuchKey", StringUtility.Translate("NoSuchKey"));
             Assert.NotNull(StaticGameData.fmodManager);
             Assert.Same(FXManager.Get(), StaticGameData.fxManager);
             Assert.Equal(1, Analytics.SentEvents.Find(e => e.Key == "GameBooted").Value["first_launch"]);

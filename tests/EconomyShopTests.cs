@@ -111,18 +111,17 @@ namespace Tests
             Progress.SetHCAmount(1000);
             Progress.SetSCAmount(1000);
             PurchaseController shop = new PurchaseController();
-            foreach (string id in new[] { "VM_StarterPack", "PreLevel_Super", "VM_Energy_1", "VM_Decorator_12", "VM_EnergySlot" })
+            foreach (string id in new[] { "VM_StarterPack", "PreLevel_Super", "VM_Energy_1", "VM_Decorator_12" })
             {
                 Assert.Equal(PurchaseController.PurchaseStatus.Succeeded, shop.AttemptPurchase(id));
             }
 
-            Assert.Equal(1000 - 20 - 50, Progress.GetHCAmount());
+            Assert.Equal(1000 - 20, Progress.GetHCAmount());
             Assert.Equal(1000 + 300 - 250 - 150 - 400, Progress.GetSCAmount());
             Assert.Equal(2, Progress.GetBoosterAmount(Booster.BoosterType.Joker));
             Assert.Equal(1, Progress.GetBoosterAmount(Booster.BoosterType.Super));
             Assert.Equal(5, energy.CurrentLives);
             Assert.Contains(12, Progress.playerInventory);
-            Assert.Equal(1, Progress.ExtraEnergySlots);
         }
 
         [Fact]

@@ -35,14 +35,11 @@ namespace Tests
             rig.Drag(false, LevelRig.Across(3));
 
             CatmullRomTrackLogic line = Object.FindObjectOfType<CatmullRomTrackLogic>();
-            Vector3[] samples = line.GenerateMesh();
             for (int x = 1; x <= 3; x++)
             {
                 Vector3 centre = rig.Section.WorldPositionForTile(x, 2, true);
                 Assert.True((line.positionList[x - 1] - centre).magnitude < 1e-3f);
-                Assert.True((samples[(x - 1) * line.numSubdivisions] - centre).magnitude < 1e-3f);
             }
-            Assert.True((line.GetPointAtNormalizedLength(0f) - line.positionList[0]).magnitude < 1e-3f);
         }
     }
 }

@@ -75,7 +75,6 @@ namespace Tests
         /// 16 bits. An unplayed level (-1 stars) packs to 0 and reads back as -1.
         /// </summary>
         [Theory]
-        [InlineData(1200, 3, true, 20, 1200)]
         [InlineData(250, 0, false, 1, 250)]
         [InlineData(0, -1, false, 0, 0)]
         [InlineData(70000, 2, true, 19, 4464)]

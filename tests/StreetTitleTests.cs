@@ -15,12 +15,6 @@ namespace Tests
     /// </summary>
     public class StreetTitleTests
     {
-        static T Set<T>(object owner, string field, T value)
-        {
-            owner.GetType().GetField(field).SetValue(owner, value);
-            return value;
-        }
-
         /// <summary>
         /// The street scene's camera rig, title screen and street logic, their Inspector fields
         /// set as in the editor, around the neighbourhood and decorator of StreetRig.Street.
