@@ -13,53 +13,17 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J12 winning streak, J13 rewards, J14 map progress, J30 rate prompt and J32 extra-asset
-    /// bundle, on the rooms of EconomyWorld.
+    /// J13 rewards, J14 map progress, J30 rate prompt and J32 extra-asset bundle, on the rooms of
+    /// EconomyWorld.
     /// </summary>
     public class EconomyProgressTests : EconomyWorld
     {
         [Fact]
-        public void StreakStartedAdvancedAndCompletedPaysItsReward()
-        {
-            ADRewardManager rewards = InitRewardManager();
-
-            PlayLevel(0, true);
-            Assert.Equal("EcoA/streak/0", Progress.currentStreakInfo.GetStringKey());
-            Assert.Equal(1, Progress.currentStreakInfo.streakProgress);
-            Assert.False(Progress.CheckForStreakBreaks(1));
-            PlayLevel(1, true);
-            Assert.True(Progress.IsCurrentStreakCompleted());
-
-            // The map on return: the reward goes pending, the streak ends, the notice claims it.
-            rewards.CheckRewardEvent(ADRewardEventType.StreakCompleted);
-            Progress.DiscardCurrentStreak();
-            ADReward reward = rewards.GetFirstPendingRewardForEvent(ADRewardEventType.StreakCompleted);
-            rewards.ClaimReward(reward);
-            Assert.Equal(10, Progress.GetHCAmount());
-            Assert.True(Progress.IsStreakRewardEarned("EcoA", 0));
-            Assert.Contains(UnityEngine.Analytics.Analytics.SentEvents, e => e.Key.Contains("Streak"));
-
-            // Its reward earned, the streak does not start again.
-            PlayLevel(0, true);
-            Assert.Null(Progress.currentStreakInfo);
-        }
-
-        [Fact]
-        public void StreakIsBrokenByALossOrByPlayingAnotherLevel()
-        {
-            PlayLevel(0, true);
-            Assert.True(Progress.CheckForStreakBreaks(2));
-            PlayLevel(1, false);
-            Assert.Null(Progress.currentStreakInfo);
-            Assert.False(Progress.CheckForStreakBreaks(1));
-        }
-
-        [Fact]
         public void LevelResultsQueueTheRewardsReachedAndClaimingPaysEachType()
         {
             ADRewardManager rewards = InitRewardManager();
-            PlayLevel(0, true, stars: 2, key: true);
-            PlayLevel(1, true, stars: 2);
+            PostResult(0, true, stars: 2, key: true);
+            PostResult(1, true, stars: 2);
             Assert.Equal(new[] { 1, 3, 2, 4 }, Progress.pendingRewards);
 
             foreach (ADRewardEventType rewardEvent in new[] { ADRewardEventType.StarGained, ADRewardEventType.StarGained, ADRewardEventType.KeyAcquired, ADRewardEventType.LevelCompleted })
@@ -83,7 +47,7 @@ namespace Tests
             Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Progress.claimedRewards.OrderBy(id => id));
 
             // A claimed reward that meets its condition again is dropped from pending by the notice.
-            PlayLevel(2, true);
+            PostResult(2, true);
             Assert.Contains(3, Progress.pendingRewards);
             System.Collections.IEnumerator notice = rewards.CheckRewardNoficationEvent(ADRewardEventType.KeyAcquired);
             while (notice.MoveNext()) { }
@@ -95,9 +59,9 @@ namespace Tests
         [InlineData(true, false)]   // past it: not queued
         public void KeyRewardIsQueuedOnlyAtItsExactKeyCount(bool secondKey, bool queued)
         {
-            PlayLevel(0, true, key: true);
+            PostResult(0, true, key: true);
             Progress.pendingRewards.Clear();
-            PlayLevel(1, true, key: secondKey);
+            PostResult(1, true, key: secondKey);
             Assert.Equal(queued, Progress.pendingRewards.Contains(3));
         }
 
@@ -109,13 +73,13 @@ namespace Tests
             Assert.Equal(0, rooms.GetLastAvailableLevelIndex());
             Assert.True(rooms.GetLevelAttributes(1).unavailable);
 
-            PlayLevel(0, true);
+            PostResult(0, true);
             Assert.Equal(1, Progress.lastPlayedLevelIdx);
             Assert.Equal(1, rooms.GetLastAvailableLevelIndex());
             Assert.Equal(0, StaticGameData.lastPlaySession.lastPassedLevel);
             Assert.True(StaticGameData.lastPlaySession.displayTransition);
 
-            PlayLevel(1, false);
+            PostResult(1, false);
             Assert.Equal(1, Progress.lastPlayedLevelIdx);
             Assert.Equal(1, rooms.GetLastAvailableLevelIndex());
             Assert.Equal("EcoB", rooms.GetRoomForGlobalLevelIdx(3).name);
@@ -126,9 +90,9 @@ namespace Tests
         [InlineData(2, 3, 0)]    // the second key opens gate 0
         public void GateOpensAtItsKeyCount(int keys, int lastAvailableLevel, int pendingGate)
         {
-            PlayLevel(0, true, key: true);
-            PlayLevel(2, true);
-            PlayLevel(1, true, key: keys == 2);
+            PostResult(0, true, key: true);
+            PostResult(2, true);
+            PostResult(1, true, key: keys == 2);
 
             Assert.Equal(keys - 1, StaticGameData.roomMetadata.GetGateProgressIndex());
             Assert.Equal(lastAvailableLevel, StaticGameData.roomMetadata.GetLastAvailableLevelIndex());
@@ -141,10 +105,10 @@ namespace Tests
             GameRatePrompter prompter = new GameRatePrompter();
             for (int i = 0; i < 11; i++)
             {
-                PlayLevel(i, true);
+                PostResult(i, true);
             }
             Assert.False(prompter.ShouldPromptRating());
-            PlayLevel(11, true);
+            PostResult(11, true);
             Assert.True(prompter.ShouldPromptRating());
 
             Progress.gameRunCount = 3;

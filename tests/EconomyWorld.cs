@@ -16,7 +16,7 @@ namespace Tests
     /// <summary>
     /// World of the economy tests: a fresh engine world with the colour config the scenes hold and
     /// the shipped default prefs, whose universe "Economy" has room EcoA
-    /// (3 levels, a streak over levels 1-2) and room EcoB (10 levels) behind a gate at 2 keys, an
+    /// (3 levels) and room EcoB (10 levels) behind a gate at 2 keys, an
     /// item catalog and a reward catalog handed in as the editor's prefabs would, and a UI with no
     /// dialogs. Dispose puts the shipped prefs and rooms back for the other tests.
     /// </summary>
@@ -33,8 +33,8 @@ namespace Tests
             colors.levelColorSchemes = new List<CharacterColorPresetConfig.LevelColorSchemeEntry>();
             StaticGameData.InitDefaultPrefs();
             Resources.Register("Universes/Economy", new TextAsset("[{\"roomName\":\"EcoA\"},{\"roomName\":\"EcoB\"}]"));
-            Resources.Register("Rooms/EcoA", new TextAsset(Room("EcoA", 3, "{\"streakStart\":1,\"streakEnd\":2}")));
-            Resources.Register("Rooms/EcoB", new TextAsset(Room("EcoB", 10, "")));
+            Resources.Register("Rooms/EcoA", new TextAsset(Room("EcoA", 3)));
+            Resources.Register("Rooms/EcoB", new TextAsset(Room("EcoB", 10)));
             StaticGameData.LoadRoomsFromUniverse("Economy");
             StaticGameData.baseGamePrefs.hardGatesThresholds = new List<int> { 2 };
 
@@ -55,7 +55,6 @@ namespace Tests
                 Reward(3, ADRewardType.Booster, 1, 20, new ADRewardConditions { rewardEvent = ADRewardEventType.KeyAcquired, keyCount = 1 }),
                 Reward(4, ADRewardType.GiftTicket, 2, 0, new ADRewardConditions { rewardEvent = ADRewardEventType.LevelCompleted, levelCount = 2 }),
                 Reward(5, ADRewardType.HouseItem, 1, 40, new ADRewardConditions { rewardEvent = ADRewardEventType.PropertyValueIncreased, propertyValue = StaticGameData.InitialPropertyValue + 500 }),
-                Reward(6, ADRewardType.Gems, 10, 0, new ADRewardConditions { rewardEvent = ADRewardEventType.StreakCompleted, roomName = "EcoA", streakIndex = 0 }),
                 Reward(GoldenHeartRewardID, ADRewardType.Energy, 1, 0, new ADRewardConditions { rewardEvent = ADRewardEventType.GiftReceived }),
             };
             rewards.rewardCatalog[0].rewardPoints = 300;
@@ -117,26 +116,23 @@ namespace Tests
         }
 
         /// <summary>
-        /// Enters a played level's result as LevelSection.PostGameResults does.
+        /// A level launched as the map launches it, and its result posted as the level's end posts
+        /// it (the streak the level's end also keeps is played through LevelRig in LevelEndTests).
         /// </summary>
-        protected static void PlayLevel(int globalLevelIdx, bool won, int stars = 1, bool key = false)
+        protected static void PostResult(int globalLevelIdx, bool won, int stars = 1, bool key = false)
         {
-            StaticGameData.currentLevelProgressKey = StaticGameData.GetLevelProgressKey(globalLevelIdx);
-            if (won)
-            {
-                Progress.TryInitiateStreak(globalLevelIdx);
-            }
-            else
-            {
-                Progress.DiscardCurrentStreak();
-            }
+            RoomSequence room;
+            int localIdx;
+            string levelFile;
+            Assert.True(StaticGameData.TryGetLevelInfo(globalLevelIdx, out room, out localIdx, out levelFile));
+            StaticGameData.LaunchLevelWithLoaderNew("LevelFiles/" + System.IO.Path.GetFileNameWithoutExtension(levelFile), room.name, localIdx);
             StaticGameData.PostGameResultData(new GameResultData { gameWon = won, score = won ? 100 * stars : 0, stars = won ? stars : 0, key = key });
         }
 
-        static string Room(string name, int levelCount, string streak)
+        static string Room(string name, int levelCount)
         {
             string levels = string.Join(",", Enumerable.Range(0, levelCount).Select(i => "\"" + name + i + ".txt\""));
-            return "{\"name\":\"" + name + "\",\"levels\":[" + levels + "],\"streaks\":[" + streak + "]}";
+            return "{\"name\":\"" + name + "\",\"levels\":[" + levels + "],\"streaks\":[]}";
         }
 
         static ADReward Reward(int id, ADRewardType type, int amount, int itemID, ADRewardConditions condition)

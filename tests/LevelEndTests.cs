@@ -1,3 +1,4 @@
+using System.IO;
 using App;
 using Game;
 using Game.UI;
@@ -24,6 +25,39 @@ namespace Tests
             Assert.Equal(3, progress.numStars);
             Assert.True(progress.key);
             Assert.Empty(rig.errors);
+        }
+
+        [Fact]
+        public void AWinStartsTheRoomsStreakAndALossBreaksItWithANotice()
+        {
+            TestWorld.Fresh();
+            LevelRig rig = new LevelRig();
+            string room = File.ReadAllText(Path.Combine(Application.dataPath, "Resources", "Rooms", "Room1.json"));
+            Resources.Register("Rooms/Room1", new TextAsset(room.Replace("\"streaks\":[]", "\"streaks\":[{\"streakStart\":1,\"streakEnd\":2}]")));
+            StaticGameData.LoadRoomsFromUniverse();
+            try
+            {
+                rig.Launch("level1", "Room1", 0);
+                rig.Move(LevelRig.Across(4));
+                rig.Move(LevelRig.Across(4));
+                PlayerProgressData player = StaticGameData.CurrentProgressData;
+                Assert.True(rig.RunUntil(() => player.currentStreakInfo != null));
+                Assert.Equal(1, player.currentStreakInfo.streakProgress);
+
+                rig.Launch("level2", "Room1", 1);
+                for (int i = 0; i < 3; i++) rig.Move(LevelRig.Across(4));
+                Assert.True(rig.RunUntil(() => Object.FindObjectOfType<StreakLoseCanvasLogic>() != null));
+                Assert.Equal("You lost your winning streak.", Object.FindObjectOfType<StreakLoseCanvasLogic>().infoText.text);
+                App.UI.UIManager.Instance.FindCanvas("MoreMoves").GetCurrentCanvas().GetComponent<MoreMovesCanvasLogic>().closeButton.onClick.Invoke();
+                Assert.True(rig.RunUntil(() => App.UI.UIManager.Instance.FindCanvas("ResultsScreen") != null));
+                Assert.Null(player.currentStreakInfo);
+                Assert.Empty(rig.errors);
+            }
+            finally
+            {
+                Resources.Register("Rooms/Room1", new TextAsset(room));
+                StaticGameData.LoadRoomsFromUniverse();
+            }
         }
 
         [Fact]

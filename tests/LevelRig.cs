@@ -193,6 +193,7 @@ namespace Tests
             GameObject shop = Prefab("CurrencyShop", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.CurrencyShopCanvasLogic));
             shop.GetComponent<Game.UI.CurrencyShopCanvasLogic>().iapListEntryPrefab = Prefab("IAPListEntry", typeof(RectTransform), typeof(Game.UI.IAPListEntryLogic));
             dialogs[App.UI.UIPrefabKey.CurrencyShop] = shop;
+            dialogs[App.UI.UIPrefabKey.StreakLose] = Prefab("StreakLose", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.StreakLoseCanvasLogic));
             App.UI.UIManager.Instance.UIPrefabs = dialogs;
             GameObject fmod = Prefab("FMODManager", typeof(App.FMODManager));
             fmod.GetComponent<App.FMODManager>().eventInstancePoolSetup = new App.FMODManager.EventInstancePoolSetup { { "event:/UI/Stars", 3 } };
@@ -200,6 +201,10 @@ namespace Tests
             Resources.Register("Prefabs/Rewards/ADRewardCatalog", Prefab("ADRewardCatalog", typeof(Game.Rewards.ADRewardCatalog)));
             Resources.Register("Prefabs/Rewards/GiftingManager", Prefab("GiftingManager", typeof(Game.Social.GiftingManager)));
             Resources.Register("Prefabs/HUD/BoosterHighlighter", Prefab("BoosterHighlighter", typeof(SpriteRenderer)));
+            // The boot's part: the language, as GameBoot preloads and loads it.
+            App.StaticGameData.languageDatabase = new App.LanguageStringDatabase();
+            App.StaticGameData.languageDatabase.PreloadLanguageResources();
+            App.StaticGameData.languageDatabase.LoadCurrentLanguage();
 
             GameObject configs = new GameObject("Configs");
             UnityEngine.Object.DontDestroyOnLoad(configs);
@@ -326,9 +331,19 @@ namespace Tests
             GameObject vignette = Prefab("TutorialVignette", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
             new GameObject("Masked", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(vignette.transform, false);
             logic.tutorialVignettePrefab = vignette;
-            logic.tutorialUITapHandPrefab = Prefab("TapHand", typeof(RectTransform), typeof(Game.Tutorial.TapZoneNodeHandController));
+            logic.tutorialUITapHandPrefab = TapHand();
             logic.tutorialUITapZonePrefab = Prefab("TapZone", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
             return grid;
+        }
+
+        /// <summary>
+        /// The tap hand prefab: its hand sprite is its first child.
+        /// </summary>
+        public static GameObject TapHand()
+        {
+            GameObject hand = Prefab("TapHand", typeof(RectTransform), typeof(Game.Tutorial.TapZoneNodeHandController));
+            new GameObject("HandSprite", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(hand.transform, false);
+            return hand;
         }
 
         GameObject Hud()
@@ -361,7 +376,11 @@ namespace Tests
             Game.Tutorial.TutorialSequence sequence = new Game.Tutorial.TutorialSequence { tutorialNodes = new List<Game.Tutorial.TutorialNode>(nodes), trainGenRestrictions = new List<Game.Tutorial.TutotrialTrainGenOverrides>(), slimeGenRestrictions = new List<Game.Tutorial.TutorialSlimeGenRestriction>() };
             config.tutorialConfigs.Add(new Game.Tutorial.TutorialConfigPair { tutorialType = type, tutorialSequence = sequence });
             Resources.Register("Prefabs/Tutorial/TutorialConfigs", configs);
-            Resources.Register("Prefabs/Tutorial/TutorialHand", Prefab("TutorialHand", typeof(Animator), typeof(Game.Tutorial.TutorialHand)));
+            GameObject hand = Prefab("TutorialHand", typeof(Animator), typeof(Game.Tutorial.TutorialHand));
+            // The hand's MatchLogic is the level's, handed to it when the game spawns the hand.
+            UnityEngine.Object.DestroyImmediate(hand.GetComponent<Game.Tutorial.TutorialHand>().matchLogic.gameObject);
+            hand.GetComponent<Game.Tutorial.TutorialHand>().matchLogic = null;
+            Resources.Register("Prefabs/Tutorial/TutorialHand", hand);
             Resources.Register("Prefabs/Tutorial/TutorialHandBooster", Prefab("TutorialHandBooster", typeof(Game.Tutorial.TutorialHandBooster)));
         }
 
@@ -456,30 +475,37 @@ namespace Tests
     }
 
     /// <summary>
-    /// Does the part of the characters' animator controller asset that the moves wait on: once a
-    /// move winds up, the body animator is in a walking state.
+    /// Does the part of the characters' animator controller asset that the moves wait on: the
+    /// "finishLoop" trigger ends the running loop and the animator goes to the state of the
+    /// "action" the game set.
     /// </summary>
     public class MoveStateAnimator : MonoBehaviour
     {
         void LateUpdate()
         {
             Animator animator = GetComponent<Animator>();
-            if (!animator.GetCurrentAnimatorStateInfo(0).IsName("MoveDown")) animator.Play("MoveDown", 0);
+            if (!animator.GetBool("finishLoop")) return;
+            animator.ResetTrigger("finishLoop");
+            animator.Play(((CharacterLogic.ActionType)animator.GetInteger("action")).ToString(), 0);
         }
     }
 
     /// <summary>
     /// Does the part of the tutorial bubble's animation clips: their events report the bubble's
-    /// appear and disappear animations finished.
+    /// appear and disappear animations finished, once each time the state is entered.
     /// </summary>
     public class BubbleAnimationEvents : MonoBehaviour
     {
+        int state;
+
         void LateUpdate()
         {
-            AnimatorStateInfo state = GetComponent<Game.Tutorial.Tutorial3DContentController>().animator.GetCurrentAnimatorStateInfo(0);
+            AnimatorStateInfo info = GetComponent<Game.Tutorial.Tutorial3DContentController>().animator.GetCurrentAnimatorStateInfo(0);
+            if (info.shortNameHash == state) return;
+            state = info.shortNameHash;
             Game.UI.TutorialUIAnimEventForwarder events = GetComponent<Game.UI.TutorialUIAnimEventForwarder>();
-            if (state.IsName("Tutorial_Incomming")) events.OnAnimEvent("OnTutorialIncommingFinished");
-            if (state.IsName("Tutorial_Outgoing")) events.OnAnimEvent("OnTutorialOutgoingFinished");
+            if (info.IsName("Tutorial_Incomming")) events.OnAnimEvent("OnTutorialIncommingFinished");
+            if (info.IsName("Tutorial_Outgoing")) events.OnAnimEvent("OnTutorialOutgoingFinished");
         }
     }
 }
