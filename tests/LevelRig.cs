@@ -317,6 +317,18 @@ namespace Tests
             // The content comes from its own prefab when the canvas initializes.
             UnityEngine.Object.DestroyImmediate(tutorialCanvas.GetComponent<Game.UI.TutorialCanvasLogic>().contentCtrl.gameObject);
             logic.tutorialCanvasLandscapePrefab = tutorialCanvas;
+            logic.tutorial3DContentPrefab = TutorialContent();
+            logic.tutorialVignettePrefab = TutorialVignette();
+            logic.tutorialUITapHandPrefab = TapHand();
+            logic.tutorialUITapZonePrefab = Prefab("TapZone", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
+            return grid;
+        }
+
+        /// <summary>
+        /// The tutorial's 3D content prefab: the narrator character and the info bubble.
+        /// </summary>
+        public static GameObject TutorialContent()
+        {
             GameObject content = new GameObject("Tutorial3DContent", typeof(Game.UI.TutorialUIAnimEventForwarder), typeof(BubbleAnimationEvents));
             content.SetActive(false);
             Game.Tutorial.Tutorial3DContentController contentCtrl = content.AddComponent<Game.Tutorial.Tutorial3DContentController>();
@@ -327,13 +339,17 @@ namespace Tests
             tutorialCharacter.SetActive(true);
             Wire(contentCtrl);
             content.SetActive(true);
-            logic.tutorial3DContentPrefab = content;
+            return content;
+        }
+
+        /// <summary>
+        /// The tutorial's dimming vignette, its masked image the first child.
+        /// </summary>
+        public static GameObject TutorialVignette()
+        {
             GameObject vignette = Prefab("TutorialVignette", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
             new GameObject("Masked", typeof(RectTransform), typeof(UnityEngine.UI.Image)).transform.SetParent(vignette.transform, false);
-            logic.tutorialVignettePrefab = vignette;
-            logic.tutorialUITapHandPrefab = TapHand();
-            logic.tutorialUITapZonePrefab = Prefab("TapZone", typeof(RectTransform), typeof(UnityEngine.UI.Image), typeof(UnityEngine.UI.Button));
-            return grid;
+            return vignette;
         }
 
         /// <summary>

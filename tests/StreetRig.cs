@@ -4,8 +4,11 @@ using System.Linq;
 using System.Reflection;
 using App;
 using App.UI;
+using Game.UI;
+using Street;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Tests
@@ -259,6 +262,78 @@ namespace Tests
             logic.DecoratorOptionsButton = Part(canvas, "Options", typeof(RectTransform), typeof(MeshRenderer), typeof(UIButton)).GetComponent<UIButton>();
             logic.DecoratorOptionsButton.bIsOptionsButton = true;
             return logic;
+        }
+
+        /// <summary>
+        /// The street scene's camera rig, title screen and street logic, their Inspector fields
+        /// set as in the editor, around the neighbourhood and decorator of Street, with the given
+        /// UI prefabs besides.
+        /// </summary>
+        public static StreetCameraLogic StreetScene(int levelsCompleted, Dictionary<UIPrefabKey, GameObject> uiPrefabs)
+        {
+            PopulateNeighborhood.myHouseData = null;
+            TitleScreen.initialTitleScreenAccess = true;
+            StaticGameData.levelLoaderData = null;
+            GameObject connect = Asset("FacebookConnectUILandscape", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster));
+            Deep(connect, 1, typeof(FacebookConnectCanvasLogic));
+            connect.GetComponent<FacebookConnectCanvasLogic>().vignette.AddComponent<Image>();
+            for (int i = 0; i < levelsCompleted; i++) StaticGameData.GetLevelProgressData(i).score = 100;
+            StaticGameData.CurrentProgressData.totalLevelsCompleted = levelsCompleted;
+            // The street's first-visit tutorial: a text, then the tap zone over the door.
+            LevelRig.Tutorial(Game.Tutorial.TutorialType.FirstTimeStreet,
+                new Game.Tutorial.TutorialNode { tutorialNodeType = Game.Tutorial.TutorialNodeType.InfoText, infoText = "LoadingTip03" },
+                new Game.Tutorial.TutorialNode { tutorialNodeType = Game.Tutorial.TutorialNodeType.TapZoneNode });
+            uiPrefabs[UIPrefabKey.FacebookConnect] = connect;
+            DecoratorLogic decorator = Street(uiPrefabs);
+            Resources.Register("Prefabs/AmbientSoundEmitter/AmbientSounds", Asset("AmbientSounds"));
+            GameObject scene = decorator.transform.root.gameObject;
+            Part(scene, "EventSystem", typeof(EventSystem));
+
+            Camera camera = Part(scene, "Main Camera", typeof(Camera)).GetComponent<Camera>();
+            camera.tag = "MainCamera";
+            TMP_Street_CameraController cameraCtrl = Part(scene, "StreetCamera", typeof(TMP_Street_CameraController)).GetComponent<TMP_Street_CameraController>();
+            cameraCtrl.mainCamera = camera;
+            cameraCtrl.decorator = decorator.gameObject;
+
+            GameObject levelSelectUI = Asset("LevelSelectUILandscape", typeof(RectTransform), typeof(Canvas));
+            Deep(levelSelectUI, 2, typeof(LevelSelectCanvasLogic));
+            levelSelectUI.GetComponent<LevelSelectCanvasLogic>().dimPanelPrefab = Asset("DimPanel", typeof(Image));
+            HeartWidgetsBar hearts = levelSelectUI.GetComponent<LevelSelectCanvasLogic>().energyIndicator.heartWidgetBar;
+            for (int i = 0; i < 6; i++) hearts.heartWidgets.Add(Heart(hearts.gameObject));
+            GameObject tutorialUI = Asset("TutorialUILandscape", typeof(RectTransform), typeof(Canvas));
+            Deep(tutorialUI, 2, typeof(TutorialCanvasLogic));
+            // The content comes from its own prefab when the canvas initializes.
+            UnityEngine.Object.DestroyImmediate(tutorialUI.GetComponent<TutorialCanvasLogic>().contentCtrl.gameObject);
+
+            TitleScreen title = Part(scene, "TitleScreen", typeof(TitleScreen)).GetComponent<TitleScreen>();
+            title.streetCameraCtrl = cameraCtrl;
+            title.uiButtonFeedback = Part(scene, "Play", typeof(UIButtonFeedback)).GetComponent<UIButtonFeedback>();
+            title.logoElements.gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+            title.skyRenderer.material = new Material(Shader.Find("Standard"));
+            StreetCameraLogic street = Part(scene, "StreetLogic", typeof(StreetCameraLogic)).GetComponent<StreetCameraLogic>();
+            title.streetCameraLogic = street;
+            street.mainCamera = camera;
+            street.streetCameraCtrl = cameraCtrl;
+            street.titleScreen = title;
+            street.levelSelectCanvasLandscapePrefab = levelSelectUI;
+            street.tutorialCanvasPrefab = tutorialUI;
+            street.tutorialUITapHandPrefab = LevelRig.TapHand();
+            street.tutorialUITapZonePrefab = LevelRig.Prefab("TapZone", typeof(RectTransform), typeof(Image), typeof(Button));
+            street.tutorial3DContentPrefab = LevelRig.TutorialContent();
+            street.tutorialVignettePrefab = LevelRig.TutorialVignette();
+            street.vendingMachineCollider.transform.position = new Vector3(5, 0, 0);
+            street.optionsCollider.transform.position = new Vector3(-5, 0, 0);
+
+            scene.SetActive(true);
+            PlayerLoop.RunFrame();
+            return street;
+        }
+
+        static HeartWidget Heart(GameObject bar)
+        {
+            GameObject heart = Part(bar, "Heart");
+            Deep(heart, 1, typeof(HeartWidget));
+            return heart.GetComponent<HeartWidget>();
         }
 
         /// <summary>

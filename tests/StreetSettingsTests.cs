@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J27: the settings screen and its controls.
+    /// J27: the settings screen, opened from the street, and its controls.
     /// </summary>
     public class StreetSettingsTests
     {
@@ -35,24 +35,29 @@ namespace Tests
             return screen;
         }
 
-        static SettingsCanvasLogic OpenSettings(UnityEngine.Events.UnityAction onExit = null)
+        /// <summary>
+        /// The settings screen opened from the street's settings button.
+        /// </summary>
+        static SettingsCanvasLogic OpenSettings(out Street.StreetCameraLogic street)
         {
             TestWorld.Fresh();
             Resources.Register("LanguageFiles/French", new TextAsset(FrenchXml));
             GameObject credits = StreetRig.Asset("CreditsLandscape", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster), typeof(CreditsCanvasLogic));
             StreetRig.Dim(credits.GetComponent<CreditsCanvasLogic>());
             StreetRig.Add(credits.GetComponent<CreditsCanvasLogic>().contentRect.gameObject, typeof(CanvasGroup), typeof(VerticalLayoutGroup));
-            StreetRig.Boot(new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.CreditsScreen, credits } });
-            CanvasLogic canvas = UIManager.Instance.SpawnCanvasLogic(SettingsPrefab(), new SettingsCanvasLogic.SettingsModel { onClickExitCallback = onExit });
+            street = StreetRig.StreetScene(1, new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.CreditsScreen, credits } });
+            street.settingsCanvasPrefab = SettingsPrefab();
+            Object.FindObjectOfType<LevelSelectCanvasLogic>().OnSettingsIconPressed();
             PlayerLoop.RunFor(1);
-            return canvas.GetCurrentCanvas().GetComponent<SettingsCanvasLogic>();
+            return Object.FindObjectOfType<SettingsCanvasLogic>();
         }
 
         [Fact]
         public void SettingsScreenSetsSoundLanguageSwitchesAndShowsCredits()
         {
-            bool exited = false;
-            SettingsCanvasLogic settings = OpenSettings(() => exited = true);
+            Street.StreetCameraLogic street;
+            SettingsCanvasLogic settings = OpenSettings(out street);
+            Assert.True(street.inputDisabled);
             FMODManager fmod = StaticGameData.FMODManager;
 
             StreetRig.Tap(StreetRig.Find<SettingsControlBar>(settings, "Sfx").decButton);
@@ -72,7 +77,8 @@ namespace Tests
 
             StreetRig.Tap(settings.exitButton);
             PlayerLoop.RunFor(2);
-            Assert.True(exited);
+            Assert.Null(Object.FindObjectOfType<SettingsCanvasLogic>());
+            Assert.False(street.inputDisabled);
             var sent = UnityEngine.Analytics.Analytics.SentEvents.Last(e => e.Key == "SettingsExited").Value;
             Assert.Equal(new object[] { 40, 60, true, false, true }, new[] { "music_volume", "sfx_volume", "credits_triggered", "tilt_on", "match_preview_on" }.Select(k => sent[k]));
         }
@@ -80,7 +86,8 @@ namespace Tests
         [Fact]
         public void LanguageCarouselChangesTheTranslatedFacebookLabelLive()
         {
-            SettingsCanvasLogic settings = OpenSettings();
+            Street.StreetCameraLogic street;
+            SettingsCanvasLogic settings = OpenSettings(out street);
             TMP_Text label = StreetRig.Find<SettingsFBLoginButton>(settings, "Facebook").loginText;
             string english = label.text;
 
@@ -90,6 +97,8 @@ namespace Tests
             Assert.Equal("French", PlayerPrefs.GetString(LanguageStringDatabase.PlayerSelectedLanguageKey));
             Assert.Equal("Connecter Facebook", label.text);
             Assert.NotEqual(english, label.text);
+            // A text the language lacks is shown in English.
+            Assert.Equal("Quit the game?", StringUtility.Translate("ExitConfirmation"));
         }
     }
 }
