@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J15 coins and gems, J16 vending machine, J17 currency shop and real-money purchases, J18
+    /// J15 coins and gems, J16 vending machine stock, J17 currency shop and real-money purchases, J18
     /// catalog and store listings, on the shipped Purchases data.
     /// </summary>
     public class EconomyShopTests : EconomyWorld
@@ -74,32 +74,28 @@ namespace Tests
             Assert.Equal(100, Progress.ApplySCDeltas(100));
         }
 
+        /// <summary>
+        /// A slot bought through the machine is in StreetVendingMachineTests; here the stock rules.
+        /// </summary>
         [Fact]
-        public void VendingMachineSellsItsSlotsForCoinsOrGemsWhileInStock()
+        public void VendingMachineRefusesASoldOutSlotAndNeverRunsDownAnUnlimitedOne()
         {
             VMShopConfig vm = new GameObject("VMShopConfig").AddComponent<VMShopConfig>();
             vm.shopItemConfigs = new List<VMShopItem>();
             vm.shopSlotConfigs = new List<VMShopSlot>
             {
-                new VMShopSlot { uniqueProductID = "VM_Gems_5", amount = 1 },
+                new VMShopSlot { uniqueProductID = "VM_Gems_5", amount = 0 },
                 new VMShopSlot { uniqueProductID = "VM_Coins_300", amount = -1 },
             };
-            vm.stuckItemConfigs = new List<VMShopSlot> { new VMShopSlot { uniqueProductID = "VM_GiftTicket", amount = 1 } };
+            vm.stuckItemConfigs = new List<VMShopSlot>();
             Progress.SetSCAmount(600);
+            Progress.SetHCAmount(5);
             PurchaseController shop = new PurchaseController();
 
-            Assert.Equal(PurchaseController.PurchaseStatus.Succeeded, shop.AttemptVMPurchase(0));
             Assert.Equal(PurchaseController.PurchaseStatus.FailedNotEnoughProductAmount, shop.AttemptVMPurchase(0));
-            Assert.Equal((100, 5), (Progress.GetSCAmount(), Progress.GetHCAmount()));
-
             Assert.Equal(PurchaseController.PurchaseStatus.Succeeded, shop.AttemptVMPurchase(1));
-            Assert.Equal(PurchaseController.PurchaseStatus.FailedNotEnoughGems, shop.AttemptVMPurchase(1));
             Assert.Equal(-1, vm.shopSlotConfigs[1].amount);
-            Assert.Equal((400, 0), (Progress.GetSCAmount(), Progress.GetHCAmount()));
-
-            Assert.Equal(PurchaseController.PurchaseStatus.Succeeded, shop.AttemptVMPurchase(0, true));
-            Assert.Equal(1, Progress.GiftTicketsAmount);
-            Assert.Equal(400, Progress.GetSCAmount());
+            Assert.Equal((900, 0), (Progress.GetSCAmount(), Progress.GetHCAmount()));
         }
 
         [Fact]

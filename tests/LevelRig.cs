@@ -170,6 +170,16 @@ namespace Tests
             return go;
         }
 
+        /// <summary>
+        /// The coin and gem shop dialog with its list entry prefab.
+        /// </summary>
+        public static GameObject CurrencyShop()
+        {
+            GameObject shop = Prefab("CurrencyShop", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.CurrencyShopCanvasLogic));
+            shop.GetComponent<Game.UI.CurrencyShopCanvasLogic>().iapListEntryPrefab = Prefab("IAPListEntry", typeof(RectTransform), typeof(Game.UI.IAPListEntryLogic));
+            return shop;
+        }
+
         public LevelRig()
         {
             Application.logMessageReceived += (text, stack, type) =>
@@ -190,9 +200,7 @@ namespace Tests
 
             App.UI.UIManager.UIPrefabsDictionary dialogs = new App.UI.UIManager.UIPrefabsDictionary();
             dialogs[App.UI.UIPrefabKey.InfoDialog] = Prefab("InfoDialog", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.OKMessageCanvasLogic));
-            GameObject shop = Prefab("CurrencyShop", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.CurrencyShopCanvasLogic));
-            shop.GetComponent<Game.UI.CurrencyShopCanvasLogic>().iapListEntryPrefab = Prefab("IAPListEntry", typeof(RectTransform), typeof(Game.UI.IAPListEntryLogic));
-            dialogs[App.UI.UIPrefabKey.CurrencyShop] = shop;
+            dialogs[App.UI.UIPrefabKey.CurrencyShop] = CurrencyShop();
             dialogs[App.UI.UIPrefabKey.StreakLose] = Prefab("StreakLose", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.StreakLoseCanvasLogic));
             App.UI.UIManager.Instance.UIPrefabs = dialogs;
             GameObject fmod = Prefab("FMODManager", typeof(App.FMODManager));

@@ -346,4 +346,27 @@ namespace Tests
             button.OnPointerUp(data);
         }
     }
+
+    /// <summary>
+    /// Does the part of an animator controller asset's clips that the game waits on: the clip
+    /// of each listed state ends with an event calling the listed method of the object, once
+    /// each time the state is entered.
+    /// </summary>
+    public class ClipEndEvents : MonoBehaviour
+    {
+        public string[] states;
+        public string[] methods;
+        int state;
+
+        void LateUpdate()
+        {
+            AnimatorStateInfo info = GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
+            if (info.shortNameHash == state) return;
+            state = info.shortNameHash;
+            for (int i = 0; i < states.Length; i++)
+            {
+                if (info.IsName(states[i])) SendMessage(methods[i]);
+            }
+        }
+    }
 }

@@ -72,16 +72,18 @@ namespace App.UI
             if (UIManager.Instance.TrySpawnFromPool(canvasPrefab, out resultingObject))
             {
                 canvas = resultingObject.gameObject.GetComponent<Canvas>();
-                resultingObject.gameObject.transform.SetParent(transform, false);
                 pooledObject = resultingObject;
             }
             else
             {
-                canvas = gameObject.AddPrefabAsChild(canvasPrefab, false).GetComponent<Canvas>();
+                canvas = ((GameObject)Instantiate(canvasPrefab)).GetComponent<Canvas>();
             }
 
+            // A pooled canvas wakes once it is under this object, so it has its layer and camera
+            // by then.
             canvas.gameObject.SetLayerRecursively(cameraInfo.layerIndex);
             canvas.worldCamera = cameraInfo.cameraComponent;
+            canvas.transform.SetParent(transform, false);
 
             this.model = model;
             SetLayout(UIManager.IsLandscape(), true);

@@ -365,6 +365,8 @@ namespace App.UI
 			}
 			
 			uiPool = new ObjectPool(transform, "ObjectPool");
+			// Pooled dialogs wake only once their canvas takes them out of the pool.
+			uiPool.parentTransform.gameObject.SetActive(false);
 		}
 
 		/// <summary>
