@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using App;
 using App.UI;
@@ -61,7 +60,6 @@ namespace Tests
             Resources.Register("Prefabs/Rewards/ADRewardCatalog", rewards.gameObject);
 
             UIManager.Instance.UIPrefabs = new UIManager.UIPrefabsDictionary();
-            typeof(Backend.BackEndController).GetField("loggedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         }
 
         public void Dispose()

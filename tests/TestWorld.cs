@@ -29,6 +29,9 @@ namespace Tests
             App.StaticGameData.sendToStreetForItemDisplay = false;
             App.StaticGameData.menuLoaderSceneName = "AmbitiousStreet";
             typeof(App.StaticGameData).GetField("universeSettings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // Nobody logged in to the backend, whose stand-in was just emptied.
+            typeof(Backend.BackEndController).GetField("loggedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            Backend.BackEndController.playFabId = string.Empty;
             return dir;
         }
     }
