@@ -366,14 +366,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// Launches a level the way the map does, and runs frames until the game is started.
+        /// Launches a level the way the map does (a designer test play is launched by the game's
+        /// own call), and runs frames until the game is started.
         /// </summary>
         public void Launch(string levelPath, string room = "Room1", int localIdx = 0, int maxFrames = 600)
         {
             App.StaticGameData.LaunchLevelWithLoaderNew(levelPath.EndsWith(".txt") ? levelPath : "LevelFiles/" + levelPath, room, localIdx);
             LoaderSceneManager loaders = LoaderSceneManager.Get();
             for (int i = 0; i < maxFrames && !loaders.IsLoaderScenePreloaded(LoaderSceneType.LoaderSceneNew); i++) PlayerLoop.RunFrame();
-            loaders.LaunchLoaderScene(LoaderSceneType.LoaderSceneNew, LoaderTrigger.Level);
+            if (!App.StaticGameData.goBackToLevelDesigner) loaders.LaunchLoaderScene(LoaderSceneType.LoaderSceneNew, LoaderTrigger.Level);
             for (int i = 0; i < maxFrames && (match == null || !Started); i++)
             {
                 PlayerLoop.RunFrame();

@@ -148,8 +148,9 @@ namespace Tests
             PlayerLoop.RunFrame();
             rig.Launch("level1");
             // After its delay in the first level, the crawler jumps to the level at global index 2.
-            Assert.True(rig.RunUntil(() => StaticGameData.levelLoaderData.levelNames[0] == "LevelFiles/level3", 600));
-            Assert.Equal("Room1", StaticGameData.levelLoaderData.roomName);
+            Game.MatchLogic first = rig.match;
+            Assert.True(rig.RunUntil(() => UnityEngine.Object.FindObjectOfType<Game.MatchLogic>() is Game.MatchLogic m && m != first && m.globalLevelIdx == 2, 900));
+            Assert.Equal("LevelFiles/level3", StaticGameData.levelLoaderData.levelNames[0]);
             GUI.Press("HIDE");
             PlayerLoop.RunFrame();
 

@@ -581,8 +581,11 @@ namespace Game {
         var nextLevelAssetPath = "LevelFiles/" + System.IO.Path.GetFileNameWithoutExtension(nextLevelName);
         App.StaticGameData.LaunchLevelWithLoaderNew(nextLevelAssetPath, nextRoom.name, nextLevelLocalIdx);
 
-        // The next level's loader is started first and the current game is cleared afterwards.
+        // The next level's loader is set up first and the current game is cleared afterwards; a
+        // designer test play's loader is launched by LaunchLevelWithLoaderNew already.
         ClearGame();
+        if (!App.StaticGameData.goBackToLevelDesigner)
+          LoaderSceneManager.Get().LaunchLoaderScene(LoaderSceneType.LoaderSceneNew, LoaderTrigger.Level);
       }
     }
 
