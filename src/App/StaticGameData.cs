@@ -804,11 +804,12 @@ namespace App
                         continue;
                     }
 
-                    // A stars byte holds numStars + 1 in its low four bits.
+                    // A stars byte holds numStars + 1 in its low four bits; each entry read holds
+                    // two levels' bytes, the lower one first.
                     int stars = 0;
-                    if (highlight.levelStars != null && i < highlight.levelStars.Count)
+                    if (highlight.levelStars != null && i / 2 < highlight.levelStars.Count)
                     {
-                        stars = Mathf.Clamp((highlight.levelStars[i] & 0xFF) % 16 - 1, 0, 3);
+                        stars = Mathf.Clamp((highlight.levelStars[i / 2] >> (i % 2 * 8) & 0xFF) % 16 - 1, 0, 3);
                     }
 
                     levelProgress.realHighScores.Add(new LevelProgressData.RealScoreData()
