@@ -9,12 +9,12 @@ namespace UnityEngine
     public static class StringUtility
     {
         /// <summary>
-        /// The text for key in the current language; the key itself while no database exists.
+        /// The text for key in the current language, through the database the boot made or, on a
+        /// start that skips the boot's language step, one made and loaded on first use.
         /// </summary>
         public static string Translate(this string key)
         {
-            App.LanguageStringDatabase database = App.StaticGameData.languageDatabase;
-            return database != null ? database.Translate(key) : key;
+            return App.StaticGameData.LanguageDatabase.Translate(key);
         }
 
         /// <summary>
