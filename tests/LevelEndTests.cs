@@ -23,6 +23,7 @@ namespace Tests
             Assert.Equal(rig.match.scoreController.score, progress.score);
             Assert.Equal(3, progress.numStars);
             Assert.True(progress.key);
+            Assert.Equal(Game.Statistics.LevelEndResult.FirstWin, Game.Statistics.PlayerStatsController.Get().lastLevelEndResult);
             Assert.Empty(rig.errors);
         }
 

@@ -170,9 +170,9 @@ namespace Game.Statistics
 
                 if (won)
                 {
-                // A missing record or a score of -1 means the level was never won before, so the
-                // result is a first win.
-                if (levelProgressData == null || levelProgressData.score == -1)
+                // A missing record or no positive score means the level was never won before, so
+                // the result is a first win.
+                if (levelProgressData == null || levelProgressData.score <= 0)
                 {
                     lastLevelEndResult = LevelEndResult.FirstWin;
                 }
