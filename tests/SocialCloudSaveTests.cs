@@ -34,7 +34,7 @@ namespace Tests
             progress.claimedRewards = new HashSet<int> { 4, 9 };
             progress.playerInventory = new List<int> { 1, 2 };
             progress.currentStreakInfo = new WinningStreakInfo { roomName = "Room1", streakIndex = 0, streakProgress = 2 };
-            PopulateNeighborhood.myHouseData = new HouseData { level = 2, color = 3, door = 1, flag = 5 };
+            PopulateNeighborhood.myHouseData = new HouseData { level = 2, color = 3, door = 1, roof = 4, flag = 5 };
 
             progress.SaveDataToPlayFab();
 
@@ -64,6 +64,7 @@ namespace Tests
             Assert.Equal(2, loaded.currentStreakInfo.streakProgress);
             Assert.Equal(3, FriendsManager.Instance.playerFbInfo.HouseInfo.color);
             Assert.Equal(5, FriendsManager.Instance.playerFbInfo.HouseInfo.flag);
+            Assert.Equal(4, FriendsManager.Instance.playerFbInfo.HouseInfo.roof);
 
             // The local file is written again with what came from the server.
             string file = File.ReadAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "PlayerProgress.json"));

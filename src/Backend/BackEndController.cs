@@ -591,7 +591,7 @@ namespace Backend
 		{
 			List<string> dataKeys = new List<string> {
 				"MyHouseLevel", "MyHouseColor", "MyHouseWall",
-				"MyHouseOrnament", "MyHouseDoor", "MyHouseWindows","MyHouseFlag"
+				"MyHouseOrnament", "MyHouseDoor", "MyHouseWindows","MyHouseRoof","MyHouseFlag"
 			};
 			GetUserDataRequest req = new GetUserDataRequest()
 			{
