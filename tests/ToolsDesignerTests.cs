@@ -62,8 +62,11 @@ namespace Tests
             Assert.False(d.CurrentDocument.Dirty);
             Assert.Equal(dir, Path.GetDirectoryName(PlayerPrefs.GetString("LastOpenedFile")));
 
+            Document opened = d.CurrentDocument;
             d.newButton.onClick.Invoke();
             Assert.Equal(2, d.fileTabsLogic.documentTabs.Count);
+            // Leaving a tab rebuilds its prefs column without changing the document.
+            Assert.False(opened.Dirty);
             Drag(d.CurrentDocument.CurrentSection, 0, (0, 0));
             d.quitButton.onClick.Invoke();
             Assert.False(PlayerLoop.QuitRequested);

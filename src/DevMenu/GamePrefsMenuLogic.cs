@@ -495,8 +495,8 @@ public class GamePrefsMenuLogic : MonoBehaviour
 				noSettings.GetComponentInChildren<Text>().text = "(No settings for this misson type)";
 				break;
 			case Game.SecretMission.SecretMissionGoals.CLEAR_FIXED_NUMBER_OF_TILES_OF_TYPE:
-				// Autosave is turned off for these nested goal editors, unlike the section-goal
-				// editors built in RebuildSectionPrefsDialog, which use the default.
+				// These nested editors build the secret mission's fields (sectionGoalUI false),
+				// unlike the section-goal editors built in RebuildSectionPrefsDialog.
 				Game.Goals.ClearFixedNumberOfTilesGoal.BuildLevelDesignerGoalConfigUI(this, containerObject, 0, false);
 				break;
 			case Game.SecretMission.SecretMissionGoals.COMPLETE_LVL_WITH_N_MOVES_LEFT:
@@ -644,8 +644,7 @@ public class GamePrefsMenuLogic : MonoBehaviour
 		try {
 			FieldInfo field = editableObject.GetType().GetField(fieldName);
 			// The current value goes through ToString, and each edit is parsed back by
-			// FieldParser. The listener is attached before the text is set, so filling in the
-			// initial value also fires one parse and one change report.
+			// FieldParser.
 			textIF = AddGenericTextInputField(parentObject, label,
 				field.GetValue(editableObject).ToString(),
 				FieldParser(fieldName));
@@ -702,10 +701,10 @@ public class GamePrefsMenuLogic : MonoBehaviour
 		GameObject instance = parentObject.AddPrefabAsChild(inputFieldPanelPrefab, false);
 		instance.transform.Find("FieldName").GetComponent<Text>().text = label;
 		InputField inputField = instance.transform.Find("InputField").GetComponent<InputField>();
-		// The listener is added before the text is assigned, so setting initialValue invokes
-		// onValueChange once if it differs from the prefab's text.
-		inputField.onValueChanged.AddListener(onValueChange);
+		// The text is assigned before the listener is added, so the initial value reports no
+		// change.
 		inputField.text = initialValue;
+		inputField.onValueChanged.AddListener(onValueChange);
 		return instance;
 	}
 	
@@ -715,18 +714,17 @@ public class GamePrefsMenuLogic : MonoBehaviour
 		GameObject instance = parentObject.AddPrefabAsChild(checkboxPanelPrefab, false);
 		instance.transform.Find("FieldName").GetComponent<Text>().text = label;
 		Toggle toggle = instance.transform.Find("Toggle").GetComponent<Toggle>();
-		// The listener is attached before isOn is set below. Setting isOn to a value other than
-		// the prefab default therefore fires one change report during setup.
+		FieldInfo f = editableObject.GetType().GetField(fieldName);
+		// The cast requires the field to be a bool. Any other type throws here, after the panel
+		// has already been added. isOn is set before the listener is attached, so the initial
+		// value reports no change.
+		toggle.isOn = (bool) f.GetValue(editableObject);
 		toggle.onValueChanged.AddListener(val => {
 			object oldVal = editableObject.GetType().GetField(fieldName).GetValue(editableObject);
 			ParseHelpers.ParseField(editableObject, fieldName, val);
 			object newVal = editableObject.GetType().GetField(fieldName).GetValue(editableObject);
 			OnFieldChanged(editableObject, fieldName, newVal, oldVal);
 		});
-		FieldInfo f = editableObject.GetType().GetField(fieldName);
-		// The cast requires the field to be a bool. Any other type throws here, after the panel
-		// has already been added.
-		toggle.isOn = (bool) f.GetValue(editableObject);
 	}
 
 	public void AddClickableButton(int col, string label, UnityAction onClickCallback) { AddClickableButton(columns[col], label, onClickCallback); }
@@ -960,11 +958,12 @@ public class GamePrefsMenuLogic : MonoBehaviour
 				// An empty file leaves the current object and controls unchanged.
 				if(json.Length > 0)
 				{
-					// Replaces the edited object outright. The loaded values do not raise
-					// OnFieldChanged, and any reference the caller held to the old object no
-					// longer sees edits.
+					// Replaces the edited object outright, and any reference the caller held to
+					// the old object no longer sees edits.
+					object previous = editableObject;
 					editableObject = App.SerializablePrefs.Deserialize<GlobalPerLevelPrefs>(json);
 					RebuildPerLevelPrefsColumn();
+					ReportChangesFrom(previous);
 				}
 			}
 		};
@@ -1005,8 +1004,10 @@ public class GamePrefsMenuLogic : MonoBehaviour
 				file.Close();
 				if(json.Length > 0)
 				{
+					object previous = editableObject;
 					editableObject = App.SerializablePrefs.Deserialize<SectionPrefs>(json);
 					RebuildSectionPrefsDialog();
+					ReportChangesFrom(previous);
 				}
 			}
 		};
@@ -1048,6 +1049,17 @@ public class GamePrefsMenuLogic : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Reports each field of a loaded preset whose value differs from the previous object's as a
+	/// change of the edited object; the rebuilt controls report nothing.
+	/// </summary>
+	void ReportChangesFrom(object previous)
+	{
+		foreach(FieldInfo f in editableObject.GetType().GetFields())
+			if(!Equals(f.GetValue(previous), f.GetValue(editableObject)))
+				OnFieldChanged(editableObject, f.Name, f.GetValue(editableObject), f.GetValue(previous));
+	}
+
 	void OnFieldChanged(object obj, string fieldName, object newVal, object oldVal)
 	{
 		if(onFieldChangedCallback != null)
