@@ -33,6 +33,32 @@ namespace Tests
             Assert.Empty(rig.errors);
         }
 
+        [Fact]
+        public void ThePauseMenusRestartOfTheFirstLevelCostsNoLife()
+        {
+            TestWorld.Fresh();
+            LevelRig rig = new LevelRig();
+            rig.Launch("level1");
+            HudLogic hud = rig.match.HudCanvasLogic;
+            // The pause prefab as the editor wires it: prompt, objectives, dim plane and clip.
+            Pause3DLogic pause = LevelRig.Prefab("Pause", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Pause3DLogic)).GetComponent<Pause3DLogic>();
+            pause.yesNoPromptLandscape = LevelRig.Prefab("YesNoPrompt", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(YesNoPromptCanvasLogic));
+            pause.objectivesListPrefab = LevelRig.Prefab("ObjectivesList", typeof(RectTransform), typeof(ObjectivesListLogic));
+            pause.dimPlane.AddComponent<MeshRenderer>().sharedMaterial = Resources.Load<Material>("TestMaterials/dim");
+            pause.animationComponent.AddClip(new AnimationClip { length = 0.5f }, "Pause_Incoming");
+            hud.pausePrefab = pause.gameObject;
+            rig.Move(LevelRig.Across(4));
+            int lives = StaticGameData.EnergyTimeKeeper.CurrentLives;
+
+            hud.OnClickOptionsButton();
+            PlayerLoop.RunFrame();
+            Object.FindObjectOfType<Pause3DLogic>().restartButton.onClick.Invoke();
+            Object.FindObjectOfType<YesNoPromptCanvasLogic>().yesButton.onClick.Invoke();
+            Assert.True(rig.RunUntil(() => rig.match.trainMovesLeft == 5));
+            Assert.Equal(lives, StaticGameData.EnergyTimeKeeper.CurrentLives);
+            Assert.Empty(rig.errors);
+        }
+
         [Theory]
         [InlineData(false, "AmbitiousStreet")]
         [InlineData(true, "LevelSelectMain")]

@@ -816,9 +816,8 @@ namespace Game.UI
 						Destroy3DMenu();
 						DestroyFadePanel();
 						// A life is charged only outside the initial tutorial level and when
-						// infinite hearts are off. Note that this uses the globalLevelIdx field
-						// (default -1), not Model.matchLogic.globalLevelIdx.
-						if (!TutorialController.IsLevelInitialGameTutorial(globalLevelIdx) && !InfiniteHeartsTimerController.Get().InfiniteHeartsModeOn())
+						// infinite hearts are off.
+						if (!TutorialController.IsLevelInitialGameTutorial(Model.matchLogic.globalLevelIdx) && !InfiniteHeartsTimerController.Get().InfiniteHeartsModeOn())
 						{
 							StaticGameData.EnergyTimeKeeper.AddLife(-StaticGameData.baseGamePrefs.costInLivesToEnterLevel, EnergyGainSource.DevAdd);
 						}
