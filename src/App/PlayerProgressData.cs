@@ -1218,9 +1218,9 @@ namespace App
 
 	    public void UnlockBooster(BoosterType boosterType)
 	    {
-	        // Unlock bonuses are given only on the first unlock; a booster that is stored as false
-	        // still counts as present, so it is never unlocked again.
-	        if(! unlockedBoosters.ContainsKey(boosterType))
+	        // Unlock bonuses are given only on the first unlock, when the booster is absent or
+	        // stored as false.
+	        if(! unlockedBoosters.ContainsKey(boosterType) || ! unlockedBoosters[boosterType])
 	        {
 	            unlockedBoosters[boosterType] = true;
 
