@@ -40,8 +40,10 @@ namespace Tests
             Assert.InRange(energy.SecondsToNextLife, 299, 300);
             Assert.InRange(energy.SecondsToMaxLives, 8 * 300 + 299, 9 * 300);
 
-            // The refill and the extra slot, bought with gems as the energy menu and the shop do.
-            Progress.SetHCAmount(60);
+            // The refill bought with coins as the energy menu does, the extra slot with gems as the
+            // shop does.
+            Progress.SetSCAmount(600);
+            Progress.SetHCAmount(50);
             PurchaseController shop = new PurchaseController();
             Assert.Equal(PurchaseController.PurchaseStatus.Succeeded, shop.AttemptPurchase(EnergyMenuCanvasLogic.EnergyRechargeProductID));
             Assert.Equal(9, energy.CurrentLives);
@@ -51,7 +53,7 @@ namespace Tests
 
             energy.AddLife(10, EnergyGainSource.PurchasedInShop);
             Assert.Equal(12, energy.CurrentLives);
-            Assert.Equal(0, Progress.GetHCAmount());
+            Assert.Equal(new[] { 0, 0 }, new[] { Progress.GetSCAmount(), Progress.GetHCAmount() });
         }
 
         [Theory]
