@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Ping): a real ICMP ping on a background thread, sent not to the address in the code but to UNITY_PING_HOST (default 127.0.0.1).
+// Stand-in for the Unity engine (Ping): a real ICMP ping on a background thread, sent not to the address in the code but to UNITY_PING_HOST (default 127.0.0.1); done only when a reply comes.
 using System;
 using System.Threading.Tasks;
 
@@ -27,7 +27,7 @@ namespace UnityEngine
                     }
                 }
                 catch (Exception) { time = -1; }
-                if (m_Destroyed) return;
+                if (m_Destroyed || time < 0) return;
                 m_Time = time;
                 m_Done = true;
             });
@@ -36,7 +36,7 @@ namespace UnityEngine
         /// The address the code asked for (the ping itself goes to UNITY_PING_HOST).
         public string ip { get; private set; }
         public bool isDone { get { return m_Done; } }
-        /// Round trip in milliseconds once done; -1 while running or when the host did not answer.
+        /// Round trip in milliseconds once a reply came; -1 until then.
         public int time { get { return m_Done ? m_Time : -1; } }
         public void DestroyPing() { m_Destroyed = true; }
     }

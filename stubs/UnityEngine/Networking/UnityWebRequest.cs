@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityWebRequest): a real HTTP request on a background thread, sent to the URL's path and port on UNITY_WEB_HOST (default 127.0.0.1) instead of the host the code names.
+// Stand-in for the Unity engine (UnityWebRequest): a real HTTP request on a background thread, sent to the URL's path and port on UNITY_WEB_HOST (default 127.0.0.1) instead of the host the code names; a redirect is not followed.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -62,7 +62,7 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbHEAD = "HEAD";
-        static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { ConnectTimeout = TimeSpan.FromSeconds(10) }) { Timeout = Timeout.InfiniteTimeSpan };
+        static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { ConnectTimeout = TimeSpan.FromSeconds(10), AllowAutoRedirect = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
         readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>();
         Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
