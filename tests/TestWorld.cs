@@ -23,14 +23,15 @@ namespace Tests
             FMOD.Studio.StudioStandIn.Reset();
             UnityEngine.Analytics.Analytics.SentEvents.Clear();
             App.StaticGameData.ResetStaticData();
-            // The flags the scenes pass each other, the chosen universe and the language database, as
-            // at the program's start.
+            // The flags the scenes pass each other, the chosen universe, the rooms read and the
+            // language database, as at the program's start.
             App.StaticGameData.delayMenuLoaderFinish = false;
             App.StaticGameData.goBackToLevelDesigner = false;
             App.StaticGameData.sendToStreetForItemDisplay = false;
             App.StaticGameData.menuLoaderSceneName = "AmbitiousStreet";
             App.StaticGameData.languageDatabase = null;
             typeof(App.StaticGameData).GetField("universeSettings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(App.StaticGameData).GetField("loadedRoomMetadata", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             return dir;
         }
     }
