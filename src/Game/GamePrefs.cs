@@ -439,8 +439,6 @@ namespace Game
 
 		    globalBoosterSlotLimits = new List<int>();
 		    hardGatesThresholds = new List<int>();
-		    tileDropBasePercentages = new List<List<float>>();
-		    tileDropOverridePercentages = new List<List<float>>();
 		}
 
 

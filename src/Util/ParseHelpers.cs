@@ -169,6 +169,8 @@ namespace Util
 							{
 								// This cast throws if any inner item is not a List<object>.
 								List<List<object>> listOfLists = enumerable.Cast<List<object>>().ToList();
+								// An empty list of lists converts as it is.
+								handled = true;
 								
 								foreach (object listItem in enumerable)
 								{
