@@ -418,11 +418,7 @@ namespace Game {
           for (int i = 0; i < queuedCharacterInstances.Count; ++i) {
             GameObject charGO = queuedCharacterInstances[i].gameObject;
             var character = charGO.GetComponent<CharacterLogic>();
-            // Configured while active: the model's renderer and animators are looked up among
-            // active objects, and the pool keeps its instances inactive.
-            charGO.SetActive(true);
             Lane.ConfigureTrainCharacter(character, tileIdx);
-            charGO.SetActive(false);
           }
         }
       }
