@@ -209,7 +209,7 @@ namespace Game
 		    int targetFTAmount = tg.levelSection.sectionPrefs.totalFTAmountAtStart;
 
 		    // With a start target of zero or less, the layer is ignored completely, including
-		    // FT_AtStart markers.
+		    // FTSpawner markers.
 		    if (targetFTAmount > 0) 
 		    {
                 for (int y = 0; y < backgroundLayer.height ; y++)
@@ -233,7 +233,7 @@ namespace Game
                     }
                 }
 
-		        // Example: target 5 with 2 fixed FT_AtStart tiles means up to 3 more are placed at
+		        // Example: target 5 with 2 fixed FTSpawner tiles means up to 3 more are placed at
 		        // random free tiles. Fixed tiles are placed even if they exceed the target.
 		        int amountToFillAfterAtStart = targetFTAmount - currentFTCnt;
                 // Tiles placed at start count toward the generation cap used by ShouldGenerateFT.

@@ -20,10 +20,10 @@ namespace Game
 
         private static LoaderSceneManager instance;
 
-        //Map of preloaded level loader scenes, e.g mapping from LoaderMarathonScene to ->  Loaded Async scene operation
+        //Map of preloaded level loader scenes, e.g mapping from LoaderSceneNew to ->  Loaded Async scene operation
         private Dictionary<LoaderSceneType, AsyncOperation> loaderPreloadOperations;
 
-        //Map of level loader scenes gameobject root, e.g mapping from LoaderMarathonScene to -> LoaderMarathonScene root gameobject
+        //Map of level loader scenes gameobject root, e.g mapping from LoaderSceneNew to -> LoaderSceneNew root gameobject
         private Dictionary<LoaderSceneType, GameObject> loaderGameObjects;
 
         private bool waitForLoaderGOs = false;

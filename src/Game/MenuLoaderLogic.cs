@@ -70,8 +70,8 @@ namespace Game
             // so it must only be called before loading scenes if it is being passed desired prefabs
             uiManager.DestroyAllCanvases();
 
-            // Base step count for the bar. When the trigger is Menu or Level, two more steps are
-            // added per gate up to the next one. For example, a gate progress index of 2 means
+            // Base step count for the bar. When the trigger is LevelSelect or Level, two more steps
+            // are added per gate up to the next one. For example, a gate progress index of 2 means
             // gate 3 is next, so the total is 16 + 3 * 2 = 22.
             int totalLoadingSteps = 16;
             LoaderTrigger loaderTrigger = LoaderSceneManager.Get().loaderTrigger;

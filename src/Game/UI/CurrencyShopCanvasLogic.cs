@@ -235,7 +235,7 @@ namespace Game.UI
             // Buttons are hidden before the purchase starts and shown again only in the success or
             // failure callback.
             DestroyFakePurchaseDialog();
-            // In FAKE mode the product is granted immediately without contacting the store.
+            // In Editor mode the product is granted immediately without contacting the store.
             if (IAPManager.purchasingMode == IAPPurchasingMode.Editor)
             {
                 OnRealPurchaseSucceeded(item.productID);

@@ -258,7 +258,7 @@ namespace Game.UI
 		{
 			DestroyFakePurchaseDialog();
 
-			// In Fake mode the success path runs directly without contacting the store.
+			// In Editor mode the success path runs directly without contacting the store.
 			if (IAPManager.purchasingMode == IAPPurchasingMode.Editor)
 			{
 				OnRealPurchaseSucceeded(item.productID);

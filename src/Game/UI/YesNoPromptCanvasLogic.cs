@@ -56,7 +56,7 @@ namespace Game.UI
             base.Initialize();
 
             promptText.text = Model.message;
-            // Extra info is shown only when a config maps the type; a NONE type hides the whole
+            // Extra info is shown only when a config maps the type; a None type hides the whole
             // container if one is assigned.
             if (Model.extraInfoType != YesNoExtraInfoType.None)
             {
