@@ -35,7 +35,7 @@ namespace Tests
             progress.claimedRewards = new HashSet<int> { 4, 9 };
             progress.playerInventory = new List<int> { 1, 2 };
             progress.currentStreakInfo = new WinningStreakInfo { roomName = "Room1", streakIndex = 0, streakProgress = 2 };
-            PopulateNeighborhood.myHouseData = new HouseData { level = 2, color = 3, door = 1, flag = 5 };
+            PopulateNeighborhood.myHouseData = new HouseData { level = 2, color = 3, door = 1, roof = 4, flag = 5 };
 
             progress.SaveDataToPlayFab();
 
@@ -66,6 +66,7 @@ namespace Tests
             Assert.Equal(2, loaded.currentStreakInfo.streakProgress);
             Assert.Equal(3, FriendsManager.Instance.playerFbInfo.HouseInfo.color);
             Assert.Equal(5, FriendsManager.Instance.playerFbInfo.HouseInfo.flag);
+            Assert.Equal(4, FriendsManager.Instance.playerFbInfo.HouseInfo.roof);
 
             // The local file is written again with what came from the server.
             string file = File.ReadAllText(Path.Combine(UnityEngine.Application.persistentDataPath, "PlayerProgress.json"));
@@ -97,6 +98,12 @@ namespace Tests
             Assert.Equal(StaticGameData.roomMetadata.TotalLevels(), starsKeys.Length);
             Assert.Equal(starsByte, starsKeys[1]);
             Assert.Equal(scoreBack, BitConverter.ToUInt16(scores, 2));
+
+            // A neighbour with this saved progress shows the level's stars in its rankings (J22).
+            Func<string, List<int>> read = data => (List<int>)typeof(BackEndController).GetMethod("parseLevelScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { data });
+            FriendsManager.Instance.neighbours = new Dictionary<string, App.FacebookUserInfo> { { "bob", new App.FacebookUserInfo { basicProgress = new App.FacebookUserInfo.ScoreHighlight { levelHighScores = read(server["highScores"]), levelStars = read(server["starsKeys"]) } } } };
+            StaticGameData.ProcessFriendsHighScore();
+            Assert.Equal(score > 0 ? new[] { stars } : new int[0], level.realHighScores.ConvertAll(r => r.stars));
 
             StaticGameData.ObliterateProgressData();
             PlayerProgressData.LoadDataFromPlayFab();

@@ -23,15 +23,18 @@ namespace Tests
             FMOD.Studio.StudioStandIn.Reset();
             UnityEngine.Analytics.Analytics.SentEvents.Clear();
             App.StaticGameData.ResetStaticData();
-            // The flags the scenes pass each other and the chosen universe, as at the program's start.
+            // The flags the scenes pass each other, the chosen universe, the rooms read and the
+            // language database, as at the program's start.
             App.StaticGameData.delayMenuLoaderFinish = false;
             App.StaticGameData.goBackToLevelDesigner = false;
             App.StaticGameData.sendToStreetForItemDisplay = false;
             App.StaticGameData.menuLoaderSceneName = "AmbitiousStreet";
+            App.StaticGameData.languageDatabase = null;
             typeof(App.StaticGameData).GetField("universeSettings", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             // Nobody logged in to the backend, whose stand-in was just emptied.
             typeof(Backend.BackEndController).GetField("loggedIn", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             Backend.BackEndController.playFabId = string.Empty;
+            typeof(App.StaticGameData).GetField("loadedRoomMetadata", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             return dir;
         }
     }

@@ -418,11 +418,7 @@ namespace Game {
           for (int i = 0; i < queuedCharacterInstances.Count; ++i) {
             GameObject charGO = queuedCharacterInstances[i].gameObject;
             var character = charGO.GetComponent<CharacterLogic>();
-            // Configured while active: the model's renderer and animators are looked up among
-            // active objects, and the pool keeps its instances inactive.
-            charGO.SetActive(true);
             Lane.ConfigureTrainCharacter(character, tileIdx);
-            charGO.SetActive(false);
           }
         }
       }
@@ -581,8 +577,11 @@ namespace Game {
         var nextLevelAssetPath = "LevelFiles/" + System.IO.Path.GetFileNameWithoutExtension(nextLevelName);
         App.StaticGameData.LaunchLevelWithLoaderNew(nextLevelAssetPath, nextRoom.name, nextLevelLocalIdx);
 
-        // The next level's loader is started first and the current game is cleared afterwards.
+        // The next level's loader is set up first and the current game is cleared afterwards; a
+        // designer test play's loader is launched by LaunchLevelWithLoaderNew already.
         ClearGame();
+        if (!App.StaticGameData.goBackToLevelDesigner)
+          LoaderSceneManager.Get().LaunchLoaderScene(LoaderSceneType.LoaderSceneNew, LoaderTrigger.Level);
       }
     }
 
