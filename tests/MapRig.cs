@@ -46,7 +46,7 @@ namespace Tests
             foreach (string room in Rooms)
                 Resources.Register("Rooms/" + room, new TextAsset("{\"name\":\"" + room + "\",\"levels\":" + levels + ",\"levelSceneNames\":" + scenes + ",\"levelMetaPrefs\":" + meta + ",\"levelSectionMetaPrefs\":" + sections + ",\"streaks\":[]}"));
             Resources.Register("Universes/Map", new TextAsset("[" + string.Join(",", Rooms.Select(r => "{\"levelSceneName\":\"LevelSelect_" + r + "\",\"roomName\":\"" + r + "\"}")) + "]"));
-            Resources.Register("DefaultPrefs/gameprefs", new TextAsset("{\"presetName\":\"Default\",\"hardGatesThresholds\":[" + GateKeys + ",99],\"globalBoosterSlotLimits\":[1,1,1]}"));
+            Resources.Register("DefaultPrefs/gameprefs", new TextAsset("{\"presetName\":\"Default\",\"hardGatesThresholds\":[" + GateKeys + ",99],\"globalBoosterSlotLimits\":[1,1,1],\"tileDropBasePercentages\":[],\"tileDropOverridePercentages\":[]}"));
             StaticGameData.InitDefaultPrefs();
             StaticGameData.LoadRoomsFromUniverse("Map");
 

@@ -99,12 +99,6 @@ namespace Tests
             Assert.Equal(starsByte, starsKeys[1]);
             Assert.Equal(scoreBack, BitConverter.ToUInt16(scores, 2));
 
-            // A neighbour with this saved progress shows the level's stars in its rankings (J22).
-            Func<string, List<int>> read = data => (List<int>)typeof(BackEndController).GetMethod("parseLevelScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { data });
-            FriendsManager.Instance.neighbours = new Dictionary<string, App.FacebookUserInfo> { { "bob", new App.FacebookUserInfo { basicProgress = new App.FacebookUserInfo.ScoreHighlight { levelHighScores = read(server["highScores"]), levelStars = read(server["starsKeys"]) } } } };
-            StaticGameData.ProcessFriendsHighScore();
-            Assert.Equal(score > 0 ? new[] { stars } : new int[0], level.realHighScores.ConvertAll(r => r.stars));
-
             StaticGameData.ObliterateProgressData();
             PlayerProgressData.LoadDataFromPlayFab();
             Answers();

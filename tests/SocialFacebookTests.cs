@@ -115,8 +115,11 @@ namespace Tests
             Assert.Equal("Ann Lee", friends.playerFbInfo.firstName);
             Assert.Equal(BackEndController.playFabId, friends.playerFbInfo.playfabId);
             Assert.Equal((4, 2), (friends.neighbours[bobPlayer].HouseInfo.color, friends.neighbours[bobPlayer].HouseInfo.roof));
+            // The rankings show his score and stars on each level he played.
             Game.LevelProgressData.RealScoreData bobOnFirst = Assert.Single(StaticGameData.GetLevelProgressData(0).realHighScores);
+            Game.LevelProgressData.RealScoreData bobOnSecond = Assert.Single(StaticGameData.GetLevelProgressData(1).realHighScores);
             Assert.Equal((bobPlayer, 900, 2), (bobOnFirst.playfabID, bobOnFirst.score, bobOnFirst.stars));
+            Assert.Equal((300, 3), (bobOnSecond.score, bobOnSecond.stars));
             Assert.True(friends.initialized);
         }
     }
