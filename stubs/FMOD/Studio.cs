@@ -4,20 +4,19 @@ using System.Collections.Generic;
 
 namespace FMOD
 {
-    public enum RESULT { OK, ERR_INVALID_HANDLE, ERR_INVALID_PARAM, ERR_EVENT_NOTFOUND }
+    public enum RESULT { OK = 0, ERR_INVALID_HANDLE = 1, ERR_INVALID_PARAM = 2 }
 }
 
 namespace FMOD.Studio
 {
     public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
 
-    public enum PLAYBACK_STATE { PLAYING, SUSTAINING, STOPPED, STARTING, STOPPING }
+    public enum PLAYBACK_STATE { PLAYING = 0, SUSTAINING = 1, STOPPED = 2, STARTING = 3 }
 
     [Flags]
     public enum EVENT_CALLBACK_TYPE : uint
     {
-        CREATED = 0x1, DESTROYED = 0x2, STARTING = 0x4, STARTED = 0x8, RESTARTED = 0x10, STOPPED = 0x20,
-        START_FAILED = 0x40, ALL = 0xFFFFFFFF
+        DESTROYED = 0x2, STARTING = 0x4, STARTED = 0x8, RESTARTED = 0x10, STOPPED = 0x20, ALL = 0xFFFFFFFF
     }
 
     public delegate RESULT EVENT_CALLBACK(EVENT_CALLBACK_TYPE type, IntPtr eventInstance, IntPtr parameters);
@@ -63,7 +62,6 @@ namespace FMOD.Studio
         EVENT_CALLBACK_TYPE callbackMask;
         float timelineStart;
         int cuesTriggered;
-        float volume = 1f;
 
         internal EventInstance(string path)
         {
@@ -113,14 +111,6 @@ namespace FMOD.Studio
 
         public RESULT setVolume(float volume)
         {
-            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-            this.volume = volume;
-            return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = this.volume;
             return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
@@ -174,8 +164,6 @@ namespace FMOD.Studio
             callbackMask = callbackmask;
             return RESULT.OK;
         }
-
-        internal int CuesTriggered { get { return cuesTriggered; } }
 
         void Fire(EVENT_CALLBACK_TYPE type)
         {

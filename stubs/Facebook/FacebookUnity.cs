@@ -12,18 +12,17 @@ namespace Facebook.Unity
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET = 0, DELETE = 2 }
 
     public interface IResult
     {
         string Error { get; }
         IDictionary<string, object> ResultDictionary { get; }
         string RawResult { get; }
-        bool Cancelled { get; }
     }
     public interface IGraphResult : IResult { Texture2D Texture { get; } }
-    public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
-    public interface IAppRequestResult : IResult { string RequestID { get; } IEnumerable<string> To { get; } }
+    public interface ILoginResult : IResult { }
+    public interface IAppRequestResult : IResult { IEnumerable<string> To { get; } }
     public interface IAppInviteResult : IResult { }
 
     public class AccessToken
@@ -52,11 +51,8 @@ namespace Facebook.Unity
         public string Error { get; set; }
         public IDictionary<string, object> ResultDictionary { get; set; }
         public string RawResult { get; set; }
-        public bool Cancelled { get; set; }
         public Texture2D Texture { get; set; }
-        public AccessToken AccessToken { get; set; }
-        public string RequestID { get; set; }
-        public IEnumerable<string> To { get; set; }
+        public IEnumerable<string> To { get; }
 
         public static Result Of(Dictionary<string, object> data)
         {
@@ -69,7 +65,7 @@ namespace Facebook.Unity
         }
         public static Result Cancel()
         {
-            return new Result { Cancelled = true, ResultDictionary = new Dictionary<string, object> { { "cancelled", true } }, RawResult = "{\"cancelled\":true}" };
+            return new Result { ResultDictionary = new Dictionary<string, object> { { "cancelled", true } }, RawResult = "{\"cancelled\":true}" };
         }
         public override string ToString() { return RawResult; }
     }
@@ -103,7 +99,6 @@ namespace Facebook.Unity
                         { "permissions", token.Permissions.ToCommaSeparateList() },
                         { "expiration_timestamp", new DateTimeOffset(token.ExpirationTime).ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture) }
                     });
-                    result.AccessToken = token;
                 }
                 if (callback != null) callback(result);
             });
@@ -180,11 +175,6 @@ namespace Facebook.Unity
             friends = new List<User>();
             inbox.Clear();
             issuedTokens.Clear();
-        }
-
-        public static void AddAppRequest(string requestId, string fromId, string fromName, string message, string data)
-        {
-            inbox.Add(new AppRequestRecord { Id = requestId, FromId = fromId, FromName = fromName, Message = message, Data = data });
         }
 
         internal static void IssueToken(IEnumerable<string> permissions)

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class GlobalProjectorManager : MonoBehaviour
 {
-    public enum ProjectionCulling { None, ProjectorBounds, ProjectionVolumeBounds }
+    public enum ProjectionCulling { None = 0 }
     public enum FSPRenderMode { Automatic, Manual }
 
     static GlobalProjectorManager instance;
@@ -26,11 +26,9 @@ public class GlobalProjectorManager : MonoBehaviour
     public bool _skipEveryOtherFrame;
 
     public bool ShadowsOn { get; set; } = true;
-    public FSPRenderMode RenderMode { get; private set; }
-    public Camera ActiveGameCamera { get; private set; }
 
-    public void SetRenderMode(FSPRenderMode mode) { RenderMode = mode; }
-    public void SetActiveGameCamera(Camera camera) { ActiveGameCamera = camera; }
+    public void SetRenderMode(FSPRenderMode mode) { }
+    public void SetActiveGameCamera(Camera camera) { }
 
     /// <summary>Drops cached receiver materials; the stand-in caches none.</summary>
     public void ClearRendererMaterialCache() { }
@@ -41,7 +39,7 @@ public class GlobalProjectorManager : MonoBehaviour
 
 public class ShadowProjector : MonoBehaviour
 {
-    public Rect UVRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+    public Rect UVRect = new Rect(0f, 0f, 1f, 1f);
     public float ShadowSize { get; set; } = 1f;
 
     /// <summary>Shared by all projectors: it is the manager's global setting.</summary>
@@ -54,7 +52,6 @@ public class ShadowProjector : MonoBehaviour
     public GlobalProjectorManager.ProjectionCulling GlobalShadowCullingMode
     {
         get { return GlobalProjectorManager.GlobalShadowCullingMode; }
-        set { GlobalProjectorManager.GlobalShadowCullingMode = value; }
     }
 }
 

@@ -1,15 +1,11 @@
-// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): the token/message events, raised only by a test's own call (no push service here).
+// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): the token event, raised only by a test's own call; no message arrives (no push service here).
 using System;
-using System.Collections.Generic;
 
 namespace Firebase.Messaging
 {
     public class FirebaseMessage
     {
-        public string From { get; set; }
-        public string MessageId { get; set; }
-        public string RawData { get; set; }
-        public IDictionary<string, string> Data { get; set; } = new Dictionary<string, string>();
+        public string RawData { get; }
     }
 
     public class TokenReceivedEventArgs : EventArgs
@@ -20,23 +16,20 @@ namespace Firebase.Messaging
 
     public class MessageReceivedEventArgs : EventArgs
     {
-        public MessageReceivedEventArgs(FirebaseMessage message) { Message = message; }
-        public FirebaseMessage Message { get; private set; }
+        public FirebaseMessage Message { get; }
     }
 
     public static class FirebaseMessaging
     {
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
-        public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+        public static event EventHandler<MessageReceivedEventArgs> MessageReceived { add { } remove { } }
 
         internal static void RaiseToken(string token) { TokenReceived?.Invoke(null, new TokenReceivedEventArgs(token)); }
-        internal static void RaiseMessage(FirebaseMessage message) { MessageReceived?.Invoke(null, new MessageReceivedEventArgs(message)); }
     }
 
     /// <summary>Test-only entries: what the push service would deliver.</summary>
     public static class FirebaseMessagingStandIn
     {
         public static void RaiseTokenReceived(string token) { FirebaseMessaging.RaiseToken(token); }
-        public static void RaiseMessageReceived(FirebaseMessage message) { FirebaseMessaging.RaiseMessage(message); }
     }
 }

@@ -1,15 +1,7 @@
-// Stand-in for Mesh Baker (DigitalOpus.MB.Core.ShaderTextureProperty): a shader texture property name and its normal-map flag.
+// Stand-in for Mesh Baker (DigitalOpus.MB.Core.ShaderTextureProperty): the type that a signature in the code names; nothing of it is used.
 namespace DigitalOpus.MB.Core
 {
     public class ShaderTextureProperty
     {
-        public string name;
-        public bool isNormalMap;
-
-        public ShaderTextureProperty(string name, bool isNormalMap)
-        {
-            this.name = name;
-            this.isNormalMap = isNormalMap;
-        }
     }
 }

@@ -83,7 +83,7 @@ namespace PlayFab
     {
         internal sealed class Player
         {
-            public string Id, CustomId, FacebookId, PushToken;
+            public string Id, CustomId, FacebookId;
             public uint DataVersion;
             public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
             public readonly Dictionary<string, int> Statistics = new Dictionary<string, int>();
@@ -91,7 +91,7 @@ namespace PlayFab
             public readonly Dictionary<string, int> VirtualCurrency = new Dictionary<string, int>();
         }
 
-        sealed class StoreFile { public string StoreId; public List<StoreItem> Store; public StoreMarketingModel MarketingData; }
+        sealed class StoreFile { public string StoreId; public List<StoreItem> Store; }
 
         sealed class ServerError : Exception
         {
@@ -141,14 +141,13 @@ namespace PlayFab
             }
             catch (ServerError e)
             {
-                error = new PlayFabError { HttpCode = e.Http, HttpStatus = e.Http == 401 ? "Unauthorized" : e.Http == 404 ? "NotFound" : "BadRequest", Error = e.Code, ErrorMessage = e.Message, CustomData = customData };
+                error = new PlayFabError { HttpCode = e.Http, Error = e.Code, ErrorMessage = e.Message, CustomData = customData };
             }
             if (error != null)
             {
                 if (onError != null) UnityEngine.PlayerLoop.Later(() => onError(error));
                 return;
             }
-            result.Request = request;
             result.CustomData = customData;
             if (onSuccess != null) UnityEngine.PlayerLoop.Later(() => onSuccess(result));
         }
@@ -167,17 +166,15 @@ namespace PlayFab
         {
             if (string.IsNullOrEmpty(titleId ?? PlayFabSettings.TitleId)) throw new ServerError(PlayFabErrorCode.InvalidTitleId, 400, "Invalid title id");
             Player player = players.Find(p => match(p));
-            bool created = false;
             if (player == null)
             {
                 if (!create) throw new ServerError(PlayFabErrorCode.AccountNotFound, 400, "User not found");
                 player = new Player { Id = NewId() };
                 init(player);
                 players.Add(player);
-                created = true;
             }
             session = player;
-            return new LoginResult { PlayFabId = player.Id, SessionTicket = player.Id + "-" + nextId++.ToString("X8"), NewlyCreated = created, LastLoginTime = DateTime.UtcNow };
+            return new LoginResult { PlayFabId = player.Id };
         }
 
         internal static LoginResult LoginWithCustomID(LoginWithCustomIDRequest r)
@@ -239,7 +236,7 @@ namespace PlayFab
                 foreach (string fbId in Facebook.Unity.FBStandIn.FriendIdsOf(session.FacebookId))
                 {
                     Player p = players.Find(x => x.FacebookId == fbId);
-                    if (p != null) friends.Add(new FriendInfo { FriendPlayFabId = p.Id, FacebookInfo = new UserFacebookInfo { FacebookId = fbId } });
+                    if (p != null) friends.Add(new FriendInfo { FriendPlayFabId = p.Id });
                 }
             return new GetFriendsListResult { Friends = friends };
         }
@@ -247,7 +244,6 @@ namespace PlayFab
         internal static AndroidDevicePushNotificationRegistrationResult AndroidDevicePushNotificationRegistration(AndroidDevicePushNotificationRegistrationRequest r)
         {
             if (string.IsNullOrEmpty(r.DeviceToken)) throw new ServerError(PlayFabErrorCode.InvalidParams, 400, "DeviceToken is required");
-            session.PushToken = r.DeviceToken;
             return new AndroidDevicePushNotificationRegistrationResult();
         }
 
@@ -259,7 +255,7 @@ namespace PlayFab
             foreach (KeyValuePair<string, UserDataRecord> kv in p.Data)
                 if ((r.Keys == null || r.Keys.Count == 0 || r.Keys.Contains(kv.Key)) && (p == session || kv.Value.Permission == UserDataPermission.Public))
                     data[kv.Key] = new UserDataRecord { Value = kv.Value.Value, LastUpdated = kv.Value.LastUpdated, Permission = kv.Value.Permission };
-            return new GetUserDataResult { Data = data, DataVersion = p.DataVersion };
+            return new GetUserDataResult { Data = data };
         }
 
         /// <summary>A null value removes its key; the permission defaults to Private.</summary>
@@ -272,7 +268,7 @@ namespace PlayFab
                     else session.Data[kv.Key] = new UserDataRecord { Value = kv.Value, LastUpdated = DateTime.UtcNow, Permission = r.Permission ?? UserDataPermission.Private };
                 }
             session.DataVersion++;
-            return new UpdateUserDataResult { DataVersion = session.DataVersion };
+            return new UpdateUserDataResult();
         }
 
         internal static GetTitleDataResult GetTitleData(GetTitleDataRequest r)
@@ -298,14 +294,13 @@ namespace PlayFab
 
         /// <summary>
         /// The title's server functions that the game calls, answered from what the stand-in keeps; any
-        /// other name answers as the service does for an unknown function. The parameter reaches the
-        /// function as JSON, as it would on the server.
+        /// other name gives no result. The parameter reaches the function as JSON, as it would on the server.
         /// </summary>
         internal static ExecuteCloudScriptResult ExecuteCloudScript(ExecuteCloudScriptRequest r)
         {
             if (string.IsNullOrEmpty(r.FunctionName)) throw new ServerError(PlayFabErrorCode.InvalidParams, 400, "FunctionName is required");
             object args = JsonWrapper.DeserializeObject(JsonWrapper.SerializeObject(r.FunctionParameter));
-            var result = new ExecuteCloudScriptResult { FunctionName = r.FunctionName };
+            var result = new ExecuteCloudScriptResult();
             switch (r.FunctionName)
             {
                 case "GetHouseDataForPlayers":
@@ -315,14 +310,7 @@ namespace PlayFab
                     result.FunctionResult = PlayersData(args, key => key == "highScores" || key == "starsKeys");
                     break;
                 case "GiftPlayer":
-                    result.Error = GiftPlayer(args as Dictionary<string, object>);
-                    break;
-                case "CheckDailyGift":
-                case "NotifyFriends":
-                case "SendPushNote":
-                    break;
-                default:
-                    result.Error = new ScriptExecutionError { Error = "CloudScriptNotFound", Message = "No function named " + r.FunctionName + " was found to execute", StackTrace = "" };
+                    GiftPlayer(args as Dictionary<string, object>);
                     break;
             }
             return result;
@@ -344,18 +332,16 @@ namespace PlayFab
             return result;
         }
 
-        /// <summary>Puts the catalog's gift box, with its giver, into the recipient's inventory; a missing recipient fails the function.</summary>
-        static ScriptExecutionError GiftPlayer(Dictionary<string, object> args)
+        /// <summary>Puts the catalog's gift box, with its giver, into the recipient's inventory; a missing recipient gets nothing.</summary>
+        static void GiftPlayer(Dictionary<string, object> args)
         {
             object recipient = null, giver = null;
             if (args != null) { args.TryGetValue("recipientPlayfabId", out recipient); args.TryGetValue("giverId", out giver); }
             Player player = players.Find(p => p.Id == recipient as string);
-            if (player == null)
-                return new ScriptExecutionError { Error = "CloudScriptAPIRequestError", Message = "The script called a PlayFab API, which returned an error. Code: AccountNotFound. User not found", StackTrace = "" };
+            if (player == null) return;
             CatalogItem box = Catalog().Find(c => c.ItemClass == "Gift");
             ItemInstance gift = Grant(player, box.ItemId);
             gift.CustomData = new Dictionary<string, string> { { "Giver", giver as string ?? session.Id } };
-            return null;
         }
 
         internal static GetCatalogItemsResult GetCatalogItems(GetCatalogItemsRequest r)
@@ -369,12 +355,12 @@ namespace PlayFab
             List<StoreFile> stores = text == null ? new List<StoreFile>() : JsonWrapper.DeserializeObject<List<StoreFile>>(text) ?? new List<StoreFile>();
             StoreFile store = stores.Find(s => s.StoreId == r.StoreId);
             if (store == null) throw new ServerError(PlayFabErrorCode.StoreNotFound, 400, "Store not found: " + r.StoreId);
-            return new GetStoreItemsResult { StoreId = store.StoreId, Store = store.Store ?? new List<StoreItem>(), MarketingData = store.MarketingData };
+            return new GetStoreItemsResult { StoreId = store.StoreId, Store = store.Store ?? new List<StoreItem>() };
         }
 
         internal static GetUserInventoryResult GetUserInventory(GetUserInventoryRequest r)
         {
-            return new GetUserInventoryResult { Inventory = new List<ItemInstance>(session.Inventory), VirtualCurrency = new Dictionary<string, int>(session.VirtualCurrency) };
+            return new GetUserInventoryResult { Inventory = new List<ItemInstance>(session.Inventory) };
         }
 
         /// <summary>Opens a container item: it leaves the inventory and its catalog contents are granted.</summary>
@@ -384,7 +370,7 @@ namespace PlayFab
             if (container == null) throw new ServerError(PlayFabErrorCode.ContainerNotFound, 400, "Container not found in inventory");
             session.Inventory.Remove(container);
             CatalogItem def = Catalog().Find(c => c.ItemId == container.ItemId);
-            var result = new UnlockContainerInstanceResult { UnlockedItemInstanceId = container.ItemInstanceId, GrantedItems = new List<ItemInstance>(), VirtualCurrency = new Dictionary<string, uint>() };
+            var result = new UnlockContainerInstanceResult { GrantedItems = new List<ItemInstance>(), VirtualCurrency = new Dictionary<string, uint>() };
             if (def != null && def.Container != null)
             {
                 foreach (string itemId in def.Container.ItemContents ?? new List<string>()) result.GrantedItems.Add(Grant(session, itemId));
@@ -407,7 +393,7 @@ namespace PlayFab
                 throw new ServerError(PlayFabErrorCode.NoRemainingUses, 400, "The item does not have enough uses");
             item.RemainingUses -= r.ConsumeCount;
             if (item.RemainingUses == 0) session.Inventory.Remove(item);
-            return new ConsumeItemResult { ItemInstanceId = item.ItemInstanceId, RemainingUses = item.RemainingUses.Value };
+            return new ConsumeItemResult();
         }
 
         internal static ValidateGooglePlayPurchaseResult ValidateGooglePlayPurchase(ValidateGooglePlayPurchaseRequest r)
@@ -434,9 +420,7 @@ namespace PlayFab
                 ItemId = itemId,
                 ItemInstanceId = NewId(),
                 ItemClass = def == null ? null : def.ItemClass,
-                DisplayName = def == null ? null : def.DisplayName,
-                RemainingUses = def != null && def.Consumable != null && def.Consumable.UsageCount != null ? (int?)def.Consumable.UsageCount : null,
-                PurchaseDate = DateTime.UtcNow
+                RemainingUses = def != null && def.Consumable != null && def.Consumable.UsageCount != null ? (int?)def.Consumable.UsageCount : null
             };
             player.Inventory.Add(item);
             return item;

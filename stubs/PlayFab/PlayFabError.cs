@@ -12,27 +12,24 @@ namespace PlayFab
     public enum PlayFabErrorCode
     {
         Success = 0,
-        Unknown = 1,
-        ServiceUnavailable,
-        InvalidParams,
-        AccountNotFound,
-        InvalidTitleId,
-        NotAuthenticated,
-        AccountAlreadyLinked,
-        LinkedAccountAlreadyClaimed,
-        AccountNotLinked,
-        FacebookAPIError,
-        ItemNotFound,
-        NoRemainingUses,
-        StoreNotFound,
-        InvalidReceipt,
-        ContainerNotFound
+        InvalidParams = 3,
+        AccountNotFound = 4,
+        InvalidTitleId = 5,
+        NotAuthenticated = 6,
+        AccountAlreadyLinked = 7,
+        LinkedAccountAlreadyClaimed = 8,
+        AccountNotLinked = 9,
+        FacebookAPIError = 10,
+        ItemNotFound = 11,
+        NoRemainingUses = 12,
+        StoreNotFound = 13,
+        InvalidReceipt = 14,
+        ContainerNotFound = 15
     }
 
     public class PlayFabError
     {
         public int HttpCode;
-        public string HttpStatus;
         public PlayFabErrorCode Error;
         public string ErrorMessage;
         public Dictionary<string, List<string>> ErrorDetails;
