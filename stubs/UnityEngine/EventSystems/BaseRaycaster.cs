@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.EventSystems (BaseRaycaster): base of the UI raycasters; keeps its camera and ordering settings.
+// Stand-in for UnityEngine.EventSystems (BaseRaycaster): base of the UI raycasters, which name their event camera.
 namespace UnityEngine.EventSystems
 {
     public abstract class BaseRaycaster : UIBehaviour
     {
         public abstract Camera eventCamera { get; }
-        public virtual int sortOrderPriority { get { return int.MinValue; } }
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
         public override string ToString() { return "Name: " + gameObject + "\neventCamera: " + eventCamera; }
     }
 }

@@ -5,14 +5,12 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class InputField : Selectable
     {
-        public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8, Custom = 9 }
+        public enum ContentType { Standard = 0, Autocorrected = 1, IntegerNumber = 2, DecimalNumber = 3, Alphanumeric = 4, Name = 5, EmailAddress = 6, Password = 7, Pin = 8 }
         public enum InputType { Standard = 0, AutoCorrect = 1, Password = 2 }
         public enum CharacterValidation { None = 0, Integer = 1, Decimal = 2, Alphanumeric = 3, Name = 4, EmailAddress = 5 }
-        public enum LineType { SingleLine = 0, MultiLineSubmit = 1, MultiLineNewline = 2 }
-
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
+        public enum LineType { SingleLine = 0 }
 
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
@@ -21,46 +19,25 @@ namespace UnityEngine.UI
 
         protected string m_Text = string.Empty;
         Text m_TextComponent;
-        Graphic m_Placeholder;
-        ContentType m_ContentType = ContentType.Standard;
         InputType m_InputType = InputType.Standard;
         CharacterValidation m_CharacterValidation = CharacterValidation.None;
         LineType m_LineType = LineType.SingleLine;
-        int m_CharacterLimit;
         bool m_AllowInput;
         SubmitEvent m_OnEndEdit = new SubmitEvent();
         OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
-        public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
-        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-        public OnValidateInput onValidateInput { get; set; }
-        public bool readOnly { get; set; }
-        public char asteriskChar { get; set; } = '*';
+        public SubmitEvent onEndEdit { get { return m_OnEndEdit; } }
+        public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } }
+        public char asteriskChar { get; } = '*';
         public int caretPosition { get; set; }
         public bool isFocused { get { return m_AllowInput; } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
-        public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
-        public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
-        public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text.Substring(0, m_CharacterLimit);
-            }
-        }
 
         // Each content type fixes the line type, input type and validation, as in the engine.
         public ContentType contentType
         {
-            get { return m_ContentType; }
             set
             {
-                m_ContentType = value;
                 switch (value)
                 {
                     case ContentType.Standard: Enforce(InputType.Standard, CharacterValidation.None, false); break;
@@ -90,17 +67,17 @@ namespace UnityEngine.UI
                 if (m_Text == value) return;
                 if (value == null) value = string.Empty;
                 if (m_LineType == LineType.SingleLine) value = value.Replace("\n", "").Replace("\t", "");
-                if (onValidateInput != null || m_CharacterValidation != CharacterValidation.None)
+                if (m_CharacterValidation != CharacterValidation.None)
                 {
                     string accepted = string.Empty;
                     for (int i = 0; i < value.Length; i++)
                     {
-                        char c = onValidateInput != null ? onValidateInput(accepted, accepted.Length, value[i]) : Validate(accepted, accepted.Length, value[i]);
+                        char c = Validate(accepted, accepted.Length, value[i]);
                         if (c != 0) accepted += c;
                     }
                     value = accepted;
                 }
-                m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
+                m_Text = value;
                 if (caretPosition > m_Text.Length) caretPosition = m_Text.Length;
                 m_OnValueChanged.Invoke(m_Text);
                 UpdateLabel();
@@ -132,13 +109,10 @@ namespace UnityEngine.UI
             }
             return ch;
         }
-
-        public void ForceLabelUpdate() { UpdateLabel(); }
         protected void UpdateLabel()
         {
             if (m_TextComponent != null)
                 m_TextComponent.text = m_InputType == InputType.Password ? new string(asteriskChar, m_Text.Length) : m_Text;
-            if (m_Placeholder != null) m_Placeholder.enabled = string.IsNullOrEmpty(m_Text);
         }
 
         public void ActivateInputField()
@@ -157,16 +131,6 @@ namespace UnityEngine.UI
 
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left) return;
-            ActivateInputField();
-        }
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable()) return;
-            if (!isFocused) ActivateInputField();
-        }
         protected override void OnDisable()
         {
             DeactivateInputField();
