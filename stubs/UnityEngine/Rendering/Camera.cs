@@ -1,11 +1,10 @@
 // Stand-in for the Unity engine (cameras): Camera keeps its settings and projects points and rays with real perspective/orthographic math from its transform and Screen size; nothing is drawn.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, Depth = 3 }
 
-    public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
+    public enum TransparencySortMode { Default = 0, Orthographic = 2 }
 
     public class Camera : Behaviour
     {
@@ -45,28 +44,11 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> list = new List<Camera>();
-                foreach (Camera cam in FindObjectsOfType<Camera>())
-                    if (cam != null && cam.isActiveAndEnabled)
-                        list.Add(cam);
-                list.Sort((a, b) => a.depth.CompareTo(b.depth));
-                return list.ToArray();
-            }
-        }
-
-        public static int allCamerasCount => allCameras.Length;
-
         public float aspect
         {
             get { return fixedAspect > 0f ? fixedAspect : (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); }
             set { fixedAspect = value; }
         }
-
-        public void ResetAspect() { fixedAspect = -1f; }
 
         private Vector2 TargetSize()
         {
@@ -82,21 +64,10 @@ namespace UnityEngine
                 Vector2 s = TargetSize();
                 return new Rect(rect.x * s.x, rect.y * s.y, rect.width * s.x, rect.height * s.y);
             }
-            set
-            {
-                Vector2 s = TargetSize();
-                rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y);
-            }
         }
 
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
-        public int scaledPixelWidth => pixelWidth;
-        public int scaledPixelHeight => pixelHeight;
-
-        public Vector3 velocity => Vector3.zero;
-
-        public void Render() { }
 
         public void CopyFrom(Camera other)
         {
@@ -217,19 +188,6 @@ namespace UnityEngine
             if (Vector3.Dot(normal, inside - a) < 0f)
                 normal = -normal;
             return new Plane(normal, a);
-        }
-
-        public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
-        {
-            foreach (Plane p in planes)
-            {
-                Vector3 e = bounds.extents;
-                Vector3 n = p.normal;
-                float r = e.x * Mathf.Abs(n.x) + e.y * Mathf.Abs(n.y) + e.z * Mathf.Abs(n.z);
-                if (Vector3.Dot(n, bounds.center) + p.distance + r < 0f)
-                    return false;
-            }
-            return true;
         }
     }
 }

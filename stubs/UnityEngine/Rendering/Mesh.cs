@@ -6,7 +6,7 @@ namespace UnityEngine
     public struct CombineInstance
     {
         public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
+        public int subMeshIndex { get; }
         public Matrix4x4 transform { get; set; }
     }
 
@@ -24,36 +24,12 @@ namespace UnityEngine
 
         private static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
 
-        public Vector3[] vertices { get { return Copy(verts); } set { verts = Copy(value); } }
-        public Vector3[] normals { get { return Copy(norms); } set { norms = Copy(value); } }
-        public Vector4[] tangents { get { return Copy(tangs); } set { tangs = Copy(value); } }
-        public Color[] colors { get { return Copy(cols); } set { cols = Copy(value); } }
-        public Color32[] colors32
-        {
-            get
-            {
-                Color32[] result = new Color32[cols.Length];
-                for (int i = 0; i < cols.Length; i++)
-                    result[i] = cols[i];
-                return result;
-            }
-            set
-            {
-                cols = new Color[value == null ? 0 : value.Length];
-                for (int i = 0; i < cols.Length; i++)
-                    cols[i] = value[i];
-            }
-        }
-        public Vector2[] uv { get { return GetUV(0); } set { PutUV(0, Copy(value)); } }
-        public Vector2[] uv2 { get { return GetUV(1); } set { PutUV(1, Copy(value)); } }
-        public Vector2[] uv3 { get { return GetUV(2); } set { PutUV(2, Copy(value)); } }
-        public Vector2[] uv4 { get { return GetUV(3); } set { PutUV(3, Copy(value)); } }
-        public int vertexCount => verts.Length;
-        public bool isReadable => true;
+        public Vector3[] vertices { set { verts = Copy(value); } }
+        public Color[] colors { set { cols = Copy(value); } }
+        public Vector2[] uv { set { PutUV(0, Copy(value)); } }
+        public Vector2[] uv2 { set { PutUV(1, Copy(value)); } }
 
         internal MeshFilter owner;
-
-        private Vector2[] GetUV(int channel) { return Copy(uvSets[channel]); }
 
         // Arrays are replaced, never written in place, so a field-by-field copy of a mesh shares nothing that changes.
         private void PutUV(int channel, Vector2[] data)
@@ -65,7 +41,6 @@ namespace UnityEngine
 
         public int subMeshCount
         {
-            get { return subMeshes.Length; }
             set
             {
                 int[][] next = new int[System.Math.Max(1, value)][];
@@ -77,24 +52,12 @@ namespace UnityEngine
 
         public int[] triangles
         {
-            get
-            {
-                List<int> all = new List<int>();
-                foreach (int[] sub in subMeshes)
-                    all.AddRange(sub);
-                return all.ToArray();
-            }
             set
             {
                 subMeshes = new[] { Copy(value) };
                 RecalculateBounds();
             }
         }
-
-        public Bounds bounds { get { return box; } set { box = value; } }
-
-        public int[] GetTriangles(int submesh) { return Copy(subMeshes[submesh]); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
 
         public void SetTriangles(int[] triangles, int submesh) { SetTriangles(triangles, submesh, true); }
 
@@ -108,15 +71,7 @@ namespace UnityEngine
             if (calculateBounds)
                 RecalculateBounds();
         }
-
-        public void SetTriangles(List<int> triangles, int submesh) { SetTriangles(triangles.ToArray(), submesh, true); }
-
-        public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); }
-        public void SetNormals(List<Vector3> inNormals) { norms = inNormals.ToArray(); }
-        public void SetColors(List<Color> inColors) { cols = inColors.ToArray(); }
         public void SetUVs(int channel, List<Vector2> uvs) { PutUV(channel, uvs.ToArray()); }
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(verts); }
-        public void GetUVs(int channel, List<Vector2> result) { result.Clear(); result.AddRange(GetUV(channel)); }
 
         public void Clear() { Clear(true); }
 
@@ -147,34 +102,6 @@ namespace UnityEngine
             }
             box = new Bounds((min + max) * 0.5f, max - min);
         }
-
-        // Each vertex gets the normalised sum of the (area weighted) normals of the triangles that use it.
-        public void RecalculateNormals()
-        {
-            Vector3[] sum = new Vector3[verts.Length];
-            foreach (int[] sub in subMeshes)
-            {
-                for (int i = 0; i + 2 < sub.Length; i += 3)
-                {
-                    int a = sub[i], b = sub[i + 1], c = sub[i + 2];
-                    Vector3 n = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                    sum[a] += n;
-                    sum[b] += n;
-                    sum[c] += n;
-                }
-            }
-            for (int i = 0; i < sum.Length; i++)
-                sum[i] = sum[i].normalized;
-            norms = sum;
-        }
-
-        public void RecalculateTangents() { tangs = new Vector4[verts.Length]; }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
-
-        public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
