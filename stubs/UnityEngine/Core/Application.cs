@@ -9,37 +9,26 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, WSAPlayerX86 = 18, WSAPlayerX64 = 19, WSAPlayerARM = 20,
-        PS4 = 25, XboxOne = 27, tvOS = 31, Switch = 32
+        OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11
     }
     public enum SystemLanguage
     {
-        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7,
-        Danish = 8, Dutch = 9, English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15,
-        Greek = 16, Hebrew = 17, Hungarian = 18, Hugarian = 18, Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22,
-        Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27, Portuguese = 28, Romanian = 29,
-        Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36,
-        Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42
+        Afrikaans = 0, English = 10
     }
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+    public enum ThreadPriority { Low = 0, BelowNormal = 1, High = 4 }
+    public enum DeviceType { Unknown = 0, Handheld = 1 }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5, Landscape = 3 }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception innerException) : base(message, innerException) { }
     }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
 
         internal static NetworkReachability s_Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         internal static bool s_QuitRequested;
@@ -48,19 +37,10 @@ namespace UnityEngine
 
         public static bool isEditor { get { return false; } }
         public static bool isMobilePlatform { get { return true; } }
-        public static bool isConsolePlatform { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
         public static NetworkReachability internetReachability { get { return s_Reachability; } }
-        public static string version { get { return "1.0"; } }
-        public static string unityVersion { get { return "2017.4.0f1"; } }
         public static string identifier { get { return Environment.GetEnvironmentVariable("UNITY_APP_IDENTIFIER") ?? "com.example.game"; } }
-        public static string productName { get { return "Game"; } }
-        public static string companyName { get { return "Company"; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
 
         public static string persistentDataPath
@@ -69,15 +49,6 @@ namespace UnityEngine
             {
                 string p = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
                 if (string.IsNullOrEmpty(p)) p = Path.Combine(Path.GetTempPath(), "unity-standin", "persistent");
-                try { Directory.CreateDirectory(p); } catch (Exception) { }
-                return p;
-            }
-        }
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string p = Path.Combine(Path.GetTempPath(), "unity-standin", "cache");
                 try { Directory.CreateDirectory(p); } catch (Exception) { }
                 return p;
             }
@@ -100,10 +71,8 @@ namespace UnityEngine
             }
             return null;
         }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
         public static bool CanStreamedLevelBeLoaded(string levelName) { return !string.IsNullOrEmpty(levelName); }
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) { return levelIndex >= 0; }
 
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 
@@ -125,13 +94,10 @@ namespace UnityEngine
             s_CancelQuit = false;
             s_Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             logMessageReceived = null;
-            logMessageReceivedThreaded = null;
         }
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            LogCallback threaded = logMessageReceivedThreaded;
-            if (threaded != null) threaded(condition, stackTrace, type);
             LogCallback main = logMessageReceived;
             if (main != null && Thread.CurrentThread.ManagedThreadId == s_MainThread) main(condition, stackTrace, type);
         }
@@ -140,8 +106,6 @@ namespace UnityEngine
     public static class Debug
     {
         [ThreadStatic] static bool s_InLog;
-        public static bool isDebugBuild { get { return false; } }
-        public static bool developerConsoleVisible { get; set; }
 
         static void Write(LogType type, object message, string stack)
         {
@@ -156,17 +120,8 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, message, null); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message, null); }
-        public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
-        public static void LogFormat(Object context, string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
         public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, null); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
-        public static void LogWarningFormat(Object context, string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
         public static void LogError(object message) { Write(LogType.Error, message, null); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message, null); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
         public static void LogException(Exception exception) { LogException(exception, null); }
         public static void LogException(Exception exception, Object context)
         {
@@ -182,21 +137,6 @@ namespace UnityEngine
             }
             Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, stack);
         }
-        public static void LogAssertion(object message) { Write(LogType.Assert, message, null); }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message, null); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args), null); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 
     public static class SleepTimeout
@@ -205,41 +145,21 @@ namespace UnityEngine
         public const int SystemSetting = -2;
     }
 
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
-    }
-
     public static class Screen
     {
         static int s_Width = 1080, s_Height = 1920;
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
         public static float dpi { get { return 480f; } }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static bool autorotateToPortrait { get; set; } = true;
-        public static bool autorotateToPortraitUpsideDown { get; set; } = true;
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
-        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution { get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-        public static Rect safeArea { get { return new Rect(0f, 0f, s_Width, s_Height); } }
-        public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
+        public static int sleepTimeout = SleepTimeout.SystemSetting;
         internal static void Reset()
         {
-            s_Width = 1080; s_Height = 1920; orientation = ScreenOrientation.Portrait; sleepTimeout = SleepTimeout.SystemSetting; fullScreen = true;
+            s_Width = 1080; s_Height = 1920; sleepTimeout = SleepTimeout.SystemSetting;
         }
     }
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         public static string deviceUniqueIdentifier
         {
             get
@@ -253,22 +173,7 @@ namespace UnityEngine
                 }
             }
         }
-        public static string deviceModel { get { return "Stand-in Phone"; } }
-        public static string deviceName { get { return "<unknown>"; } }
         public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-        public static string operatingSystem { get { return "Android OS 8.0.0 / API-26"; } }
-        public static int systemMemorySize { get { return 3072; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static string processorType { get { return "ARMv7 VFPv3 NEON"; } }
         public static bool supportsGyroscope { get { return false; } }
-        public static bool supportsAccelerometer { get { return false; } }
-        public static bool supportsVibration { get { return true; } }
-        public static bool supportsLocationService { get { return false; } }
-        public static string graphicsDeviceName { get { return "Stand-in GPU"; } }
-        public static string graphicsDeviceVendor { get { return "Stand-in"; } }
-        public static string graphicsDeviceVersion { get { return "OpenGL ES 3.0"; } }
-        public static int graphicsMemorySize { get { return 512; } }
-        public static int graphicsShaderLevel { get { return 35; } }
-        public static int maxTextureSize { get { return 4096; } }
     }
 }

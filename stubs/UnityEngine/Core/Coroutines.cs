@@ -15,40 +15,12 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_Until; } }
-    }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return !m_Predicate(); } }
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting { get { return m_Predicate(); } }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal enum Wait { Frame, Scaled, Async, EndOfFrame, Fixed, Routine }
         internal MonoBehaviour m_Owner;
         internal IEnumerator m_Routine;
-        internal string m_MethodName;
         internal Coroutine m_Child;
-        internal bool m_Nested;
         internal List<Coroutine> m_Waiters;
         internal Wait m_Kind;
         internal int m_Frame;
@@ -68,13 +40,7 @@ namespace UnityEngine
 
         public bool isDone { get { return IsDoneNow(); } }
         public float progress { get { return m_Done ? 1f : m_Progress; } }
-        public int priority { get; set; }
         public bool allowSceneActivation { get { return m_Allow; } set { m_Allow = value; } }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_Done) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
 
         internal virtual bool IsDoneNow() { return m_Done; }
         /// Called once per frame until it returns true.
@@ -96,8 +62,6 @@ namespace UnityEngine
 
     public class ResourceRequest : AsyncOperation
     {
-        internal Object m_Asset;
-        public Object asset { get { return m_Asset; } }
     }
 
     internal static class AsyncOps
@@ -130,7 +94,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine '" + (methodName ?? routine.GetType().Name) + "' couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
+            Coroutine c = new Coroutine { m_Owner = owner, m_Routine = routine };
             s_All.Add(c);
             Step(c);
             return c;
@@ -153,7 +117,7 @@ namespace UnityEngine
                 object y = c.m_Routine.Current;
                 if (y is IEnumerator nested)
                 {
-                    Coroutine child = new Coroutine { m_Owner = c.m_Owner, m_Routine = nested, m_Nested = true };
+                    Coroutine child = new Coroutine { m_Owner = c.m_Owner, m_Routine = nested };
                     s_All.Add(child);
                     c.m_Child = child;
                     Step(child);
@@ -222,12 +186,6 @@ namespace UnityEngine
                 if (ready) Step(c);
             }
         }
-
-        internal static void Stop(MonoBehaviour owner, Predicate<Coroutine> match)
-        {
-            foreach (Coroutine c in s_All.ToArray())
-                if (!c.m_Done && !c.m_Nested && ReferenceEquals(c.m_Owner, owner) && match(c)) Finish(c, false);
-        }
         internal static void StopAll(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_All.ToArray())
@@ -250,12 +208,6 @@ namespace UnityEngine
         {
             foreach (Entry e in s_List)
                 if (ReferenceEquals(e.owner, owner) && (name == null || e.name == name)) e.cancelled = true;
-        }
-        internal static bool IsInvoking(MonoBehaviour owner, string name)
-        {
-            foreach (Entry e in s_List)
-                if (!e.cancelled && ReferenceEquals(e.owner, owner) && (name == null || e.name == name)) return true;
-            return false;
         }
         internal static void Run()
         {

@@ -52,7 +52,6 @@ namespace UnityEngine
         }
 
         public string tag { get { return m_Tag; } set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; } }
-        public bool CompareTag(string tag) { return m_Tag == tag; }
 
         // ---- active state ----
         public bool activeSelf { get { return m_ActiveSelf; } }
@@ -70,7 +69,7 @@ namespace UnityEngine
                 return !m_Destroyed;
             }
         }
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+        public bool active { set { SetActive(value); } }
         public void SetActive(bool value)
         {
             if (m_Destroyed || m_ActiveSelf == value) return;
@@ -114,28 +113,12 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-            {
-                for (Type t = c.GetType(); t != null; t = t.BaseType)
-                    if ((t.Name == type || t.FullName == type) && !c.m_Destroyed) return c;
-            }
-            return null;
-        }
         public T[] GetComponents<T>() { List<T> r = new List<T>(); GetComponents(r); return r.ToArray(); }
         public void GetComponents<T>(List<T> results)
         {
             results.Clear();
             foreach (Component c in m_Components)
                 if (c is T t && !c.m_Destroyed) results.Add(t);
-        }
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> r = new List<Component>();
-            foreach (Component c in m_Components)
-                if (type.IsInstanceOfType(c) && !c.m_Destroyed) r.Add(c);
-            return r.ToArray();
         }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
@@ -145,32 +128,11 @@ namespace UnityEngine
             Collect(this, includeInactive, r, true);
             return r.Count > 0 ? r[0] : default(T);
         }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive)
-        {
-            foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
-                if (type.IsInstanceOfType(c)) return c;
-            return null;
-        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> r = new List<T>();
             Collect(this, includeInactive, r, false);
-            return r.ToArray();
-        }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            Collect(this, includeInactive, results, false);
-        }
-        public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> r = new List<Component>();
-            foreach (Component c in GetComponentsInChildren<Component>(includeInactive))
-                if (type.IsInstanceOfType(c)) r.Add(c);
             return r.ToArray();
         }
 
@@ -197,48 +159,7 @@ namespace UnityEngine
             }
             return default(T);
         }
-        public Component GetComponentInParent(Type type)
-        {
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!t.gameObject.activeInHierarchy) continue;
-                Component c = t.gameObject.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
-        }
-        public T[] GetComponentsInParent<T>() { return GetComponentsInParent<T>(false); }
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> r = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-            {
-                if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                foreach (Component c in t.gameObject.m_Components)
-                    if (c is T x && !c.m_Destroyed) r.Add(x);
-            }
-            return r.ToArray();
-        }
-
-        // ---- messages ----
-        public void SendMessage(string methodName) { World.SendMessage(this, methodName, null, SendMessageOptions.RequireReceiver, false); }
-        public void SendMessage(string methodName, object value) { World.SendMessage(this, methodName, value, SendMessageOptions.RequireReceiver, false); }
-        public void SendMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, null, options, false); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { World.SendMessage(this, methodName, value, options, false); }
-        public void BroadcastMessage(string methodName) { World.SendMessage(this, methodName, null, SendMessageOptions.RequireReceiver, true); }
-        public void BroadcastMessage(string methodName, object parameter) { World.SendMessage(this, methodName, parameter, SendMessageOptions.RequireReceiver, true); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, null, options, true); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { World.SendMessage(this, methodName, parameter, options, true); }
-        public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool any = false;
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                any |= World.SendMessage(t.gameObject, methodName, value, SendMessageOptions.DontRequireReceiver, false);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
 
         // ---- finding ----
         public static GameObject Find(string name)
@@ -261,19 +182,11 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in World.LiveGameObjects())
                 if (go.activeInHierarchy && go.m_Tag == tag) return go;
             return null;
-        }
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> r = new List<GameObject>();
-            foreach (GameObject go in World.LiveGameObjects())
-                if (go.activeInHierarchy && go.m_Tag == tag) r.Add(go);
-            return r.ToArray();
         }
     }
 }

@@ -41,13 +41,6 @@ namespace UnityEngine
             using (JsonDocument doc = Parse(json)) target = Populate(target, doc.RootElement, 0);
             return target;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (objectToOverwrite == null) throw new ArgumentNullException("objectToOverwrite");
-            if (string.IsNullOrWhiteSpace(json)) return;
-            if (objectToOverwrite.GetType().IsValueType) throw new ArgumentException("Cannot overwrite a value type.");
-            using (JsonDocument doc = Parse(json)) Populate(objectToOverwrite, doc.RootElement, 0);
-        }
 
         static JsonDocument Parse(string json)
         {

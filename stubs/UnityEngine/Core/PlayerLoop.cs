@@ -7,7 +7,7 @@ namespace UnityEngine
     public static class Time
     {
         internal static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_Realtime, s_FixedTime, s_LevelLoadTime;
-        internal static float s_TimeScale = 1f, s_FixedDeltaTime = 0.02f, s_SmoothDeltaTime, s_MaximumDeltaTime = 1f / 3f;
+        internal static float s_TimeScale = 1f, s_FixedDeltaTime = 0.02f, s_SmoothDeltaTime;
         internal static int s_FrameCount;
         internal static bool s_InFixed;
 
@@ -15,11 +15,6 @@ namespace UnityEngine
         public static float deltaTime { get { return s_InFixed ? s_FixedDeltaTime : s_DeltaTime; } }
         public static float unscaledTime { get { return s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
-        public static float fixedTime { get { return s_FixedTime; } }
-        public static float fixedDeltaTime { get { return s_FixedDeltaTime; } set { s_FixedDeltaTime = Math.Max(0.0001f, value); } }
-        public static float fixedUnscaledDeltaTime { get { return s_FixedDeltaTime; } }
-        public static float maximumDeltaTime { get { return s_MaximumDeltaTime; } set { s_MaximumDeltaTime = value; } }
-        public static float smoothDeltaTime { get { return s_SmoothDeltaTime; } }
         public static float timeScale
         {
             get { return s_TimeScale; }
@@ -32,8 +27,6 @@ namespace UnityEngine
         public static float realtimeSinceStartup { get { return s_Realtime; } }
         public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
         public static int frameCount { get { return s_FrameCount; } }
-        public static bool inFixedTimeStep { get { return s_InFixed; } }
-        public static int captureFramerate { get; set; }
 
         internal static void Advance(float dt)
         {
@@ -49,7 +42,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_Time = s_DeltaTime = s_UnscaledTime = s_UnscaledDeltaTime = s_Realtime = s_FixedTime = s_LevelLoadTime = s_SmoothDeltaTime = 0f;
-            s_TimeScale = 1f; s_FixedDeltaTime = 0.02f; s_MaximumDeltaTime = 1f / 3f;
+            s_TimeScale = 1f; s_FixedDeltaTime = 0.02f;
             s_FrameCount = 0; s_InFixed = false;
         }
     }

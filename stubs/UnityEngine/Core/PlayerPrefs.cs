@@ -72,7 +72,6 @@ namespace UnityEngine
             lock (s_Lock) return Values.TryGetValue(key, out v) && v is string s ? s : defaultValue;
         }
         public static bool HasKey(string key) { lock (s_Lock) return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_Lock) Values.Remove(key); }
         public static void DeleteAll() { lock (s_Lock) Values.Clear(); }
 
         public static void Save()

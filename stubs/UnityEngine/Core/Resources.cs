@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         readonly byte[] m_Bytes;
         string m_Text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { m_Text = text ?? ""; m_Bytes = Encoding.UTF8.GetBytes(m_Text); }
         internal TextAsset(byte[] bytes, string name) { m_Bytes = bytes; this.name = name; }
         public string text
@@ -27,44 +26,18 @@ namespace UnityEngine
                 return m_Text;
             }
         }
-        public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
         public override string ToString() { return text; }
     }
 
     public class ScriptableObject : Object
     {
         internal static readonly List<ScriptableObject> s_Live = new List<ScriptableObject>();
-
-        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (Type t in a.GetTypes())
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            return null;
-        }
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-            s_Live.Add(so);
-            foreach (string msg in new[] { "Awake", "OnEnable" })
-            {
-                MethodInfo m = null;
-                for (Type t = type; t != null && m == null && t != typeof(ScriptableObject); t = t.BaseType)
-                    m = t.GetMethod(msg, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m == null) continue;
-                try { m.Invoke(so, null); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-            }
-            return so;
-        }
     }
 
     public struct Hash128 : IEquatable<Hash128>
     {
         readonly uint m_U0, m_U1, m_U2, m_U3;
         public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { m_U0 = u32_0; m_U1 = u32_1; m_U2 = u32_2; m_U3 = u32_3; }
-        public bool isValid { get { return (m_U0 | m_U1 | m_U2 | m_U3) != 0; } }
         public static Hash128 Parse(string hashString)
         {
             uint[] u = new uint[4];
@@ -90,35 +63,13 @@ namespace UnityEngine
         public bool Equals(Hash128 other) { return m_U0 == other.m_U0 && m_U1 == other.m_U1 && m_U2 == other.m_U2 && m_U3 == other.m_U3; }
         public override bool Equals(object obj) { return obj is Hash128 && Equals((Hash128)obj); }
         public override int GetHashCode() { return (int)(m_U0 ^ m_U1 ^ m_U2 ^ m_U3); }
-        public static bool operator ==(Hash128 a, Hash128 b) { return a.Equals(b); }
-        public static bool operator !=(Hash128 a, Hash128 b) { return !a.Equals(b); }
     }
 
     /// A downloaded bundle; its content is not read (no asset in it is found).
     public class AssetBundle : Object
     {
-        internal byte[] m_Data;
-        public bool isStreamedSceneAssetBundle { get { return false; } }
         public void Unload(bool unloadAllLoadedObjects) { Destroy(this); }
-        public bool Contains(string name) { return false; }
-        public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
-        public Object LoadAsset(string name) { return null; }
-        public Object LoadAsset(string name, Type type) { return null; }
-        public T LoadAsset<T>(string name) where T : Object { return null; }
-        public Object[] LoadAllAssets() { return new Object[0]; }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-        public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync(string name, Type type) { AssetBundleRequest r = new AssetBundleRequest(); r.Enqueue(); return r; }
-        public static AssetBundle LoadFromMemory(byte[] binary) { return binary == null ? null : new AssetBundle { m_Data = binary }; }
-        public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? new AssetBundle { m_Data = File.ReadAllBytes(path), name = Path.GetFileName(path) } : null; }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { }
-    }
-
-    public class AssetBundleRequest : AsyncOperation
-    {
-        public Object asset { get { return null; } }
-        public Object[] allAssets { get { return new Object[0]; } }
+        public static AssetBundle LoadFromMemory(byte[] binary) { return binary == null ? null : new AssetBundle(); }
     }
 
     public static class Resources
@@ -186,7 +137,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
             string key = Norm(path);
@@ -216,7 +166,6 @@ namespace UnityEngine
             foreach (Object o in LoadAll(path, typeof(T))) r.Add((T)o);
             return r.ToArray();
         }
-        public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string key = Norm(path);
@@ -256,26 +205,11 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public static ResourceRequest LoadAsync(string path) { return LoadAsync(path, typeof(Object)); }
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            ResourceRequest r = new ResourceRequest();
-            r.m_Asset = Load(path, type);
-            r.Enqueue();
-            return r;
-        }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             AsyncOperation op = new AsyncOperation();
             op.Enqueue();
             return op;
-        }
-        public static void UnloadAsset(Object assetToUnload)
-        {
-            foreach (KeyValuePair<string, Object> p in new List<KeyValuePair<string, Object>>(s_Cache))
-                if (ReferenceEquals(p.Value, assetToUnload)) s_Cache.Remove(p.Key);
         }
 
         public static T[] FindObjectsOfTypeAll<T>() where T : Object

@@ -7,13 +7,12 @@ using System.Text;
 
 namespace UnityEngine.Purchasing
 {
-    public enum ProductType { Consumable, NonConsumable, Subscription }
+    public enum ProductType { Consumable = 0 }
     public enum PurchaseProcessingResult { Complete, Pending }
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
+    public enum InitializationFailureReason { PurchasingUnavailable = 0, NoProductsAvailable = 1 }
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled,
-        PaymentDeclined, DuplicateTransaction, Unknown
+        PurchasingUnavailable = 0, ExistingPurchasePending = 1, ProductUnavailable = 2, PaymentDeclined = 5
     }
 
     public interface IPurchasingModule { }
@@ -59,22 +58,19 @@ namespace UnityEngine.Purchasing
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; this.type = type; }
+        public ProductDefinition(string id, string storeSpecificId, ProductType type) { this.id = id; this.storeSpecificId = storeSpecificId; }
         public string id { get; private set; }
         public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString, string currencyCode, decimal localizedPrice)
         {
-            localizedPriceString = priceString; localizedTitle = title; localizedDescription = description;
+            localizedPriceString = priceString;
             isoCurrencyCode = currencyCode; this.localizedPrice = localizedPrice;
         }
         public string localizedPriceString { get; private set; }
-        public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
         public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
@@ -192,7 +188,6 @@ namespace UnityEngine.Purchasing
         internal static Product MakeProduct(ProductDefinition definition)
         {
             decimal price = 0.99m;
-            string title = definition.id, description = "";
             var catalog = Facebook.MiniJSON.Json.Deserialize(PlayFab.StandInResources.ReadText("Purchases/ADProductsPlayfab") ?? "") as Dictionary<string, object>;
             object items;
             if (catalog != null && catalog.TryGetValue("Catalog", out items) && items is List<object>)
@@ -200,13 +195,11 @@ namespace UnityEngine.Purchasing
                 {
                     var item = o as Dictionary<string, object>;
                     if (item == null || !Equals(item.GetValueOrDefault("ItemId"), definition.id)) continue;
-                    title = item.GetValueOrDefault("DisplayName") as string ?? title;
-                    description = item.GetValueOrDefault("Description") as string ?? description;
                     var prices = item.GetValueOrDefault("VirtualCurrencyPrices") as Dictionary<string, object>;
                     if (prices != null && prices.GetValueOrDefault("RM") != null) price = Convert.ToDecimal(prices["RM"], CultureInfo.InvariantCulture) / 100m;
                 }
             string priceString = "$" + price.ToString("0.00", CultureInfo.InvariantCulture);
-            return new Product(definition, new ProductMetadata(priceString, title, description, "USD", price));
+            return new Product(definition, new ProductMetadata(priceString, "USD", price));
         }
 
         static string Sign(string json)

@@ -6,13 +6,11 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
-    public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
 
     internal sealed class SceneData
     {
         internal int handle;
         internal string name;
-        internal int buildIndex;
         internal bool isLoaded;
         internal readonly List<Transform> roots = new List<Transform>();
     }
@@ -22,19 +20,11 @@ namespace UnityEngine.SceneManagement
         readonly int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
         internal SceneData Data { get { return SceneManager.Lookup(m_Handle); } }
-
-        public int handle { get { return m_Handle; } }
         public string name
         {
             get { SceneData d = Data; return d != null ? d.name : null; }
-            set { SceneData d = Data; if (d != null) d.name = value; }
         }
-        public string path { get { SceneData d = Data; return d != null ? "Assets/Scenes/" + d.name + ".unity" : null; } }
-        public int buildIndex { get { SceneData d = Data; return d != null ? d.buildIndex : -1; } }
         public bool isLoaded { get { SceneData d = Data; return d != null && d.isLoaded; } }
-        public bool isDirty { get { return false; } }
-        public int rootCount { get { SceneData d = Data; return d != null ? d.roots.Count : 0; } }
-        public bool IsValid() { return Data != null; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -61,7 +51,6 @@ namespace UnityEngine.SceneManagement
     {
         static readonly Dictionary<int, SceneData> s_ByHandle = new Dictionary<int, SceneData>();
         static readonly List<SceneData> s_Loaded = new List<SceneData>();
-        static readonly Dictionary<string, int> s_BuildIndex = new Dictionary<string, int>();
         static SceneData s_Active;
         static SceneData s_DontDestroy;
         static int s_NextHandle;
@@ -69,7 +58,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         internal static SceneData Lookup(int handle)
         {
@@ -81,28 +69,15 @@ namespace UnityEngine.SceneManagement
         {
             if (s_Initialized) return;
             s_Initialized = true;
-            s_Active = NewScene("Boot", 0);
-            s_BuildIndex["Boot"] = 0;
+            s_Active = NewScene("Boot");
         }
 
-        static SceneData NewScene(string name, int buildIndex)
+        static SceneData NewScene(string name)
         {
-            SceneData d = new SceneData { handle = ++s_NextHandle, name = name, buildIndex = buildIndex, isLoaded = true };
+            SceneData d = new SceneData { handle = ++s_NextHandle, name = name, isLoaded = true };
             s_ByHandle[d.handle] = d;
             s_Loaded.Add(d);
             return d;
-        }
-
-        static int BuildIndexOf(string name)
-        {
-            int i;
-            if (!s_BuildIndex.TryGetValue(name, out i)) s_BuildIndex[name] = i = s_BuildIndex.Count;
-            return i;
-        }
-        static string NameOf(int buildIndex)
-        {
-            foreach (KeyValuePair<string, int> p in s_BuildIndex) if (p.Value == buildIndex) return p.Key;
-            return "Scene" + buildIndex;
         }
 
         // ---- roots ----
@@ -122,7 +97,7 @@ namespace UnityEngine.SceneManagement
             EnsureInit();
             if (s_DontDestroy == null)
             {
-                s_DontDestroy = new SceneData { handle = ++s_NextHandle, name = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
+                s_DontDestroy = new SceneData { handle = ++s_NextHandle, name = "DontDestroyOnLoad", isLoaded = true };
                 s_ByHandle[s_DontDestroy.handle] = s_DontDestroy;
             }
             if (root.m_Scene == s_DontDestroy || root.m_IsAsset) return;
@@ -133,7 +108,6 @@ namespace UnityEngine.SceneManagement
 
         // ---- queries ----
         public static int sceneCount { get { EnsureInit(); return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { EnsureInit(); return s_BuildIndex.Count; } }
         public static Scene GetActiveScene() { EnsureInit(); return new Scene(s_Active.handle); }
         public static bool SetActiveScene(Scene scene)
         {
@@ -144,10 +118,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("SceneManager.SetActiveScene failed; scene '" + scene.name + "' is not loaded and therefore cannot be set active");
                 return false;
             }
-            if (d == s_Active) return true;
-            Scene old = new Scene(s_Active.handle);
             s_Active = d;
-            Raise(() => activeSceneChanged?.Invoke(old, scene));
             return true;
         }
         public static Scene GetSceneAt(int index)
@@ -162,22 +133,10 @@ namespace UnityEngine.SceneManagement
             foreach (SceneData d in s_Loaded) if (d.name == name) return new Scene(d.handle);
             return default(Scene);
         }
-        public static Scene GetSceneByPath(string scenePath)
-        {
-            EnsureInit();
-            foreach (SceneData d in s_Loaded) if (new Scene(d.handle).path == scenePath) return new Scene(d.handle);
-            return default(Scene);
-        }
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            EnsureInit();
-            foreach (SceneData d in s_Loaded) if (d.buildIndex == buildIndex) return new Scene(d.handle);
-            return default(Scene);
-        }
         public static Scene CreateScene(string sceneName)
         {
             EnsureInit();
-            SceneData d = NewScene(sceneName, -1);
+            SceneData d = NewScene(sceneName);
             return new Scene(d.handle);
         }
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
@@ -189,17 +148,10 @@ namespace UnityEngine.SceneManagement
             go.m_Scene = d;
             d.roots.Add(go.m_Transform);
         }
-        public static void MergeScenes(Scene sourceScene, Scene destinationScene)
-        {
-            foreach (GameObject go in sourceScene.GetRootGameObjects()) MoveGameObjectToScene(go, destinationScene);
-            UnloadNow(sourceScene.Data);
-        }
 
         // ---- loading ----
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { new SceneLoad(sceneName, mode).Enqueue(); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -207,8 +159,6 @@ namespace UnityEngine.SceneManagement
             op.Enqueue();
             return op;
         }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameOf(sceneBuildIndex), mode); }
 
         sealed class SceneLoad : AsyncOperation
         {
@@ -229,15 +179,13 @@ namespace UnityEngine.SceneManagement
         static void Activate(string name, LoadSceneMode mode)
         {
             EnsureInit();
-            SceneData d = NewScene(name, BuildIndexOf(name));
+            SceneData d = NewScene(name);
             Scene scene = new Scene(d.handle);
             if (mode == LoadSceneMode.Single)
             {
-                Scene previous = new Scene(s_Active.handle);
                 s_Active = d;
                 foreach (SceneData old in s_Loaded.ToArray()) if (old != d) UnloadNow(old);
                 Time.OnLevelLoaded();
-                Raise(() => activeSceneChanged?.Invoke(previous, scene));
             }
             Raise(() => sceneLoaded?.Invoke(scene, mode));
         }
@@ -274,37 +222,17 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static bool UnloadScene(string sceneName) { return UnloadScene(GetSceneByName(sceneName)); }
-        public static bool UnloadScene(int sceneBuildIndex) { return UnloadScene(GetSceneByBuildIndex(sceneBuildIndex)); }
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            SceneData d = scene.Data;
-            if (!CanUnload(d)) return null;
-            SceneUnload op = new SceneUnload(d);
-            op.Enqueue();
-            return op;
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
-
-        sealed class SceneUnload : AsyncOperation
-        {
-            readonly SceneData m_Scene;
-            internal SceneUnload(SceneData d) { m_Scene = d; }
-            internal override bool Tick() { UnloadNow(m_Scene); Complete(); return true; }
-        }
 
         // ---- reset (host/tests) ----
         internal static void Reset()
         {
             s_ByHandle.Clear();
             s_Loaded.Clear();
-            s_BuildIndex.Clear();
             s_Active = null;
             s_DontDestroy = null;
             s_Initialized = false;
             sceneLoaded = null;
             sceneUnloaded = null;
-            activeSceneChanged = null;
             EnsureInit();
         }
     }
