@@ -365,7 +365,7 @@ namespace Tests
             state = info.shortNameHash;
             for (int i = 0; i < states.Length; i++)
             {
-                if (info.IsName(states[i])) SendMessage(methods[i]);
+                if (info.IsName(states[i])) gameObject.SendMessage(methods[i]);
             }
         }
     }

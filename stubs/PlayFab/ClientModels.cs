@@ -50,7 +50,8 @@ namespace PlayFab.ClientModels
 
     // ---- cloud script ----
     public class ExecuteCloudScriptRequest : PlayFabRequestCommon { public string FunctionName; public object FunctionParameter; public bool? GeneratePlayStreamEvent; }
-    public class ExecuteCloudScriptResult : PlayFabResultCommon { public object FunctionResult; }
+    public class ExecuteCloudScriptResult : PlayFabResultCommon { public object FunctionResult; public ScriptExecutionError Error; }
+    public class ScriptExecutionError { public string Error; public string Message; }
 
     // ---- catalog, stores, inventory, receipts ----
     public class CatalogItem

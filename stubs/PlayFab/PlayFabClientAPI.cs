@@ -294,7 +294,8 @@ namespace PlayFab
 
         /// <summary>
         /// The title's server functions that the game calls, answered from what the stand-in keeps; any
-        /// other name gives no result. The parameter reaches the function as JSON, as it would on the server.
+        /// other name answers as the service does for an unknown function. The parameter reaches the
+        /// function as JSON, as it would on the server.
         /// </summary>
         internal static ExecuteCloudScriptResult ExecuteCloudScript(ExecuteCloudScriptRequest r)
         {
@@ -310,7 +311,14 @@ namespace PlayFab
                     result.FunctionResult = PlayersData(args, key => key == "highScores" || key == "starsKeys");
                     break;
                 case "GiftPlayer":
-                    GiftPlayer(args as Dictionary<string, object>);
+                    result.Error = GiftPlayer(args as Dictionary<string, object>);
+                    break;
+                case "CheckDailyGift":
+                case "NotifyFriends":
+                case "SendPushNote":
+                    break;
+                default:
+                    result.Error = new ScriptExecutionError { Error = "CloudScriptNotFound", Message = "No function named " + r.FunctionName + " was found to execute" };
                     break;
             }
             return result;
@@ -332,16 +340,18 @@ namespace PlayFab
             return result;
         }
 
-        /// <summary>Puts the catalog's gift box, with its giver, into the recipient's inventory; a missing recipient gets nothing.</summary>
-        static void GiftPlayer(Dictionary<string, object> args)
+        /// <summary>Puts the catalog's gift box, with its giver, into the recipient's inventory; a missing recipient fails the function.</summary>
+        static ScriptExecutionError GiftPlayer(Dictionary<string, object> args)
         {
             object recipient = null, giver = null;
             if (args != null) { args.TryGetValue("recipientPlayfabId", out recipient); args.TryGetValue("giverId", out giver); }
             Player player = players.Find(p => p.Id == recipient as string);
-            if (player == null) return;
+            if (player == null)
+                return new ScriptExecutionError { Error = "CloudScriptAPIRequestError", Message = "The script called a PlayFab API, which returned an error. Code: AccountNotFound. User not found" };
             CatalogItem box = Catalog().Find(c => c.ItemClass == "Gift");
             ItemInstance gift = Grant(player, box.ItemId);
             gift.CustomData = new Dictionary<string, string> { { "Giver", giver as string ?? session.Id } };
+            return null;
         }
 
         internal static GetCatalogItemsResult GetCatalogItems(GetCatalogItemsRequest r)

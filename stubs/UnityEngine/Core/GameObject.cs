@@ -159,6 +159,7 @@ namespace UnityEngine
             }
             return default(T);
         }
+        public void SendMessage(string methodName) { World.SendMessage(this, methodName, null, SendMessageOptions.RequireReceiver, false); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { World.SendMessage(this, methodName, null, options, true); }
 
         // ---- finding ----

@@ -9,7 +9,7 @@ namespace UnityEngine
 
     public class AnimationClip : Object
     {
-        public float length { get; }
+        public float length { get; set; }
 
         public AnimationClip() { }
     }
@@ -108,6 +108,8 @@ namespace UnityEngine
         public void SetInteger(int id, int value) { parameters = parameters.SetItem(id, value); }
         public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
         public int GetInteger(int id) { return Param<int>(id); }
+        public bool GetBool(string name) { return Param<bool>(StringToHash(name)); }
+        public void ResetTrigger(string name) { parameters = parameters.SetItem(StringToHash(name), false); }
 
         private void Record(int layer, string stateName, int hash)
         {
