@@ -1,8 +1,6 @@
 // Stand-in for the Unity engine (UnityWebRequest): a real HTTP request on a background thread, sent to the URL's path and port on UNITY_WEB_HOST (default 127.0.0.1) instead of the host the code names; a redirect is not followed.
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -12,24 +10,14 @@ namespace UnityEngine.Networking
     {
         internal volatile byte[] m_Data;
         internal volatile bool m_Done;
-        public bool isDone { get { return m_Done; } }
-        public byte[] data { get { return m_Data; } }
-        public string text { get { byte[] d = m_Data; return d != null ? Encoding.UTF8.GetString(d) : null; } }
         internal virtual void OnReceived(byte[] body, bool success) { m_Data = body; m_Done = true; }
         public void Dispose() { }
-    }
-
-    public sealed class DownloadHandlerBuffer : DownloadHandler
-    {
-        public static string GetContent(UnityWebRequest www) { return www.downloadHandler != null ? www.downloadHandler.text : null; }
     }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
         AssetBundle m_Bundle;
         volatile bool m_Success;
-        public DownloadHandlerAssetBundle(string url, uint crc) { }
-        public DownloadHandlerAssetBundle(string url, uint version, uint crc) { }
         public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { }
         internal override void OnReceived(byte[] body, bool success) { m_Success = success; base.OnReceived(body, success); }
         public AssetBundle assetBundle
@@ -39,11 +27,6 @@ namespace UnityEngine.Networking
                 if (m_Bundle == null && m_Done && m_Success && m_Data != null) m_Bundle = AssetBundle.LoadFromMemory(m_Data);
                 return m_Bundle;
             }
-        }
-        public static AssetBundle GetContent(UnityWebRequest www)
-        {
-            DownloadHandlerAssetBundle h = www.downloadHandler as DownloadHandlerAssetBundle;
-            return h != null ? h.assetBundle : null;
         }
     }
 
@@ -61,11 +44,9 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbHEAD = "HEAD";
+        public const string kHttpVerbGET = "GET";
         static readonly HttpClient s_Client = new HttpClient(new SocketsHttpHandler { ConnectTimeout = TimeSpan.FromSeconds(10), AllowAutoRedirect = false }) { Timeout = Timeout.InfiniteTimeSpan };
 
-        readonly Dictionary<string, string> m_RequestHeaders = new Dictionary<string, string>();
-        Dictionary<string, string> m_ResponseHeaders = new Dictionary<string, string>();
         volatile bool m_Done;
         volatile string m_Error;
         long m_ResponseCode;
@@ -75,40 +56,16 @@ namespace UnityEngine.Networking
         UnityWebRequestAsyncOperation m_Op;
 
         public UnityWebRequest() { method = kHttpVerbGET; }
-        public UnityWebRequest(string url) : this() { this.url = url; }
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        public UnityWebRequest(string url, string method, DownloadHandler downloadHandler, object uploadHandler) : this(url, method) { this.downloadHandler = downloadHandler; }
-
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerBuffer() }; }
-        public static UnityWebRequest Head(string uri) { return new UnityWebRequest(uri, kHttpVerbHEAD); }
-        public static UnityWebRequest GetAssetBundle(string uri) { return GetAssetBundle(uri, 0u); }
-        public static UnityWebRequest GetAssetBundle(string uri, uint crc) { return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerAssetBundle(uri, crc) }; }
-        public static UnityWebRequest GetAssetBundle(string uri, uint version, uint crc) { return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerAssetBundle(uri, version, crc) }; }
         public static UnityWebRequest GetAssetBundle(string uri, Hash128 hash, uint crc) { return new UnityWebRequest(uri, kHttpVerbGET) { downloadHandler = new DownloadHandlerAssetBundle(uri, hash, crc) }; }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s ?? ""); }
 
         public string url { get; set; }
         public string method { get; set; }
-        public int timeout { get; set; }
-        public bool chunkedTransfer { get; set; }
-        public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get { return m_Done; } }
         public bool isError { get { return m_Done && m_Error != null && m_ResponseCode == 0; } }
-        public bool isNetworkError { get { return isError; } }
-        public bool isHttpError { get { return m_Done && m_ResponseCode >= 400; } }
         public string error { get { return m_Error; } }
-        public long responseCode { get { return Interlocked.Read(ref m_ResponseCode); } }
         public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref m_Downloaded); } }
-        public float downloadProgress { get { return m_Done ? 1f : m_Sent ? 0f : -1f; } }
-        public float uploadProgress { get { return m_Done ? 1f : 0f; } }
-        public bool isModifiable { get { return !m_Sent; } }
-
-        public void SetRequestHeader(string name, string value) { m_RequestHeaders[name] = value; }
-        public string GetRequestHeader(string name) { string v; return m_RequestHeaders.TryGetValue(name, out v) ? v : null; }
-        public string GetResponseHeader(string name) { string v; lock (m_ResponseHeaders) return m_ResponseHeaders.TryGetValue(name, out v) ? v : null; }
-        public Dictionary<string, string> GetResponseHeaders() { lock (m_ResponseHeaders) return new Dictionary<string, string>(m_ResponseHeaders); }
 
         public AsyncOperation Send() { return SendWebRequest(); }
         public UnityWebRequestAsyncOperation SendWebRequest()
@@ -118,7 +75,6 @@ namespace UnityEngine.Networking
             m_Op = new UnityWebRequestAsyncOperation { webRequest = this };
             m_Op.Enqueue();
             m_Cancel = new CancellationTokenSource();
-            if (timeout > 0) m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             Uri target;
             try { target = Rewrite(url); }
             catch (Exception e) { Fail("Invalid URL: " + e.Message); return m_Op; }
@@ -141,12 +97,9 @@ namespace UnityEngine.Networking
             {
                 using (HttpRequestMessage req = new HttpRequestMessage(new HttpMethod(verb), target))
                 {
-                    foreach (KeyValuePair<string, string> h in m_RequestHeaders) req.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     using (HttpResponseMessage resp = await s_Client.SendAsync(req, token).ConfigureAwait(false))
                     {
                         byte[] body = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                        lock (m_ResponseHeaders)
-                            foreach (KeyValuePair<string, IEnumerable<string>> h in resp.Headers) m_ResponseHeaders[h.Key] = string.Join(",", h.Value);
                         Interlocked.Exchange(ref m_Downloaded, body.Length);
                         Interlocked.Exchange(ref m_ResponseCode, (long)resp.StatusCode);
                         bool ok = resp.IsSuccessStatusCode;
@@ -156,7 +109,7 @@ namespace UnityEngine.Networking
                     }
                 }
             }
-            catch (OperationCanceledException) { Fail(token.IsCancellationRequested && timeout > 0 ? "Request timeout" : "Request aborted"); }
+            catch (OperationCanceledException) { Fail("Request aborted"); }
             catch (HttpRequestException) { Fail("Cannot connect to destination host"); }
             catch (Exception e) { Fail(e.Message); }
         }
@@ -167,12 +120,10 @@ namespace UnityEngine.Networking
             if (downloadHandler != null) downloadHandler.OnReceived(null, false);
             m_Done = true;
         }
-
-        public void Abort() { if (m_Cancel != null) m_Cancel.Cancel(); }
         public void Dispose()
         {
             if (m_Cancel != null && !m_Done) m_Cancel.Cancel();
-            if (disposeDownloadHandlerOnDispose && downloadHandler != null) downloadHandler.Dispose();
+            if (downloadHandler != null) downloadHandler.Dispose();
         }
     }
 }
