@@ -91,7 +91,7 @@ namespace Tests
             Answers();
             PopulateNeighborhood.myHouseData = new HouseData { color = 4, roof = 2 };
             BackEndController.SaveHouseData();
-            SetLevels(StaticGameData.CurrentProgressData, (900, 2, false), (300, 3, false));
+            SetLevels(StaticGameData.CurrentProgressData, (900, 2, false), (300, 3, false), (500, 2, false));
             StaticGameData.CurrentProgressData.SaveDataToPlayFab();
             StaticGameData.ObliterateProgressData();
             PopulateNeighborhood.myHouseData = new HouseData();
@@ -118,8 +118,10 @@ namespace Tests
             // The rankings show his score and stars on each level he played.
             Game.LevelProgressData.RealScoreData bobOnFirst = Assert.Single(StaticGameData.GetLevelProgressData(0).realHighScores);
             Game.LevelProgressData.RealScoreData bobOnSecond = Assert.Single(StaticGameData.GetLevelProgressData(1).realHighScores);
+            Game.LevelProgressData.RealScoreData bobOnThird = Assert.Single(StaticGameData.GetLevelProgressData(2).realHighScores);
             Assert.Equal((bobPlayer, 900, 2), (bobOnFirst.playfabID, bobOnFirst.score, bobOnFirst.stars));
             Assert.Equal((300, 3), (bobOnSecond.score, bobOnSecond.stars));
+            Assert.Equal((500, 2), (bobOnThird.score, bobOnThird.stars));
             Assert.True(friends.initialized);
         }
     }

@@ -192,8 +192,8 @@ namespace Backend
 			List<int> retValue = new List<int>();
 			for(int i = 0; i < length; i ++)
 			{
-				if (i * 2 >= rawNumericData.Length - 1) { break; }
-				retValue.Add((int)BitConverter.ToUInt16(rawNumericData, i * 2));
+				if (i * 2 >= rawNumericData.Length) { break; }
+				retValue.Add(i * 2 == rawNumericData.Length - 1 ? rawNumericData[i * 2] : (int)BitConverter.ToUInt16(rawNumericData, i * 2));
 			}
 			return retValue;
 		}
