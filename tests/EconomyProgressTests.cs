@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using App;
 using App.UI;
 using Game;
@@ -141,6 +143,38 @@ namespace Tests
             StreetRig.Tap(shown.backButton);
             RunUntil(() => prompts == 2);
             Assert.False(bundles.BundleReady);
+
+            // With the content served from this machine, the retry downloads the bundle.
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener content = new HttpListener();
+            content.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            content.Start();
+            string served = null;
+            content.GetContextAsync().ContinueWith(asked =>
+            {
+                served = asked.Result.Request.Url.AbsolutePath;
+                asked.Result.Response.OutputStream.Write(new byte[] { 1, 2, 3 }, 0, 3);
+                asked.Result.Response.Close();
+            });
+            System.Environment.SetEnvironmentVariable("UNITY_WEB_HOST", "127.0.0.1:" + port);
+            shown = Object.FindObjectOfType<OKMessageCanvasLogic>();
+            RunUntil(() => shown.GetComponent<CanvasGroup>().interactable);
+            StreetRig.Tap(shown.backButton);
+            RunUntil(() => bundles.BundleReady);
+            content.Stop();
+            Assert.EndsWith("/AssetBundles/" + Application.platform + "/extra_assets", served);
+            Assert.Equal("0123456789abcdef0123456789abcdef", PlayerPrefs.GetString("last_bundle_hash"));
+
+            // Offline at a new start, the kept copy is loaded.
+            PlayerLoop.SetInternetReachability(NetworkReachability.NotReachable);
+            Object.Destroy(bundles.gameObject);
+            PlayerLoop.RunFrame();
+            AssetBundleManager restarted = AssetBundleManager.Instance;
+            restarted.CheckAssetBundleState();
+            RunUntil(() => restarted.BundleReady);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Tests
             string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
+            Environment.SetEnvironmentVariable("UNITY_WEB_HOST", null);
             PlayerLoop.ResetWorld();
             PlayFab.PlayFabServerStandIn.Reset();
             Facebook.Unity.FBStandIn.SignOut();

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityWebRequest): a real HTTP request on a background thread, sent to the URL's path and port on UNITY_WEB_HOST (default 127.0.0.1) instead of the host the code names; a redirect is not followed.
+// Stand-in for the Unity engine (UnityWebRequest): a real HTTP request on a background thread, sent to the URL's path and port on UNITY_WEB_HOST (default 127.0.0.1; with a port, plain HTTP to that host and port) instead of the host the code names; a redirect is not followed. A downloaded asset bundle is kept by name and hash, as the engine's bundle cache keeps it.
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,8 +19,26 @@ namespace UnityEngine.Networking
     {
         AssetBundle m_Bundle;
         volatile bool m_Success;
-        public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc) { }
-        internal override void OnReceived(byte[] body, bool success) { m_Success = success; base.OnReceived(body, success); }
+        readonly string m_CachePath;
+        public DownloadHandlerAssetBundle(string url, Hash128 hash, uint crc)
+        {
+            // The bundle cache: under persistentDataPath, by the URL's last path segment and the hash.
+            string name = (url ?? "").Split('?')[0];
+            m_CachePath = Path.Combine(Application.persistentDataPath, "UnityCache", name.Substring(name.LastIndexOf('/') + 1), hash.ToString());
+        }
+        internal override void OnReceived(byte[] body, bool success)
+        {
+            if (success && body != null) { Directory.CreateDirectory(Path.GetDirectoryName(m_CachePath)); File.WriteAllBytes(m_CachePath, body); }
+            m_Success = success;
+            base.OnReceived(body, success);
+        }
+        internal bool LoadFromCache()
+        {
+            if (!File.Exists(m_CachePath)) return false;
+            m_Success = true;
+            base.OnReceived(File.ReadAllBytes(m_CachePath), true);
+            return true;
+        }
         public AssetBundle assetBundle
         {
             get
@@ -74,6 +93,8 @@ namespace UnityEngine.Networking
             m_Sent = true;
             m_Op = new UnityWebRequestAsyncOperation { webRequest = this };
             m_Op.Enqueue();
+            DownloadHandlerAssetBundle bundle = downloadHandler as DownloadHandlerAssetBundle;
+            if (bundle != null && bundle.LoadFromCache()) { m_Done = true; return m_Op; }
             m_Cancel = new CancellationTokenSource();
             Uri target;
             try { target = Rewrite(url); }
@@ -87,7 +108,13 @@ namespace UnityEngine.Networking
         {
             UriBuilder b = new UriBuilder(new Uri(url));
             string host = Environment.GetEnvironmentVariable("UNITY_WEB_HOST");
-            b.Host = string.IsNullOrEmpty(host) ? "127.0.0.1" : host;
+            if (string.IsNullOrEmpty(host)) host = "127.0.0.1";
+            int colon = host.LastIndexOf(':');
+            b.Host = colon < 0 ? host : host.Substring(0, colon);
+            if (colon < 0) return b.Uri;
+            // A host with a port: plain HTTP to that host and port.
+            b.Scheme = Uri.UriSchemeHttp;
+            b.Port = int.Parse(host.Substring(colon + 1));
             return b.Uri;
         }
 
