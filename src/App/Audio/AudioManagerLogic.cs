@@ -114,9 +114,9 @@ namespace App.Audio
         {
             string soundName = entry["name"] as string;
             string soundFile = entry["file"] as string;
-            // MiniJSON yields numbers with a fraction as double, so a volumeScale written as a
-            // whole number, which comes back as a long, makes this cast throw.
-            float volumeScale = (float)((double)entry["volumeScale"]);
+            // MiniJSON yields numbers with a fraction as double and whole numbers as long, so
+            // the value is converted rather than unboxed.
+            float volumeScale = (float)Convert.ToDouble(entry["volumeScale"]);
 
             usedSoundFiles.Add(soundFile);
 
@@ -128,7 +128,7 @@ namespace App.Audio
         {
             string soundName = entry["name"] as string;
             string soundFile = entry["file"] as string;
-            float volumeScale = (float)((double)entry["volumeScale"]);
+            float volumeScale = (float)Convert.ToDouble(entry["volumeScale"]);
 
             usedSoundFiles.Add(soundFile);
 
@@ -250,9 +250,10 @@ namespace App.Audio
                 loopingSfxSlots.Add(slotName, soundSource);
             }
 
-            // Reusing a slot keeps its timeElapsed, so a new duration is measured from when the
-            // slot was first created, not from this call.
+            // Reusing a slot restarts its timer, so a new duration is measured from this call.
             soundSource.loopDuration = loopDuration;
+            soundSource.timeElapsed = 0;
+            soundSource.markedForDeletion = false;
 
             soundSource.audioSource.clip = clip;
             soundSource.audioSource.loop = true;
