@@ -20,7 +20,7 @@ public class FMODTweener : Tweener
         duration = 0.0f;
     }
 
-    public FMODTweener(string eventName, string paramName, float origin = 0.0f, float destination = 0.0f)
+    public FMODTweener(string eventName, string paramName, float origin = 0.0f, float destination = 1.0f)
         : this(eventName)
         {
             this.paramName = paramName;
@@ -43,10 +43,11 @@ public class FMODTweener : Tweener
 
     protected override void PerformEasing(float t)
     {
-        // The tween progress is clamped into [origin, destination] before easing, so with the
-        // defaults of 0 and 0 the parameter always receives the eased value of 0.
-        t = Mathf.Clamp(t, origin, destination);
+        // The tween progress is clamped into [0, 1], eased, then interpolated from origin to
+        // destination.
+        t = Mathf.Clamp01(t);
         t = EaseValue(t, this.easingCurve);
+        t = GameMath.LerpWithoutClamping(origin, destination, t);
         // Without a parameter name the tween only starts the event and never drives a parameter.
         if (eventInstance != null && paramName != null)
         {
