@@ -67,7 +67,7 @@ namespace App
         static void LoadSceneIntermediate( object sceneNameOrNumber, UnityAction<GameObject> onFinish )
         {
             var sceneParentObj = new GameObject( "SceneContainer" );
-            var loader = sceneParentObj.AddComponent<MonoBehaviour>();
+            var loader = sceneParentObj.AddComponent<SceneLoaderBehaviour>();
 
             loader.StartCoroutine( LoadSceneIntoNewEmptyObjectByNameOrNumber( sceneParentObj, sceneNameOrNumber, onFinish ) );
         }
@@ -79,6 +79,10 @@ namespace App
         }
 
         public static void WriteStringToFile( string filePath, string fileContents )
+        {
+        }
+
+        private class SceneLoaderBehaviour : MonoBehaviour
         {
         }
     }
