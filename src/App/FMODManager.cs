@@ -325,11 +325,17 @@ namespace App
 
         public void Cleanup()
         {
+            if (!audioEnabled)
+                return;
+
             staticEvents.Clear();
         }
 
         public void SetSFXVolume(float volume)
         {
+            if (!audioEnabled)
+                return;
+
             if (BootVolumeControl.Instance == null)
             {
                 masterSnapshot.SetParameter("SFX Volume", volume);
@@ -352,6 +358,9 @@ namespace App
 
         public void SetMusicVolume(float volume)
         {
+            if (!audioEnabled)
+                return;
+
             if (BootVolumeControl.Instance == null)
             {
                 masterSnapshot.SetParameter("Music Volume", volume);
@@ -569,9 +578,24 @@ namespace App
 
             public class EventInstancePoolObject
             {
+                static readonly FMOD.Studio.EVENT_CALLBACK staticEventCallback = new FMOD.Studio.EVENT_CALLBACK(OnStaticEventCallback);
+                static readonly Dictionary<System.IntPtr, EventInstancePoolObject> poolObjects = new Dictionary<System.IntPtr, EventInstancePoolObject>();
+
                 FMOD.Studio.EVENT_CALLBACK eventCallback;
                 public FMOD.Studio.EventInstance eventInstance;
                 public bool inUse;
+
+                [AOT.MonoPInvokeCallback(typeof(FMOD.Studio.EVENT_CALLBACK))]
+                static FMOD.RESULT OnStaticEventCallback(FMOD.Studio.EVENT_CALLBACK_TYPE callbackType, System.IntPtr eventInstance, System.IntPtr parameter)
+                {
+                    EventInstancePoolObject poolObject;
+                    lock (poolObjects)
+                    {
+                        if (!poolObjects.TryGetValue(eventInstance, out poolObject))
+                            return FMOD.RESULT.OK;
+                    }
+                    return poolObject.OnEventCallback(callbackType, eventInstance, parameter);
+                }
 
                 public EventInstancePoolObject(FMOD.Studio.EventInstance eventInstance)
                 {
@@ -579,7 +603,11 @@ namespace App
 
                     // The delegate is kept in a field so it is not garbage collected while FMOD
                     // still holds it for the native callback.
-                    eventCallback = new FMOD.Studio.EVENT_CALLBACK(OnEventCallback);
+                    eventCallback = staticEventCallback;
+                    lock (poolObjects)
+                    {
+                        poolObjects[eventInstance.getRaw()] = this;
+                    }
 
                     eventInstance.setCallback(eventCallback, FMOD.Studio.EVENT_CALLBACK_TYPE.STOPPED);
 

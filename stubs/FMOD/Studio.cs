@@ -62,12 +62,17 @@ namespace FMOD.Studio
         EVENT_CALLBACK_TYPE callbackMask;
         float timelineStart;
         int cuesTriggered;
+        static long lastHandle;
+        readonly IntPtr handle = new IntPtr(System.Threading.Interlocked.Increment(ref lastHandle));
 
         internal EventInstance(string path)
         {
             description = new EventDescription(path);
             StudioStandIn.created.Add(this);
         }
+
+        /// <summary>The native handle, which FMOD also passes to the callback.</summary>
+        public IntPtr getRaw() { return handle; }
 
         /// <summary>False once released and stopped: the handle is gone, as in FMOD.</summary>
         public bool isValid() { return !(released && state == PLAYBACK_STATE.STOPPED); }
@@ -168,7 +173,7 @@ namespace FMOD.Studio
         void Fire(EVENT_CALLBACK_TYPE type)
         {
             if (callback != null && (callbackMask & type) != 0)
-                callback(type, IntPtr.Zero, IntPtr.Zero);
+                callback(type, handle, IntPtr.Zero);
         }
 
         static float Now() { return UnityEngine.Time.unscaledTime; }
