@@ -44,11 +44,14 @@ namespace App
         public static void Init( Callback onInitialized )
         {
             onInitializeCallback = onInitialized;
-            // When the SDK is already initialised, OnFBInitFinished is not called and the stored
-            // callback never fires.
+            // When the SDK is already initialised, OnFBInitFinished is called directly.
             if ( !FB.IsInitialized )
             {
                 FB.Init( OnFBInitFinished, null );
+            }
+            else
+            {
+                OnFBInitFinished();
             }
         }
 
@@ -240,6 +243,14 @@ namespace App
                 {
                     
                     Debug.LogError(result.RawResult);
+                    if (result.To == null)
+                    {
+                        if (onFinish != null)
+                        {
+                            onFinish(0);
+                        }
+                        return;
+                    }
                     Debug.LogError(result.To.ToString());
 
                     // Splitting always yields at least one element, so numCount is never zero and
