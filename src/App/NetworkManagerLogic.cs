@@ -118,9 +118,9 @@ namespace App
                                 }
                                 else
                                 {
-                                    // Only completion is checked, not the ping time, so any reply
-                                    // counts as internet access.
-                                    if(pinger.isDone)
+                                    // A finished ping counts as internet access only when it
+                                    // reports a valid ping time.
+                                    if(pinger.isDone && pinger.time >= 0)
                                     {
                                         this.pinger = null;
 
@@ -175,7 +175,7 @@ namespace App
                                 }
                                 else
                                 {
-                                    if (pinger.isDone)
+                                    if (pinger.isDone && pinger.time >= 0)
                                     {
                                         this.pinger = null;
                                         this.recheckDelay = 0.0f;
