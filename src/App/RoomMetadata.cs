@@ -86,7 +86,6 @@ namespace App {
             // Calculate the global idx of the next allowable level the user can play.
             // If the user has beaten every level in the game then the play will be allowed to play the most recent level.
             int upToIdx = -1; // This will represent the latest level index the player can play. -1 means from the first level.
-            int roomIdx = 0;
             // Only rooms opened by the key gates are walked; the gate index is already clamped to
             // rooms.Count-1, so at most every room is scanned.
             int currIdx = GetGateProgressIndex() + 1;
@@ -104,19 +103,19 @@ namespace App {
                         break;
                     }
 
-                    // roomIdx counts completed levels across rooms, but stops in each room at its
-                    // first uncompleted level; later rooms still add their completed levels, so
-                    // the count can exceed the true global index of the frontier.
                     var levelProgress = StaticGameData.GetLevelProgressData(room, levelIdx);
                     if(levelProgress != null && levelProgress.CanAccessNextLevel) {
-                        roomIdx++;
                         levelIdx++;
                     } else {
                         break;
                     }
                 }
-                // Reassigned after every room, so the value from the last scanned room wins.
-                upToIdx = roomIdx;
+                // Global index of the frontier level; scanning stops at the first room with an
+                // uncompleted level.
+                upToIdx = roomLevelIndices[room] + levelIdx;
+                if(levelIdx < room.levels.Count) {
+                    break;
+                }
             }
 
             var attrs = levelAttributes[0];
