@@ -429,6 +429,8 @@ namespace App.UI
 				}
 			}
 			
+			if(topCanvasTransform == null) { return; }
+			
 			// get layer that belongs to next canvas down
 			int nextLayerDown = GetNextUILayerForUILayer(topCanvasTransform.gameObject.layer);
 			
