@@ -159,9 +159,13 @@ public class AssetBundleManager: MonoBehaviour
 
     private void OnGetBundleHashSuccess(GetTitleDataResult result)
     {
-        // The indexer throws if title data has no entry for this platform key; the retry prompt is
-        // not shown in that case.
-        bundleHash = result.Data[bundHashServerKey];
+        // If title data has no entry for this platform key, the retry prompt is shown.
+        if (result.Data == null || !result.Data.TryGetValue(bundHashServerKey, out bundleHash))
+        {
+            Debug.LogError("Missing title data key " + bundHashServerKey);
+            ShowErrorMessage();
+            return;
+        }
         StartCoroutine(LoadBundle());
     }
 
