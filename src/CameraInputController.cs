@@ -133,13 +133,15 @@ public class CameraInputController : MonoBehaviour {
 		this.controlOn = controlOn;
 
 		if (toggled) {
-			string strToggle = "Cam control: " + (this.controlOn ? "On" : "Off");
-			controlToggleButton.GetComponentInChildren<Text>().text = strToggle;
-			camPosLabel.gameObject.SetActive(this.controlOn);
-			camRotLabel.gameObject.SetActive(this.controlOn);
-            if (!Application.isMobilePlatform) {
-                helpTextLabel.gameObject.SetActive(this.controlOn);
-            }
+			if (controlToggleButton != null) {
+				string strToggle = "Cam control: " + (this.controlOn ? "On" : "Off");
+				controlToggleButton.GetComponentInChildren<Text>().text = strToggle;
+				camPosLabel.gameObject.SetActive(this.controlOn);
+				camRotLabel.gameObject.SetActive(this.controlOn);
+	            if (!Application.isMobilePlatform) {
+	                helpTextLabel.gameObject.SetActive(this.controlOn);
+	            }
+			}
 
 			ShowOnScreenControls(this.controlOn);
 
@@ -154,7 +156,9 @@ public class CameraInputController : MonoBehaviour {
 	}
 
     void ShowOnScreenControls(bool show) {
-        onScreenControls.gameObject.SetActive(show);
+        if (onScreenControls != null) {
+            onScreenControls.gameObject.SetActive(show);
+        }
     }
 
 	/// <summary>
@@ -321,7 +325,9 @@ public class CameraInputController : MonoBehaviour {
 		if (newFOV != -1) {
 			// Unity's perspective FOV has to stay between 1 and 179 degrees.
 			newFOV = Mathf.Clamp(newFOV, 1, 179);
-			onScreenControls.UpdateFOVSlider(newFOV);
+			if (onScreenControls != null) {
+				onScreenControls.UpdateFOVSlider(newFOV);
+			}
 		}
 	}
 
