@@ -293,10 +293,13 @@ namespace DevMenu {
 						progress.score = 1;
 					progress.key = true;
 					numKeyed++;
-					// The early return skips UpdateLevelAvailabilities and SaveProgressDataToFile,
-					// so a partial run changes progress in memory only.
-					if(!unlockAllLevels && numKeyed == InGameDevMenuCanvasLogic.keysToUnlock)
+					// The early return still runs UpdateLevelAvailabilities and SaveProgressDataToFile,
+					// so a partial run is saved like a full one.
+					if(!unlockAllLevels && numKeyed == InGameDevMenuCanvasLogic.keysToUnlock) {
+						App.StaticGameData.roomMetadata.UpdateLevelAvailabilities();
+						App.StaticGameData.SaveProgressDataToFile();
 						return;
+					}
                 }
             }
             App.StaticGameData.roomMetadata.UpdateLevelAvailabilities();
