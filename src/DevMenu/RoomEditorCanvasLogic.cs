@@ -123,10 +123,9 @@ namespace DevMenu
 			LevelSequenceEntryPanelLogic panelLogic = entry.GetComponent<LevelSequenceEntryPanelLogic>();
 			if (currentSelectedIndex != -1)
 			{
-				DeselectCurrent();
-				// Uses currentSelectedIndex after DeselectCurrent reset it to -1, so newIndex is
-				// always 0 here.
+				// Read currentSelectedIndex before DeselectCurrent resets it to -1.
 				int newIndex = currentSelectedIndex + 1;
+				DeselectCurrent();
 				panelLogic.Initialize(newIndex, sceneName, RemoveLevelFromSequence, SelectLevelInSequence);
 				entry.transform.SetSiblingIndex(newIndex);
 				levelSequenceEntries.Insert(newIndex, panelLogic);
@@ -161,6 +160,10 @@ namespace DevMenu
 			if (currentSelectedIndex == index)
 			{
 				currentSelectedIndex = -1;
+			}
+			else if (currentSelectedIndex > index)
+			{
+				currentSelectedIndex--;
 			}
 		}
 
@@ -295,14 +298,13 @@ namespace DevMenu
 							if(data.sections != null)
 							{
 								roomSequence.levelSectionMetaPrefs.Add(new List<SectionMetaPrefs>());
-							}
 
-							// Takes the last list in levelSectionMetaPrefs, so levels that add no
-							// list of their own add to the previous one.
-							int index = roomSequence.levelSectionMetaPrefs.Count - 1;
-							foreach(LevelLoaderLogic.Section section in data.sections)
-							{
-								roomSequence.levelSectionMetaPrefs[index].Add(new SectionMetaPrefs(section.sectionPrefs));
+								// Takes the list just added for this level.
+								int index = roomSequence.levelSectionMetaPrefs.Count - 1;
+								foreach(LevelLoaderLogic.Section section in data.sections)
+								{
+									roomSequence.levelSectionMetaPrefs[index].Add(new SectionMetaPrefs(section.sectionPrefs));
+								}
 							}
 						}
 						else
