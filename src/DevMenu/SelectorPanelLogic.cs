@@ -151,7 +151,7 @@ namespace DevMenu
 
 		public void OnClickPlus()
 		{
-			if (items != null)
+			if (items != null && items.Count > 0)
 			{
 				// Wraps to 0 past the last item. Example: 3 items, index 2 gives 0.
 				this.selectedIndex = (this.selectedIndex + 1) % items.Count;
@@ -161,7 +161,7 @@ namespace DevMenu
 
 		public void OnClickMinus()
 		{
-			if (items != null)
+			if (items != null && items.Count > 0)
 			{
 				this.selectedIndex--;
 				// Wraps below zero to the end. Example: 3 items, index 0 becomes 2.
