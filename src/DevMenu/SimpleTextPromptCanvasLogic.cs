@@ -29,9 +29,9 @@ namespace DevMenu
 			// Each call adds another listener, so calling Initialize twice runs OK twice per
 			// Enter.
 			inputField.onEndEdit.AddListener(delegate (string str) {
-				// onEndEdit also fires on losing focus; only an Enter release counts as
+				// onEndEdit also fires on losing focus; only an Enter press counts as
 				// confirming.
-				if(Input.GetKeyUp(KeyCode.Return) || Input.GetKeyUp(KeyCode.KeypadEnter))
+				if(Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
 				{
 					OnOKPressed();
 				}
