@@ -8,14 +8,15 @@ public class DopplerHelper : MonoBehaviour {
 	private Vector3 soundListenerVelocity;
 
 	void Start () {
+		lastSoundListenerPos = soundListener.transform.position;
 		
 	}
 
 	/// <summary>
-	/// Stores listener movement per physics step, i.e. distance per FixedUpdate and not per second.
+	/// Stores listener velocity in distance per second, measured over each physics step.
 	/// </summary>
 	void FixedUpdate () {
-		soundListenerVelocity = soundListener.transform.position - lastSoundListenerPos;
+		soundListenerVelocity = (soundListener.transform.position - lastSoundListenerPos) / Time.fixedDeltaTime;
 		Debug.Log (soundListenerVelocity);
 		lastSoundListenerPos = soundListener.transform.position;
 	}
