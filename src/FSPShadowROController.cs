@@ -157,7 +157,10 @@ public class FSPShadowROController : MonoBehaviour
 		foreach (ShadowProjector proj in projectors)
 		{
 			proj.enabled = enable;
-			proj.gameObject.SetActive(enable);
+			if (proj.gameObject != shadowRootObject)
+			{
+				proj.gameObject.SetActive(enable);
+			}
 		}
 	}
 
