@@ -267,7 +267,7 @@ namespace Game
 
 		/// <summary>
 		/// Prefers the ground block; it then returns the first matching overlay. If nothing
-		/// matches, it returns the last overlay block checked rather than null.
+		/// matches, it returns null.
 		/// </summary>
 		public BgBlock GetBlockOfType(int i, int j, BgBlockType blockType)
 		{
@@ -283,6 +283,7 @@ namespace Game
 						return block;
 					}
 				}
+				return null;
 			}
 			return block;
 		}
@@ -321,7 +322,7 @@ namespace Game
 				int checkIdx = -1;
 				// Bounds are checked before the neighbour index is formed, so no row wraps; i = 0
 				// never adds tileIdx - 1.
-				if(i>0 && !layer.BlocksPath(i, j, i-1, j, true))
+				if(i>0 && !BlocksPath(i, j, i-1, j, true))
 				{
 					checkIdx = tileIdx-1;
 					if(!coordSet.Contains(checkIdx))
@@ -330,7 +331,7 @@ namespace Game
 						coordSet.Add(checkIdx);
 					}
 				}
-				if(i<width-1 && !layer.BlocksPath(i, j, i+1, j, true))
+				if(i<width-1 && !BlocksPath(i, j, i+1, j, true))
 				{
 					checkIdx = tileIdx+1;
 					if(!coordSet.Contains(checkIdx))
@@ -339,7 +340,7 @@ namespace Game
 						coordSet.Add(checkIdx);
 					}
 				}
-				if(j>0 && !layer.BlocksPath(i, j, i, j-1, true))
+				if(j>0 && !BlocksPath(i, j, i, j-1, true))
 				{
 					checkIdx = tileIdx-width;
 					if(!coordSet.Contains(checkIdx))
@@ -348,7 +349,7 @@ namespace Game
 						coordSet.Add(checkIdx);
 					}
 				}
-				if(j<height-1 && !layer.BlocksPath(i, j, i, j+1, true))
+				if(j<height-1 && !BlocksPath(i, j, i, j+1, true))
 				{
 					checkIdx = tileIdx+width;
 					if(!coordSet.Contains(checkIdx))
