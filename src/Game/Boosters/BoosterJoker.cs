@@ -21,6 +21,7 @@ public class BoosterJoker : Booster
 	}
 
     int[] clickedPos;
+    int pendingLanes;
 
     public override void Update()
     {
@@ -48,8 +49,8 @@ public class BoosterJoker : Booster
     }
 
     /// <summary>
-    /// Turns every non-null piece of every lane's train into a joker; completion is signalled by
-    /// the first piece's transformation only.
+    /// Turns every non-null piece of every lane's train into a joker; completion is signalled
+    /// once the first piece of every lane's train has transformed.
     /// </summary>
     public override void ExecuteBooster()
     {
@@ -61,6 +62,7 @@ public class BoosterJoker : Booster
 
 		Lane lane;
         LaneController laneController = levelSection.laneController;
+        pendingLanes = 0;
         for (int i = 0; i < laneController.TrainLanes.Count; ++i) {
             lane = laneController.trainLanes[i];
             Train train = lane.draggableTrain;
@@ -73,6 +75,7 @@ public class BoosterJoker : Booster
                     trainPiece.MakeSpecialCharacter( TrainPiece.SpecialCharacterType.Joker );
                     lane.ApplyBooster( train, trainPiece, this );
                     if (j == 0) {
+                        ++pendingLanes;
                         // Plain assignment, so only one completion callback per piece; if the
                         // first piece is null, no piece gets it and completion never fires.
                         trainPiece.OnPieceTransformationComplete = OnTrainTransformationDone;
@@ -83,7 +86,7 @@ public class BoosterJoker : Booster
     }
 
     private void OnTrainTransformationDone() {
-        if (OnBoosterCompleted != null) {
+        if (--pendingLanes == 0 && OnBoosterCompleted != null) {
             OnBoosterCompleted( this );
         }
     }

@@ -19,6 +19,7 @@ public class BoosterSuper : Booster
 	}
 
 	int[] clickedPos;
+	int pendingLanes;
 
 	public override void Update() {
 	}
@@ -59,6 +60,7 @@ public class BoosterSuper : Booster
 		Lane lane;
 
 		LaneController laneController = levelSection.laneController;
+        pendingLanes = 0;
         for (int i = 0; i < laneController.TrainLanes.Count; ++i) {
             lane = laneController.trainLanes[i];
             Train train = lane.draggableTrain;
@@ -68,8 +70,9 @@ public class BoosterSuper : Booster
                 if (trainPiece != null) {
                     trainPiece.MakeSpecialCharacter( TrainPiece.SpecialCharacterType.SuperMinion );
                     lane.ApplyBooster( train, trainPiece, this );
-                    // Each lane's front piece fires completion, so with several lanes
-                    // OnBoosterCompleted can fire more than once.
+                    // Each lane's front piece reports its transformation; completion fires once
+                    // the last lane is done.
+                    ++pendingLanes;
                     trainPiece.OnPieceTransformationComplete = OnTrainTransformationDone;
                 }
             }
@@ -77,7 +80,7 @@ public class BoosterSuper : Booster
     }
 
     private void OnTrainTransformationDone() {
-        if (OnBoosterCompleted != null) {
+        if (--pendingLanes == 0 && OnBoosterCompleted != null) {
             OnBoosterCompleted( this );
         }
     }

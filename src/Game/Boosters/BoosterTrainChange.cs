@@ -60,6 +60,7 @@ namespace Game.Boosters
 			Lane lane;
 
 			LaneController laneController = levelSection.laneController;
+            int pendingTrains = 0;
             for (int i = 0; i < laneController.TrainLanes.Count; ++i) {
                 lane = laneController.trainLanes[i];
                 Train train = lane.draggableTrain;
@@ -74,6 +75,7 @@ namespace Game.Boosters
                         bool firstInTrain = (j == 0);
                         MatchLogic matchLogic = levelSection.sectionController.matchLogic;
                         if (trainPiece != null) {
+                            if (lastInTrain) ++pendingTrains;
                             // Assumes the refill sequence has at least as many entries as the
                             // train has pieces.
                             trainPiece.characterLogic.InitiateSlotMachine( refillSequence[j], trainPiece,
@@ -84,7 +86,7 @@ namespace Game.Boosters
                                     fmodEvent.TriggerCue();
                                 }
                                 if (lastInTrain) {
-                                    OnBoosterFinished();
+                                    if (--pendingTrains == 0) OnBoosterFinished();
                                     train.OnTrainRefillEnd();
                                 }
                                 // Runs for every piece, after the finish and refill-end calls for
