@@ -760,9 +760,11 @@ namespace Game
         public void ShuffleBreakerIndex(int breakerId, Animator rootAnimator, Animator eyesAnimator)
         {
             rootAnimator.SetInteger("breakerIndex", breakerId);
-            // eyesAnimator is used here without a null check, so the model needs a second Animator
-            // before this is called.
-            eyesAnimator.SetInteger("index", breakerId);
+            // eyesAnimator may be null when the model has a single Animator or none was assigned yet.
+            if (eyesAnimator)
+            {
+                eyesAnimator.SetInteger("index", breakerId);
+            }
         }
 
         void OnDrawGizmos()
