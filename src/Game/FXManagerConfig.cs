@@ -68,7 +68,7 @@ namespace Game {
 				fxUIOverlayCamera.fieldOfView = Camera.main.fieldOfView;
 			}
 
-            if (cameraController != null) {
+            if (Camera.main != null && cameraController != null) {
 				// The shake offset is removed so overlay effects do not shake with the main
 				// camera.
 				fxUIOverlayCamera.transform.position -= cameraController.shakePositionOffset;
