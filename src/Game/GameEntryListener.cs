@@ -55,13 +55,13 @@ namespace Game
         void OnApplicationQuit()
 		{
 			// The first quit is cancelled so the exit event can be recorded. The flag is then
-			// cleared and the handler called again, which takes the path that does nothing.
+			// cleared and quit requested again, which takes the path that does nothing.
 			if (allowAnalyticsFinalEvent) 
 			{
                 Application.CancelQuit ();
                 playerTracker.OnGameExited();
                 allowAnalyticsFinalEvent = false;
-                OnApplicationQuit ();
+                Application.Quit ();
 			}
 		} 
 
