@@ -18,6 +18,7 @@ namespace Game
         
         private bool ratingCompleted;
         private bool acceptedToRate;
+        private bool opinionAnswered;
 
         private const int InitialLevelToPromptRate = 12;
         private const int GameRunsToAskForRateAgain = 7;
@@ -89,6 +90,7 @@ namespace Game
         {
             UIManager uiManager = UIManager.Instance;
 
+            opinionAnswered = false;
             rateYesNoModel = new RateYesNoPromptCanvasLogic.RateYesNoPromptModel();
             rateYesNoModel.message = StringUtility.Translate("EnjoyAD");
             rateYesNoModel.checkBoxMessage = StringUtility.Translate("DontAskAgain");
@@ -105,6 +107,7 @@ namespace Game
         /// </summary>
         public void OnGameOpinionPositive()
         {
+            opinionAnswered = true;
             SaveDontAskFlag();
             
             SpawnRatePrompt();
@@ -115,18 +118,22 @@ namespace Game
 
         public void OnGameOpinionNegative()
         {
+            opinionAnswered = true;
             SaveDontAskFlag();
 
             SpawnFeedbackPrompt();
         }
 
         /// <summary>
-        /// Closing the opinion dialog records the ask but does not set ratingCompleted; the
-        /// coroutine keeps waiting unless a rate or feedback callback fires later.
+        /// Closing the opinion dialog records the ask. If neither yes nor no was chosen it sets
+        /// ratingCompleted; otherwise the coroutine waits for the rate or feedback callbacks.
         /// </summary>
         public void OnGameOpinionDialogClose()
         {
             SaveDontAskFlag();
+            if (!opinionAnswered) {
+                ratingCompleted = true;
+            }
         }
 
         /// <summary>
