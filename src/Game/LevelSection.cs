@@ -482,9 +482,9 @@ namespace Game
         // count are placed tiles. Placed tiles count against the fixed amounts.
         foreach (int tileIdx in sectionData.slime.data) {
           if (tileIdx >= 1 && tileIdx <= maxNumColorsInGlobalPreset) {
-            // The list has maxNumColorsInGlobalPreset entries indexed 0 to count-1, while tileIdx
-            // can equal the count here.
-            numTilesInLevelByType[tileIdx]++;
+            // The list has maxNumColorsInGlobalPreset entries indexed 0 to count-1, so placed
+            // value tileIdx is counted at index tileIdx - 1.
+            numTilesInLevelByType[tileIdx - 1]++;
           } else if (tileIdx == 15) { // gen code for random tile
             numRandomTiles++;
           }
@@ -2868,6 +2868,7 @@ namespace Game
         );
       sequenceWaveTween.SetOnFinish(delegate {
         DestroyPooledSprite(spriteObj);
+        sceneParticles.Remove(spriteObj);
       });
 
       return sequenceWaveTween;
