@@ -552,7 +552,7 @@ namespace Game
                                     float horizontalSqrMag = (new Vector2(horizontalEnd[0], horizontalEnd[1]) - mousePos).sqrMagnitude;
                                     float verticalSqrMag = (new Vector2(verticalEnd[0], verticalEnd[1]) - mousePos).sqrMagnitude;
                                 
-                                    if (horizontalSqrMag >= verticalSqrMag)
+                                    if (horizontalSqrMag < verticalSqrMag)
                                     {
                                         chosenPath = horizontalPath;
                                         chosenSquares = numTraversableHorizontalSquares + 1;
