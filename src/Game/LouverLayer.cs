@@ -377,10 +377,10 @@ namespace Game
 
             isTopLouverTrue = hasTopLouverOrStopper && ((LouverBlock)edData.top).Rotation == LouverRotation.At3;
 
-            // Next cell in the same row; at the last column this index wraps into the next row's
-            // first cell.
+            // Next cell in the same row; skipped at the last column, where this index would wrap
+            // into the next row's first cell.
             int nextColumn = i + 1 + j * width;
-            if (nextColumn < width * height) //next column, since index starts from top-left
+            if (i + 1 < width && nextColumn < width * height) //next column, since index starts from top-left
             {
                 edData = ((LouverEdgeData)data[nextColumn]);
                 LouverBlock previousLouver = (LouverBlock)edData.top;
