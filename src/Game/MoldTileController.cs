@@ -196,6 +196,8 @@ namespace Game
                 }
             }
 
+            moldCount = GetMoldCount(tg);
+
             // When mold has been wiped out entirely, it can reappear at every original position.
             // Each position gets a random level from Mold1 to Mold3, because the upper bound of
             // Random.Range for ints is exclusive.
@@ -220,7 +222,8 @@ namespace Game
             //spawn mold
             if (possibleMoldLocations.Count > 0) 
             {
-                bool expandMoldZonesSeparately = prefs.eachMoldZoneExpandsSeparately;
+                // A respawn after all mold was cleared has no zones, so it picks a single cell.
+                bool expandMoldZonesSeparately = prefs.eachMoldZoneExpandsSeparately && moldZones.Count > 0;
                 // When zones expand separately, each zone tries to take one free cell per call.
                 // Otherwise a single cell is picked from all zones together.
                 int numberOfMoldLoops = expandMoldZonesSeparately ? moldZones.Count : 1;
