@@ -31,9 +31,9 @@ namespace Game {
             {
                 MultiStageLevelEntry entry = multiStageLevelConfigs[i];
                 
-                // The match uses substring Contains, so a shorter rootLevelPath can match a longer
-                // name. The first entry that matches wins, and null is returned when none match.
-                if (entry.mainLevelPathName.Contains( rootLevelPath))
+                // The match uses exact name equality.
+                // The first entry that matches wins, and null is returned when none match.
+                if (entry.mainLevelPathName == rootLevelPath)
                 {
                     return entry.connectedLevelPathNames;
                 }
