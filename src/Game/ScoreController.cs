@@ -27,6 +27,7 @@ namespace Game {
 		Dictionary<int, Util.PooledScoreLabel> scoreIdxToLabel;
 
 		HashSet<Util.PooledScoreLabel> previewLabels = new HashSet<Util.PooledScoreLabel>();
+		int previewGeneration = 0;
 
 		public ScoreController(MatchLogic matchLogic) : base(matchLogic)
 		{
@@ -110,12 +111,13 @@ namespace Game {
 
 			// The label fades from delay to 1 - delay and back, and resetting on finish loops it
 			// until HidePreviewedNumbers. A delay of 0.2 pulses alpha between 0.2 and 0.8.
+			int generation = previewGeneration;
 			var anim = new SequenceTweener(new Tweener[]{ 
-					new FloatTweener(delay, 1.0f - delay, GetFadeScoreLabelCallback(scoreLabel)),
-					new FloatTweener(1.0f - delay, delay, GetFadeScoreLabelCallback(scoreLabel))
+					new FloatTweener(delay, 1.0f - delay, GetPreviewFadeCallback(scoreLabel, generation)),
+					new FloatTweener(1.0f - delay, delay, GetPreviewFadeCallback(scoreLabel, generation))
 				});
 
-			anim.SetOnFinish(() => anim.Reset());
+			anim.SetOnFinish(() => { if (generation == previewGeneration) anim.Reset(); });
 			particleJuggler.AddTween(anim);
 		}
 
@@ -127,6 +129,18 @@ namespace Game {
 			}
 
 			previewLabels.Clear();
+			previewGeneration++;
+		}
+
+		FloatTweener.FloatSetterCallback GetPreviewFadeCallback(Util.PooledScoreLabel scoreLabel, int generation)
+		{
+			return new FloatTweener.FloatSetterCallback(
+				delegate(float value)
+				{
+					if (generation == previewGeneration)
+						scoreLabel.textComponent.alpha = value;
+				}
+			);
 		}
 
 		public void PopupScoreLabel(int i, int j, LevelSection.ScoreInfo scoreInfo, Color color)
