@@ -101,15 +101,15 @@ namespace Game.Social
         }
 
         /// <summary>
-        /// Waits on the done flag, which is set only inside the PlayFab callbacks; if the friends
-        /// list comes back null, done is never set and the caller's loop keeps yielding.
+        /// Waits on the done flag, which is set inside the PlayFab callbacks, or straight away if
+        /// the friends list comes back null.
         /// </summary>
         private IEnumerator LoadFriends()
         {
             bool done = false;
             App.FacebookController.ReadFriendsList((List<FacebookUserInfo> result) =>
             {   
-                allFriends = result;
+                allFriends = result ?? new List<FacebookUserInfo>();
                 // Sorts by last name, then first name, so the CAPACITY cut below picks the same
                 // friends on each run for an unchanged list.
                 allFriends.Sort(delegate(FacebookUserInfo a, FacebookUserInfo b)
@@ -125,11 +125,12 @@ namespace Game.Social
                 int addedCount = 0;
                 Dictionary<string, FacebookUserInfo> tempNeighbours = new Dictionary<string, FacebookUserInfo>();
 
-                // This check comes after Sort has already been called on result, so a null list
-                // fails at the Sort call before reaching here.
+                // A null list is kept as an empty one, so Sort and later reads still work, and
+                // it ends the load here.
                 if(result == null)
                 {
                     Debug.Log ("LoadFriends: Friends list is empty");
+                    done = true;
                     return;
                 }
                 else
@@ -347,7 +348,7 @@ namespace Game.Social
 
         /// <summary>
         /// taskToFinish starts at 2: house load and progress load each take one. If the house load
-        /// fails it takes both; if the ID lookup fails only one is taken.
+        /// fails it takes both; if the ID lookup fails it takes both as well.
         /// </summary>
         public IEnumerator SwapNeighbours(FacebookUserInfo userFrom, FacebookUserInfo userTo)
         {
@@ -395,7 +396,7 @@ namespace Game.Social
                 },
                 (PlayFabError error) =>{
                     Debug.LogError(error);
-                    --taskToFinish;});
+                    taskToFinish -= 2;});
             while(taskToFinish > 0) yield return null;
         }
 
