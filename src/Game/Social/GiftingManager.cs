@@ -183,6 +183,7 @@ namespace Game.Social
 
             if (availableGifts[0].instanceId == "-1")
             {
+                OnRewardsClaimingClose();
                 return;
             }
 
