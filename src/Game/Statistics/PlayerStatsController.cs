@@ -337,6 +337,7 @@ namespace Game.Statistics
         {
             this.inVMShop = true;
             this.vmStoreEnterTimeStamp = (int)Time.timeSinceLevelLoad;
+            globalStoreVisits++;
         }
 
         public void OnVendingMachineExited()
