@@ -496,11 +496,13 @@ namespace Game {
 						    }
 					    }
 					    PooledSprite spriteObj = tileSprites[tileIdx];
-					    // Assumes every checked square still has a sprite. A null sprite here
-					    // throws.
-					    spriteObj.transform.localScale = Vector3.zero;
-					    TileGridResources.MakeTileSpriteVisible(spriteObj.spriteRendererComponent);
-					    regenAnimations.Add(GetRespawnAnimationForSprite(spriteObj));
+					    // Checked squares without a sprite, such as plain colour tiles, get no
+					    // respawn animation.
+					    if(spriteObj != null) {
+						    spriteObj.transform.localScale = Vector3.zero;
+						    TileGridResources.MakeTileSpriteVisible(spriteObj.spriteRendererComponent);
+						    regenAnimations.Add(GetRespawnAnimationForSprite(spriteObj));
+					    }
 				    }
 			    }
 		    }
