@@ -92,10 +92,10 @@ namespace Game
 				//empty
 				return null;
 			}
-			// Every regular tile id below firstSpecialBlock gets a random sprite from the sheet;
-			// the id does not pick the frame.
+			// Every regular tile id below firstSpecialBlock uses the sheet frame with the same
+			// index as its id.
 			if (num < firstSpecialBlock) {
-				return spritesheet[UnityEngine.Random.Range(0, spritesheet.Length)];
+				return spritesheet[num];
 			}
 			
 			if (HiderBlock.IsHiderBlock((BgBlockType)num)) {
