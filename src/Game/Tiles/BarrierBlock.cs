@@ -30,6 +30,7 @@ namespace Game.Tiles
 		public BarrierBlock(TileGrid tg) : base(tg)
 		{
 			pooledObjects = new List <PooledObject> ();
+			this.topIndex = -1;
 		}
 
 		public BarrierBlock (TileGrid tg, BarrierType barrierType) : base(tg)
