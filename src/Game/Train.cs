@@ -333,7 +333,7 @@ namespace Game {
 					if (newCoords [0] == parent.x && newCoords [1] == parent.y) {
 						//we want to prioritize counter-clockwisely checking since that's visibly where other train pieces are placed
 						for (int k = 2; k < 5; ++k) {
-							int index = (l + k) % 4;
+							int index = (l + (k == 4 ? 1 : k)) % 4;
 							newCoords = new int[] { lastPiece.x + localPos [index] [0], lastPiece.y + localPos [index] [1] };
 							if (CanInsertTrainPiece (newCoords [0], newCoords [1]))
 								return newCoords;
