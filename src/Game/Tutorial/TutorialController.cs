@@ -393,6 +393,7 @@ namespace Game.Tutorial
                             iterator - 1,
                             iterator + 1,
                         };
+                        int countBeforeStep = tmpWorldPos.Count;
                         foreach (int neighbour in neighbours)
                         {
                             if (tmpWorldPos.ContainsKey(neighbour))
@@ -403,6 +404,8 @@ namespace Game.Tutorial
                                 break;
                             }
                         }
+                        if (tmpWorldPos.Count == countBeforeStep)
+                            break;
                     }
                 }
             }
@@ -852,9 +855,9 @@ namespace Game.Tutorial
             TutorialHandOverlay overlay = focusOverlays[node.focusElementID];
 
             LevelSection levelSection = matchLogic.sectionController.currentSection;
-            // The overlay is read here before its null check further down. This node expects a
+            // A null overlay yields no tiles, so no numbers are previewed. This node expects a
             // focus overlay for focusElementID.
-            HashSet<int> tiles = overlay.GetOverlayPathTiles();
+            HashSet<int> tiles = (overlay != null) ? overlay.GetOverlayPathTiles() : new HashSet<int>();
             int number = 1;
             int order = 0;
             foreach(int tileIdx in tiles)
@@ -1617,7 +1620,10 @@ namespace Game.Tutorial
             }
 
             // A tutorial hand controller exists only for level tutorials.
-            tutorialHandCtrl.NotifyPausedState(paused);
+            if (tutorialHandCtrl != null)
+            {
+                tutorialHandCtrl.NotifyPausedState(paused);
+            }
         }
 
         private void OnBoosterApplied(int boosterType)
