@@ -144,16 +144,16 @@ namespace Game.Tutorial
                 if (tileY > maxY) maxY = tileY;
             }
 
-            // Adds two tiles of margin on every side. For example, path x from 5 to 7 gives
-            // offsetX 3 and a width of 3 + 4 = 7.
+            // Adds two tiles of margin on every side, kept within the background layer columns.
+            // For example, path x from 5 to 7 gives offsetX 3 and a width of 3 + 4 = 7.
             int overlayTileExtension = -2;
-            offsetX = minX + overlayTileExtension;
+            offsetX = Mathf.Max(minX + overlayTileExtension, 0);
             offsetY = minY + overlayTileExtension;
 
             // If allHandPathTiles is empty, the min and max sentinels stay in place and these
             // sizes overflow.
             int overlaySize = -overlayTileExtension * 2; //factor in all extensions
-            width = (maxX - minX + 1) + overlaySize;
+            width = Mathf.Min(maxX - overlayTileExtension, bgLayer.width - 1) - offsetX + 1;
             height = (maxY - minY + 1) + overlaySize;
         }
 
