@@ -68,8 +68,15 @@ namespace Game.UI
 			{
 				anim.MoveNext();
 			}
-			// Countdown shows 20 seconds minus adTimer; adTimer is never advanced here, so the
-			// display stays at the full 20 seconds.
+			this.adTimer = Mathf.Min(this.adTimer + Time.deltaTime, 20f);
+			if (this.adTimer >= 20f && this.onFinishCallback != null)
+			{
+				var callback = this.onFinishCallback;
+				this.onFinishCallback = null;
+				callback();
+			}
+			// Countdown shows 20 seconds minus adTimer; adTimer advances each frame up to
+			// the full 20 seconds.
 			this.countdownText.text = "Advertisement ends in " + EnergyMenuCanvasLogic.GetClockDisplayString(TimeSpan.FromSeconds(20 - this.adTimer));
 		}
 	}
