@@ -67,6 +67,9 @@ namespace Game.UI
 			}
 
 			imageTransform = transform.Find("Image") as RectTransform;
+			initialButtonPosition = imageTransform.localPosition;
+			initialButtonPositionWorld = imageTransform.position;
+			initialButtonRotation = imageTransform.localRotation;
 		}
 		
 		public void Reset()
@@ -74,8 +77,7 @@ namespace Game.UI
 			pickupAnim = null;
 			returnAnim = null;
 			
-			// The initial* fields are never assigned in this class, so they keep their default
-			// values unless something else sets them.
+			// The initial position and rotation fields are captured from the image in Initialize.
 			imageTransform.localPosition = initialButtonPosition;
 			imageTransform.localRotation = initialButtonRotation;
 			// Only the x component is used, so the scale is always uniform.
