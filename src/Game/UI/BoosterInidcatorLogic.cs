@@ -47,6 +47,12 @@ namespace Game.UI
 			playerProgress.OnBoosterInventoryChanged = OnBoosterInventoryChanged;
 		}
 
+		private void OnDestroy()
+		{
+			var playerProgress = App.StaticGameData.CurrentProgressData;
+			playerProgress.OnBoosterInventoryChanged -= OnBoosterInventoryChanged;
+		}
+
 		private void SetUpBoosterPanels() {
 			for (int i = 0; i < boosterPanelSlots.Count; i++) {
 				BoosterCanvasSlot slot = boosterPanelSlots[i];

@@ -86,6 +86,11 @@ namespace Game.UI
 			}
 		}
 
+		private void OnDestroy()
+		{
+			StaticGameData.CurrentProgressData.OnExtraEnergyChanged -= OnExtraEnergyChanged;
+		}
+
 		/// <summary>
 		/// Both delegates close over currLives read once here, so they reflect lives as of the last
 		/// enable. Init shows the bar val steps short (never below 0), and the animation then fills
