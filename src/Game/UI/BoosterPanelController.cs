@@ -271,6 +271,10 @@ namespace Game.UI
 				var buttonLogic = this.boosterButtonObjs[slot].GetComponent<BoosterButtonLogic>();
 				buttonLogic.SelectBooster();
 				buttonLogic.OnInstantActivationClick();
+				if (tutorialMode)
+				{
+					highlightedSlot = slot;
+				}
 				OnBoosterButtonDragDropSucceeded();
 				buttonLogic.DeselectBooster();
 			}
