@@ -29,6 +29,7 @@ namespace Game.UI
 
 		private float playButtonPulsationProgress;
 		private bool offsetPlayButton;
+		private Vector3[] playButtonBasePositions;
 		private float playButtonOffsetSizePortrait = 3.8f;
 		private float playButtonOffsetSizeLandscape = 3.8f;
 
@@ -40,11 +41,11 @@ namespace Game.UI
 
 		public void Awake()
 		{
-			// Each panel's flag is passed straight through as its enable value; disableChains
-			// defaults to true, so the chains start visible.
-			EnableTopChains(disableChains);
-			EnableObjectivesPanel(disableObjectives);
-			EnableCleanerPanel(disableCleanerPanel);
+			// Each panel's flag is inverted to give its enable value; disableChains
+			// defaults to true, so the chains start hidden.
+			EnableTopChains(!disableChains);
+			EnableObjectivesPanel(!disableObjectives);
+			EnableCleanerPanel(!disableCleanerPanel);
 		}
 
 		public void LateUpdate()
@@ -55,14 +56,23 @@ namespace Game.UI
 				|| App.UI.UIManager.Instance.CurrentOrientation == DeviceOrientation.PortraitUpsideDown)
 				? playButtonOffsetSizePortrait : playButtonOffsetSizeLandscape;
 
+			if (playButtonBasePositions == null)
+			{
+				playButtonBasePositions = new Vector3[playButtonTransforms.Length];
+				for (int i = 0; i < playButtonTransforms.Length; i++)
+				{
+					playButtonBasePositions[i] = playButtonTransforms[i].localPosition;
+				}
+			}
+
+			int buttonIndex = 0;
 			foreach (var playButton in playButtonTransforms)
 			{
 				Quaternion root = App.UI.UIManager.Instance.GetCanvasRootRotation(App.UI.UIManager.Instance.CurrentOrientation);
 
-				Vector3 offset = Vector3.up * playButtonOffsetSize;
-				// The offset is added to localPosition every LateUpdate, so it accumulates frame
-				// after frame.
-				playButton.transform.localPosition = playButton.transform.localPosition + offset;
+				Vector3 offset = offsetPlayButton ? Vector3.up * playButtonOffsetSize : Vector3.zero;
+				// The offset is added to the button's starting localPosition every LateUpdate.
+				playButton.transform.localPosition = playButtonBasePositions[buttonIndex++] + offset;
 			}
 
 			if (playButtonPulsationOn)
