@@ -426,7 +426,8 @@ namespace Game.UI
 
             LevelProgressData levelData = StaticGameData.GetLevelProgressData(Model.globalLevelIndex);
 
-            boosterSelectUIConfig.EnableSecretMissionButton(false);
+            if (boosterSelectUIConfig != null)
+                boosterSelectUIConfig.EnableSecretMissionButton(false);
             secretMissionWidgetLogic.gameObject.SetActive(false);
 
             // Missing progress data or meta prefs leaves the button and widget disabled, as set
@@ -460,7 +461,8 @@ namespace Game.UI
                     secretMissionWidgetLogic.Initialize(Model.globalLevelIndex, GoalController.SecretMissionState.Unlocked, false, secretMissionName, true);
                 }
 
-                boosterSelectUIConfig.EnableSecretMissionButton(true);
+                if (boosterSelectUIConfig != null)
+                    boosterSelectUIConfig.EnableSecretMissionButton(true);
             }
         }
 
