@@ -32,12 +32,23 @@ namespace Game.UI {
 
         private Color raysInitColor;
 
+        private GiftingManager giftingManager;
+
         void Awake() {
             raysInitColor = rays.GetComponent<Renderer>().material.GetColor("_Color");
+            giftingManager = GiftingManager.Instance;
             GiftingManager.Instance.OnGiftsFetched += OnGiftsStateChanged;
             GiftingManager.Instance.OnClaimRequested += AnimateClaim;
 
             Refresh();
+        }
+
+        void OnDestroy() {
+            // A manager that is already gone (quit, scene teardown) is not created again here.
+            if (giftingManager != null) {
+                giftingManager.OnGiftsFetched -= OnGiftsStateChanged;
+                giftingManager.OnClaimRequested -= AnimateClaim;
+            }
         }
 
         private void OnGiftsStateChanged()
@@ -54,7 +65,7 @@ namespace Game.UI {
                 for (int i = 0; i < pileRoot.childCount; ++i) {
                     pileRoot.GetChild(i).gameObject.SetActive(i < giftsCount);
                     // Resets the alpha that earlier fade tweens left at zero.
-                    pileRoot.GetChild(i).GetComponentInChildren<Renderer>().material.SetColor("_Color", Color.white);
+                    pileRoot.GetChild(i).GetComponentInChildren<Renderer>(true).material.SetColor("_Color", Color.white);
                 }
             }
 
@@ -136,7 +147,7 @@ namespace Game.UI {
 
                     animationTweeners.Add(
                         new FloatTweener(1.0f, 0.0f, delegate(float val) { 
-                                gift.GetComponentInChildren<Renderer>().material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, val));
+                                gift.GetComponentInChildren<Renderer>(true).material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, val));
                             })
                     );
                 }
