@@ -166,13 +166,13 @@ namespace Game.UI
                     showHideTweener = null;
             }
 
-            if(Input.GetKeyUp(KeyCode.UpArrow))
+            if(Input.GetKeyUp(KeyCode.UpArrow) && selectedIndex > 0)
             {
-                // selectedIndex is not clamped, so it can go below zero or past the last child.
+                // selectedIndex stays between the first entry and the last entry before the trailing child.
                 UpdateSelection(neighbourListContainer.transform.GetChild(--selectedIndex), true);
             }
 
-            if (Input.GetKeyUp(KeyCode.DownArrow))
+            if (Input.GetKeyUp(KeyCode.DownArrow) && selectedIndex < neighbourListContainer.transform.childCount - 2)
             {
                 UpdateSelection(neighbourListContainer.transform.GetChild(++selectedIndex), true);
             }
@@ -312,6 +312,7 @@ namespace Game.UI
         void PerfromUpdateSelection(Transform toSelect, bool snap)
         {
             selectionBar.SetActive(true);
+            selectedIndex = toSelect.GetSiblingIndex();
             // The bar is reparented into the entry and reset to zero position, identity rotation
             // and its starting scale, so it sits the same way in every entry.
             selectionBar.transform.SetParent(toSelect);
