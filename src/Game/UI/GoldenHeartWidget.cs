@@ -103,6 +103,7 @@ namespace Game.UI
 
 		void Update()
 		{
+#if UNITY_EDITOR
 			if (Input.GetKeyUp(KeyCode.Alpha0))
 			{
 				App.StaticGameData.CurrentProgressData.GoldenHeartStepsFilled += 1;
@@ -112,6 +113,7 @@ namespace Game.UI
 			{
 				App.StaticGameData.CurrentProgressData.GoldenHeartStepsFilled -= 1;
 			}
+#endif
 
 			if(goldenHeartTransitionAnim != null && !goldenHeartTransitionAnim.IsDone)
 			{
