@@ -378,8 +378,11 @@ namespace Game.UI
 
 		public override void Destroy()
 		{
+			if (Model != null)
+			{
+				UIManager.Instance.UnregisterGoBackListener(Model.OnClickOptions);
+			}
 			base.Destroy();
-			UIManager.Instance.UnregisterGoBackListener(OnClickOptionsButton);
 			DestroyFadePanel();
 		}
 
