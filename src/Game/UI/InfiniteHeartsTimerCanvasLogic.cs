@@ -196,8 +196,8 @@ namespace Game.UI
 			}
 			else if (Model.hideTimer)
 			{
-				// Create tween if doesn't exist yet
-				if (Model.timerHideTweener == null)
+				// Create tween if doesn't exist yet or a previous hide already finished
+				if (Model.timerHideTweener == null || Model.timerHideTweener.IsDone)
 				{
 					Model.timerHideTweener = new MultiTweener
 					(
