@@ -274,9 +274,9 @@ namespace Game.UI {
          // Icons take the parent's layer so they render with the camera that shows the list.
          objectiveItem.SetLayerRecursively(gameObject.transform.parent.gameObject.layer);
 
-         // Non-colour goals pass -1 and are stored under key 0; a second icon with the same key
-         // throws.
-         tileObjectives[goalType].Add(Mathf.Max(0, iconColor), tileObjective);
+         // Non-colour goals pass -1 and are stored under key 0; a later icon with the same key
+         // replaces the earlier entry.
+         tileObjectives[goalType][Mathf.Max(0, iconColor)] = tileObjective;
       }
    }
 }
