@@ -31,9 +31,6 @@ namespace Game.UI
 
 				// sort real high scores ladder list from highest (stars) to lowest (stars)
 				var sortedRealHighScores = lpd.realHighScores.OrderByDescending(t => t.score).ToList();
-				// playerScore still holds its default score here, so this finds the first ladder
-				// entry at or above that default, not the player's real rank.
-				int playerIndex = sortedRealHighScores.FindIndex(t => t.score >= playerScore.score);
 				
 				// assign real hight scores ladder to rankedScores list
 				rankedScores = sortedRealHighScores.Take(3).ToList();
@@ -42,6 +39,9 @@ namespace Game.UI
 				playerScore.playfabID = FriendsManager.Instance.playerFbInfo.playfabId;
 				playerScore.score = lpd.score;
 				playerScore.stars = lpd.numStars;
+
+				// the player's place on the ladder: one more than the number of higher ladder scores
+				int playerIndex = sortedRealHighScores.Count(t => t.score > playerScore.score) + 1;
 
 				if (playerScore.score > 0)
 				{
