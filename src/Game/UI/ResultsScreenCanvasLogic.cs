@@ -93,9 +93,9 @@ namespace Game.UI
         }
 
         /// <summary>
-        /// Listeners are added once here, because Awake runs once per instance. The next and doors
-        /// listeners are added in Initialize instead, so every re-initialization adds another
-        /// listener.
+        /// Listeners are added once here, because Awake runs once per instance; the doors button
+        /// goes through OnQuit. The next listener is added in Initialize instead, replacing any
+        /// earlier one, so re-initialization leaves a single listener.
         /// </summary>
         void Awake()
         {
@@ -132,6 +132,7 @@ namespace Game.UI
                 {
                     buttonAnimTransform.gameObject.SetActive(true);
                 }
+                nextButton.onClick.RemoveListener(OnClickNextButton);
                 nextButton.onClick.AddListener(OnClickNextButton);
 
                 doorsButton.gameObject.SetActive(false);
@@ -145,7 +146,6 @@ namespace Game.UI
                     buttonAnimTransform.gameObject.SetActive(false);
                 }
                 doorsButton.gameObject.SetActive(true);
-                doorsButton.onClick.AddListener(OnClickDoorsButton);
                 retryButton.GetComponent<Pulsation>().enabled = true;
             }
 
