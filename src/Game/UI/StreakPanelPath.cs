@@ -41,9 +41,9 @@ namespace Game.UI
       float containerHeight = dotsContainer.rect.height;
       float aspectRatio = containerWidth / containerHeight;
 
-      int rows = Mathf.FloorToInt(Mathf.Sqrt((float)(totalNumber / aspectRatio)));
+      int rows = Mathf.Max(1, Mathf.FloorToInt(Mathf.Sqrt((float)(totalNumber / aspectRatio))));
 
-      int cols = Mathf.CeilToInt(rows * aspectRatio);
+      int cols = Mathf.Max(Mathf.CeilToInt(rows * aspectRatio), Mathf.CeilToInt((float)totalNumber / rows));
 
       float cw = containerWidth / cols;
 
