@@ -194,9 +194,14 @@ namespace Game.UI
 
         public void Hide()
         {
+            // A pending show-up is cancelled and the window returned to its rest height, so it
+            // cannot write alpha after the fade-out.
+            if (showUpAnim != null)
+            {
+                showUpAnim = null;
+                mainWindow.transform.localPosition = new Vector3(mainWindow.transform.localPosition.x, initialPosY, mainWindow.transform.localPosition.z);
+            }
             var mainAlpha = new FloatTweener(mainCanvasGroup.alpha, 0.0f, (float a) => { mainCanvasGroup.alpha = a; });
-            // Not cancelled by a pending show-up. If both are active, both update each frame and
-            // the one updated later in that frame wins the alpha.
             hideAnim = mainAlpha.SetDuration(0.15f);
         }
 
