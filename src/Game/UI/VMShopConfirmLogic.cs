@@ -94,6 +94,12 @@ namespace Game.UI
             RefreshShopZoom();
         }
 
+        private void OnDestroy()
+        {
+            if (uiManager != null)
+                uiManager.OnOrientationChangeCallback -= OnOrientationChange;
+        }
+
         public override void Initialize()
         {
             // Must run before any SetScale call, since every scale step is computed from this

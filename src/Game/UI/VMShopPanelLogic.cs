@@ -68,6 +68,12 @@ namespace Game.UI
             RefreshShopZoom();
         }
 
+        private void OnDestroy()
+        {
+            if (uiManager != null)
+                uiManager.OnOrientationChangeCallback -= OnOrientationChange;
+        }
+
         public override void Initialize()
         {
             base.Initialize();
