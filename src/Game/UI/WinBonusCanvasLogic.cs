@@ -78,9 +78,9 @@ namespace Game.UI
             float screenHeightScaled = 0;
             if (parentCanvas.renderMode == RenderMode.WorldSpace)
             {
-                // In world space the canvas height is divided by the panel's world scale; e.g. a
-                // canvas 1920 tall at scale 0.01 gives 192000 local units.
-                screenHeightScaled = parentCanvas.GetComponent<RectTransform>().sizeDelta.y / bonusPanel.transform.lossyScale.x;
+                // In world space the canvas's world height is converted into the panel parent's
+                // local units; e.g. a canvas 1920 tall at scale 0.01 holding the panel gives 1920.
+                screenHeightScaled = parentCanvas.GetComponent<RectTransform>().sizeDelta.y * parentCanvas.transform.lossyScale.y / bonusPanel.transform.parent.lossyScale.y;
             }
             else
             {
@@ -174,10 +174,10 @@ namespace Game.UI
                 numberSpriteWidgetLogic.SetValue(i);
                 movesText.text = MovesTextFor(i);
                 scoreText.text = (Model.pointsPerItem * i).ToString();
-                if (Model.onScoreUpdate != null)
+                if (i > 0 && Model.onScoreUpdate != null)
                 {
-                    // Passes the per-item points, not the running total, so a listener summing
-                    // these calls gets one extra pointsPerItem for the zero step.
+                    // Passes the per-item points, not the running total; the zero step is skipped
+                    // so a listener summing these calls gets pointsPerItem * numItems.
                     Model.onScoreUpdate(Model.pointsPerItem);
                 }
                 Tweener waiter = new WaitTweener().SetDuration(numberDelay);
