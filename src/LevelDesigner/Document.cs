@@ -164,9 +164,14 @@ namespace LevelDesigner
                 else {
                     sections.Insert(idx, section);
                 }
-                // Only the new section is positioned; inserting in the middle leaves later
-                // sections at their old positions until UpdateSectionTransforms runs.
-                AutoSetSingleSectionTransform(idx);
+                // Only the new section is positioned when appending; inserting at an index shifts
+                // later sections, so every section is placed again.
+                if (idx == -1) {
+                    AutoSetSingleSectionTransform(idx);
+                }
+                else {
+                    UpdateSectionTransforms();
+                }
                 return section;
             }
             else {
