@@ -509,9 +509,8 @@ namespace LevelDesigner
 			{
 				for (int tgtTileX = x1; tgtTileX < x2; tgtTileX++)
 				{
-					// The mask is read relative to the clamped start, so a mask with negative x/y
-					// is shifted by the clamped amount.
-					if (selectionMask.GetTile(tgtTileX - x1, tgtTileY - y1) != 0)
+					// The mask is read relative to its own origin, not the clamped start.
+					if (selectionMask.GetTile(tgtTileX - selectionMask.x, tgtTileY - selectionMask.y) != 0)
 					{
 						ClearEdgeBlocks(tgtTileX, tgtTileY);
 						count++;
