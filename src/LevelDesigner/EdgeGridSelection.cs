@@ -89,7 +89,7 @@ namespace LevelDesigner
                     for (int i = 0; i < loopCountX; i++) {
                         // The mask is read relative to its own origin, and cells where it is 0 are
                         // left unchanged.
-                        int maskTile = selectionMask.GetTile(ix + i, iy + j);
+                        int maskTile = selectionMask.GetTile(ix + loopStartX + i, iy + loopStartY + j);
                         if (maskTile != 0) {
                             // Write a tile
                             edgeGrid.SetEdgeBlock(x + i, y + j, true, topData[idx + i]);
@@ -128,7 +128,7 @@ namespace LevelDesigner
 				{
 					for (int i = 0; i < loopCountX; i++)
 					{
-						int maskTile = selectionMask.GetTile(ix + i, iy + j);
+						int maskTile = selectionMask.GetTile(ix + loopStartX + i, iy + loopStartY + j);
 						if (maskTile != 0)
 						{
 							int tileId = topData[idx + i];
