@@ -172,6 +172,9 @@ namespace LevelDesigner {
             this.levelInfos     = new List<LevelInfo>();
             this.levelRoots     = new Dictionary<string, LevelInfo>();
             this.pendingOrder   = null;
+            if (this.sceneLoadOperation != null) {
+                this.sceneLoadOperation.allowSceneActivation = true;
+            }
             this.sceneLoadOperation = null;
         }
 
