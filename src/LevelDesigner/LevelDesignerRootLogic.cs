@@ -66,6 +66,8 @@ namespace LevelDesigner
 
         bool locked = false;
 
+        bool quitRequested = false;
+
         public const string levelExtension = ".txt";
 
         void Start()
@@ -650,7 +652,16 @@ namespace LevelDesigner
                     // The closed document is already removed, so this picks its left neighbour. At
                     // index 0 it picks the one that slid into its place. Example: with A,B,C open,
                     // closing B (idx 1) shows A, and closing A (idx 0) shows B.
-                    SwitchToDocument(documents[(idx > 0) ? (idx - 1) : idx]);
+                    Document nextDoc = documents[(idx > 0) ? (idx - 1) : idx];
+                    if (doc.levelInfo != null)
+                    {
+                        doc.levelInfo.levelRoot.SetActive(false);
+                    }
+                    if (nextDoc.levelInfo != null)
+                    {
+                        nextDoc.levelInfo.levelRoot.SetActive(true);
+                    }
+                    SwitchToDocument(nextDoc);
                 }
             }
 
@@ -811,9 +822,13 @@ namespace LevelDesigner
             catch(System.Exception)
             {
                 Debug.LogError("Error writing file: " + filePath);
+                throw;
             }
-            // Assets are refreshed even when the write failed.
-            App.EditorTools.RefreshAssets();
+            finally
+            {
+                // Assets are refreshed even when the write failed.
+                App.EditorTools.RefreshAssets();
+            }
         }
 
         private void OnClickBrowseLevelButton()
@@ -1117,6 +1132,11 @@ namespace LevelDesigner
         // This function is called when the game window's "X" is pressed.
         void OnApplicationQuit()
         {
+            if (quitRequested)
+            {
+                return;
+            }
+
             // Closing a document should also allow us to check for unsaved changes.
             Application.CancelQuit();
             
@@ -1131,7 +1151,7 @@ namespace LevelDesigner
                 List<Document> dirtyDocs = documents.Where(t => t.Dirty).ToList();
                 if (dirtyDocs.Count == 0)
                 {
-                    Application.Quit();
+                    QuitApplication();
                 }
                 else
                 {
@@ -1139,11 +1159,17 @@ namespace LevelDesigner
                         SaveAllAndQuit,
                         () =>
                         {
-                            Application.Quit();
+                            QuitApplication();
                         },
                         null);
                 }
             }
+        }
+
+        private void QuitApplication()
+        {
+            quitRequested = true;
+            Application.Quit();
         }
 
         private void SaveAllAndQuit()
@@ -1163,7 +1189,7 @@ namespace LevelDesigner
             List<Document> docsNeedPromptSave = documents.Where(t => t.Dirty).ToList();
             if (docsNeedPromptSave.Count == 0)
             {
-                Application.Quit();
+                QuitApplication();
             }
             else
             {
@@ -1200,7 +1226,7 @@ namespace LevelDesigner
                  }
                 else
                 {
-                    Application.Quit();
+                    QuitApplication();
                 }
              },
              () =>
@@ -1274,10 +1300,10 @@ namespace LevelDesigner
         {
             if (CurrentDocument != null)
             {
-                // Launching requires every document to be saved, because only file paths are
-                // handed over. Start reopens those paths on return, and RequestOpenDocument skips
+                // Launching requires every changed document to be saved and the launched one to
+                // have a file, because only file paths are handed over. Start reopens those paths on return, and RequestOpenDocument skips
                 // any that no longer exist.
-                List<Document> dirtyDocs = documents.Where(t => t.Dirty).ToList();
+                List<Document> dirtyDocs = documents.Where(t => t.Dirty || (t == CurrentDocument && t.filePath == null)).ToList();
                 if (dirtyDocs.Count == 0)
                 {
                     App.StaticGameData.goBackToLevelDesigner = true;
