@@ -170,8 +170,11 @@ namespace LevelDesigner
 					++idx;
 				}
 				else if (louverType == (int)LouverPlaceableId.ShortAt6) {
-					// On the top row this makes idx negative and data[idx] throws.
+					// On the top row there is no tile above, so nothing is placed.
 					idx -= width;
+					if (idx < 0) {
+						return;
+					}
 				}
 			}
 
@@ -421,9 +424,8 @@ namespace LevelDesigner
 
 					// Check for a top on the below side.
 					{
-						// Unlike the other cases, this runs outside the bounds check; on the
-						// bottom row checkedIdx is past the grid and indexing throws.
-						var t = (LouverBlock)data[checkedIdx].top;
+						// On the bottom row there is no tile below, so nothing is checked.
+						var t = checkedIdx < left ? (LouverBlock)data[checkedIdx].top : null;
 						if (t != null &&
 						    	(t.Id() == (int)LouverPlaceableId.ShortAt3 ||
 						    	t.Id() == (int)LouverPlaceableId.ShortAt9 ||
@@ -506,9 +508,8 @@ namespace LevelDesigner
 
 						// Check the top of one to the right.
 						checkedIdx = placementIdx + 1;
-						// No bounds check here; a top stopper on the last tile indexes one past
-						// the grid.
-						t = (LouverBlock)data[checkedIdx].top;
+						// The last tile has no tile to its right, so nothing is checked.
+						t = checkedIdx < left ? (LouverBlock)data[checkedIdx].top : null;
 						if (t != null) {
 							if (t.Id() == (int)LouverPlaceableId.ShortAt9 ||
 							    	t.Id() == (int)LouverPlaceableId.LongAt3) {
