@@ -145,8 +145,9 @@ namespace LevelDesigner
                 Destroy(paletteTabsContainer.transform.GetChild(i).gameObject);
             }
 
-            // selectedTabIndex is not reset here, so after a rebuild the first AddSection does not
-            // switch tabs if selectedTabIndex was already 0.
+            // selectedTabIndex is reset here, so after a rebuild the first AddSection always
+            // selects the first tab.
+            selectedTabIndex = -1;
             sections.Clear();
 
             // Slimes section
