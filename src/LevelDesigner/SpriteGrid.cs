@@ -144,10 +144,9 @@ namespace LevelDesigner
                 int startIndex = Idx(0, y);
                 for (int x = usedX0; x < usedX1; ++x)
                 {
-                    // The mask lookup subtracts the clamped origin, not selectionMask.x, so the
-                    // offset into the mask matches only when the rectangle was not clamped on the
-                    // low side.
-                    if (selectionMask.GetTile(x - usedX0, y - usedY0) != 0)
+                    // The mask lookup subtracts the mask's own origin, so the offset into the mask
+                    // stays correct even when the rectangle was clamped on the low side.
+                    if (selectionMask.GetTile(x - selectionMask.x, y - selectionMask.y) != 0)
                     {
                         if (GetTile(startIndex + x) != 0)
                         {
@@ -181,7 +180,7 @@ namespace LevelDesigner
                 int startIndex = Idx(0, y);
                 for (int x = usedX0; x < usedX1; ++x)
                 {
-                    if (selectionMask.GetTile(x - usedX0, y - usedY0) != 0)
+                    if (selectionMask.GetTile(x - selectionMask.x, y - selectionMask.y) != 0)
                     {
                         ClearToolModifierTile(startIndex + x);
                     }
