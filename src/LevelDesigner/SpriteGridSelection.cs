@@ -89,7 +89,7 @@ public class SpriteGridSelection : GridSelection
                 for (int i = 0; i < countX; i++)
                 {
                     int tile = tileData[row + i];
-                    int maskedTile = selectionMask.GetTile(offsetX + i, offsetY + j);
+                    int maskedTile = selectionMask.GetTile(offsetX + startI + i, offsetY + startJ + j);
                     // A zero mask cell leaves the target tile untouched, so only selected cells
                     // are overwritten.
                     if (maskedTile != 0)
@@ -126,7 +126,7 @@ public class SpriteGridSelection : GridSelection
                 for (int i = 0; i < countX; i++)
                 {
                     int tile = tileData[row + i];
-                    int maskedTile = selectionMask.GetTile(offsetX + i, offsetY + j);
+                    int maskedTile = selectionMask.GetTile(offsetX + startI + i, offsetY + startJ + j);
                     if (maskedTile != 0)
                     {
                         spriteGrid.SetToolModifierTile(startX + i, startY + j, tile);
