@@ -12,6 +12,7 @@ public class SelectionRectangle : LevelDesigner.Tools.Tool
 
   bool dragging = false;
   Vector2 dragStartScreen;
+  Undo.UndoState dragUndoState;
   /// <summary>
   /// Minus one marks no rectangle yet; the old copies let Update rebuild the preview only when the
   /// rectangle changes.
@@ -78,10 +79,9 @@ public class SelectionRectangle : LevelDesigner.Tools.Tool
     }
 
     if (endDrag) {
-      // The undo state is pushed before ApplyToolModifier, so it captures the selection as it was
+      // The undo state was made when the drag started, so it holds the selection as it was
       // before the rectangle.
-      Undo.UndoState undoState = new Undo.ChangeSelection (document.undoQueue, document.CurrentSection).SetFriendlyName ("Rectangular Selection");
-      document.undoQueue.PushUndoState (undoState);
+      document.undoQueue.PushUndoState (dragUndoState);
 
       document.CurrentSection.selectionGrid.ApplyToolModifier ();
       levelDesignerRootLogic.selectionDragRectangle.SetActive (false);
@@ -106,6 +106,7 @@ public class SelectionRectangle : LevelDesigner.Tools.Tool
   void StartSelection (int[] pos)
   {
     Document document = levelDesignerRootLogic.CurrentDocument;
+    dragUndoState = new Undo.ChangeSelection (document.undoQueue, document.CurrentSection).SetFriendlyName ("Rectangular Selection");
     // Shift commits the existing selection so the new rectangle adds to it; otherwise the old
     // selection is dropped.
     if (Input.GetKey (KeyCode.LeftShift) || Input.GetKey (KeyCode.RightShift)) {
