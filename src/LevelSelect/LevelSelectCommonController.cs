@@ -39,6 +39,12 @@ namespace LevelSelect
 		SceneManager.sceneLoaded += instance.OnSceneLoaded;
 		SceneManager.sceneUnloaded += instance.OnSceneUnloaded;
 	}
+
+	private void OnDestroy()
+	{
+		SceneManager.sceneLoaded -= OnSceneLoaded;
+		SceneManager.sceneUnloaded -= OnSceneUnloaded;
+	}
 	/// <summary>
 	/// If the main scene is already open, the children show now. Otherwise they stay hidden until
 	/// OnSceneLoaded sees LevelSelectMain.
