@@ -26,7 +26,9 @@ namespace LevelSelect
 				Util.SceneLoadTimeDebugger.Get().OnSceneLoadStart("LevelSelectMain");
 				// Runs only once the shared controller exists, so the main scene opens after the
 				// shared scene.
-				SceneManager.LoadScene("LevelSelectMain"); 
+				SceneManager.LoadScene("LevelSelectMain", LoadSceneMode.Additive);
+				SceneManager.UnloadSceneAsync(gameObject.scene);
+				enabled = false;
 			}
 		}
 	}

@@ -222,6 +222,26 @@ namespace UnityEngine.SceneManagement
             return true;
         }
         public static bool UnloadScene(string sceneName) { return UnloadScene(GetSceneByName(sceneName)); }
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            SceneData d = scene.Data;
+            if (!CanUnload(d)) return null;
+            SceneUnload op = new SceneUnload(d);
+            op.Enqueue();
+            return op;
+        }
+
+        sealed class SceneUnload : AsyncOperation
+        {
+            readonly SceneData m_Scene;
+            internal SceneUnload(SceneData scene) { m_Scene = scene; }
+            internal override bool Tick()
+            {
+                UnloadNow(m_Scene);
+                Complete();
+                return true;
+            }
+        }
 
         // ---- reset (host/tests) ----
         internal static void Reset()
