@@ -326,7 +326,7 @@ namespace LevelSelect
 			float dif = mainCamera.transform.position.x - prevCamPos.x;
 			// Each unit of x movement changes the distance by 0.8; moving backward reverses the
 			// change, and the clamp stops it past either end.
-			curCamDistToPath += dif * camDistUpdateSpeed;
+			curCamDistToPath += dif * camDistUpdateSpeed * camTargetLerpDirection * Mathf.Sign(curCamTargetDistToPath - prevCamTargetDistToPath);
 			if(prevCamTargetDistToPath < curCamTargetDistToPath)
 				curCamDistToPath = Mathf.Clamp(curCamDistToPath, prevCamTargetDistToPath, curCamTargetDistToPath);
 			else if(prevCamTargetDistToPath > curCamTargetDistToPath)
