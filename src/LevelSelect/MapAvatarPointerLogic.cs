@@ -325,6 +325,13 @@ namespace LevelSelect
                     this.GetComponent<CanvasGroup>().alpha = val;
                     this.SetColor(initColor * val);
                 })
+                .SetOnFinish(delegate
+                {
+                    if (this.OnFinish != null)
+                    {
+                        this.OnFinish();
+                    }
+                })
             });
         }
 
