@@ -320,11 +320,11 @@ namespace LevelSelect
 		public void OnClickButton()
 		{
 			//Show manual animation, stop the auto one so it doesnt interfere
-			if (autoNumberAcquiredTweener == null && !disabled)
+			if (autoNumberAcquiredTweener == null && manualNumberAcquiredTweener != null && !disabled)
 			{
 				animator.SetTrigger("ShowHint");
-				// Throws if neither Initialize overload has run, because the manual tweener is
-				// only created there.
+				// Taps are ignored until a manual tweener exists, because it is only created in
+				// Initialize.
 				manualNumberAcquiredTweener.Reset();
 				// Both fields then point at the same tweener, so Update advances and clears the
 				// manual sequence through the automatic slot.
