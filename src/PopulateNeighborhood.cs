@@ -858,6 +858,8 @@ public class PopulateNeighborhood : MonoBehaviour
 		
 		GameObject neighbor = CreateHouseAtLocation(hdUserTo, position);
 		
+		housesCache.Add(neighbor);
+		
 		hdUserTo.houseObject = neighbor;
 		
 		// The replacement takes the same slot, so the street order and the index used by
