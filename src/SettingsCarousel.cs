@@ -62,8 +62,8 @@ public class SettingsCarousel: MonoBehaviour
 			currentIndex++;
 		}
 
-		// A press during a running swap still changes the index and reports it, but the icon shown
-		// stays behind until the next press.
+		// A press during a running swap still changes the index and reports it, and the icon shown
+		// catches up when the swap ends.
 		if(switchPanelAnim == null)
 		{
 			auxImageSlot.sprite = iconList[currentIndex];
@@ -75,6 +75,7 @@ public class SettingsCarousel: MonoBehaviour
 
 				imageSlot = auxImageSlot;
 				auxImageSlot = tempImg;
+				imageSlot.sprite = iconList[currentIndex];
 
 				switchPanelAnim = null;
 			});
@@ -108,6 +109,7 @@ public class SettingsCarousel: MonoBehaviour
 
 				imageSlot = auxImageSlot;
 				auxImageSlot = tempImg;
+				imageSlot.sprite = iconList[currentIndex];
 
 				switchPanelAnim = null;
 			});
