@@ -67,7 +67,7 @@ public class SnakeLayoutGroup : GridLayoutGroup
             {
                 position.x -= centeringOffset;
             }
-            SetChildAlongAxis(child, 0, position.x, scale.x);
+            SetChildAlongAxis(child, 0, position.x, cellSize.x);
             positionY = position.y;
             currentColumn++;
             largestColumn = Mathf.Max(currentColumn, largestColumn);
