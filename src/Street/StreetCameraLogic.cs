@@ -470,15 +470,14 @@ namespace Street
             // "LevelFiles/level3".
             string levelPath = "LevelFiles/" + Path.GetFileNameWithoutExtension(levelName);
             StaticGameData.FMODManager.TriggerEvent("event:/UI/Level_Select_Play", false);
-            // This fade runs as a Unity coroutine, so fadeAnim stays null and OnClickScreen does
-            // not block taps during it.
-            StartCoroutine(AnimateFadeOut(() => {
+            // This fade runs from Update through fadeAnim, so OnClickScreen blocks taps during it.
+            fadeAnim = AnimateFadeOut(() => {
                 GlobalProjectorManager.Get().ClearRendererMaterialCache();
                 StaticGameData.LaunchLevelWithLoaderNew(levelPath, room.name, levelIndex);
                 uiManager.DestroyCanvas(levelSelectCanvas);
                 levelLaunchInProgress = true;
                 InfiniteHeartsTimerController.Get().HideTimerUI();
-            }));
+            });
         }
 
 		void ShowTopIndicators()
@@ -660,6 +659,10 @@ namespace Street
 
         void LaunchGiftingTutorial()
         {
+            if (InfiniteHeartsTimerController.Get().InfiniteHeartsModeOn())
+            {
+                return;
+            }
             tutorialCtrl.TriggerTutorial(TutorialType.Gifting, false);
             tutorialCtrl.onTutorialCompleted = OnGiftingTutoCompleted;
 
@@ -672,8 +675,8 @@ namespace Street
             var tutorialLogic = tutorialUI.GetCurrentCanvas().GetComponent<TutorialCanvasLogic>();
             tutorialLogic.Initialize();
 
-            // The gift dialog must exist before it can be looked up by name below. If infinite
-            // hearts is on, OnGiftDialogOpen returns early and the lookup fails.
+            // The gift dialog must exist before it can be looked up by name below. Infinite
+            // hearts mode was ruled out above, so OnGiftDialogOpen spawns it.
             OnGiftDialogOpen();
 
             if (tutorialUI.GetCurrentCanvas() != null)
