@@ -127,6 +127,7 @@ namespace Street
 		private void OnDestroy()
 		{
 			UIManager.Instance.OnOrientationChangeCallback -= OnOrientationChange;
+			App.UI.UIManager.Instance.UnregisterGoBackListener(OnExit);
 		}
 
 		private void EnableTitleScreen(bool enable)
