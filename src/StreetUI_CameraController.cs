@@ -130,6 +130,8 @@ public class StreetUI_CameraController : MonoBehaviour
 		
 		if (!bMoving && Physics.Raycast(ray, out hit, 400.0f, colliderPlaneLayerMask))
 		{
+			ProcessSingleTouch(touchPosition, true);
+			previousCameraPlaneTouchPoint = cameraPlaneTouchPoint;
 		}
 		else if (Physics.Raycast(ray, out hit,  400.0f, cameraPlaneLayerMask))
 		{
@@ -307,6 +309,9 @@ public class StreetUI_CameraController : MonoBehaviour
 		// rate 8.
 		if (bReleased) 
 		{
+			cameraLookAtGoal.x = Mathf.Clamp(cameraLookAtGoal.x, levelMin.x, levelMax.x);
+			cameraLookAtGoal.y = Mathf.Clamp(cameraLookAtGoal.y, levelMin.y, levelMax.y);
+			
 			if (cameraDistance < cameraDistanceMin)
 			{
 				cameraDistance = GameMath.FInterpTo(cameraDistance, cameraDistanceMin, Time.deltaTime, 8.0f);
