@@ -612,6 +612,7 @@ public class TMP_Street_CameraController : MonoBehaviour
 			cameraLookAtGoal = cameraLookAt;
 			cameraGoal = cameraLookAtGoal - (cameraDistance * cameraOffsetNormalized);
 			bSnapCameraToAsset = false;
+			cameraDelta = Vector3.zero;
 		}
 		else if(inputDisabled)
 		{
