@@ -37,8 +37,8 @@ namespace Util
 		
 		private void Awake ()
 		{
-			// activated must be true before Awake, which Get's AddComponent runs immediately, so
-			// setting it afterwards leaves the dictionary null and the handlers unhooked.
+			// Awake runs immediately in Get's AddComponent, so if activated is set afterwards the
+			// dictionary and handlers are set up on the first OnSceneLoadStart instead.
 			if (!activated)
 			{
 				return;
@@ -54,6 +54,13 @@ namespace Util
 			if (!activated)
 			{
 				return;
+			}
+			
+			if (sceneLoadTimestamps == null)
+			{
+				sceneLoadTimestamps = new Dictionary<string, float> ();
+				SceneManager.sceneLoaded += OnSceneWasLoaded;
+				SceneManager.sceneUnloaded += OnSceneWasUnloaded;
 			}
 			
 			// Calling start again for the same scene restarts its timer.
