@@ -205,7 +205,7 @@ namespace Util
 
             List<ShapeInfo> shapes = GetShapesFilteredByConstraints();
 
-            // Keeps going until the area is used up. A shape may overshoot by nothing, since only
+            // Keeps going until the area is used up or no shape fits. A shape may overshoot by nothing, since only
             // shapes with Area no larger than the rest are chosen.
             while (totalAreaToFill > 0)
             {
@@ -221,6 +221,11 @@ namespace Util
                         grabBag.Add(shape, placements);
                         fittableShapes.Add(shape);
                     }
+                }
+
+                if (fittableShapes.Count == 0)
+                {
+                    break;
                 }
 
                 // Place a random shape from the grab bag of placeable shapes.
