@@ -52,7 +52,14 @@ namespace Util
         {
             if (task != null)
             {
-                task.Invoke();
+                try
+                {
+                    task.Invoke();
+                }
+                catch (System.Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
             // Set even when there is no task, so a null task finishes on the next Update.
             done = true;
