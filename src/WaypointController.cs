@@ -23,7 +23,7 @@ public class WaypointController : MonoBehaviour {
 			NextWayPoint();
 		}
 
-		GetComponent<FMODUnity.StudioEventEmitter>().SetParameter("Angle", (transform.rotation.y / 360f));
+		GetComponent<FMODUnity.StudioEventEmitter>().SetParameter("Angle", (transform.eulerAngles.y / 360f));
 
 		distance = (transform.position - waypoints.transform.position).magnitude;
 		// 500 units from the origin samples the curve at 0.5.
