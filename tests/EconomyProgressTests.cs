@@ -101,6 +101,26 @@ namespace Tests
             Assert.Equal(pendingGate, StaticGameData.pendingGateUnlockID);
         }
 
+        /// <summary>An unbeaten level in an earlier room holds the frontier though later rooms have won levels.</summary>
+        [Fact]
+        public void AnUnbeatenLevelInAnEarlierRoomHoldsTheFrontier()
+        {
+            PostResult(0, true, key: true);
+            PostResult(1, true);
+            PostResult(2, true, key: true);
+            PostResult(3, true);
+            PostResult(4, true);
+            PostResult(5, true);
+
+            // An update replaces EcoA's second level with a new one the player has not beaten.
+            Resources.Register("Rooms/EcoA", new TextAsset("{\"name\":\"EcoA\",\"levels\":[\"EcoA0.txt\",\"EcoA1b.txt\",\"EcoA2.txt\"],\"streaks\":[]}"));
+            StaticGameData.LoadRoomsFromUniverse("Economy");
+            RoomMetadata rooms = StaticGameData.roomMetadata;
+            rooms.UpdateLevelAvailabilities();
+            Assert.Equal(1, rooms.GetLastAvailableLevelIndex());
+            Assert.True(rooms.GetLevelAttributes(2).unavailable);
+        }
+
         [Theory]
         [InlineData(6, false, false, false)]
         [InlineData(7, false, false, true)]    // asked again after seven more runs
@@ -175,6 +195,26 @@ namespace Tests
             AssetBundleManager restarted = AssetBundleManager.Instance;
             restarted.CheckAssetBundleState();
             RunUntil(() => restarted.BundleReady);
+        }
+
+        /// <summary>With no bundle hash on the server for this platform, the extra-assets check offers a retry.</summary>
+        [Fact]
+        public void ExtraAssetsWithNoHashOnTheServerOfferARetry()
+        {
+            GameObject prompt = StreetRig.Asset("InfoDialog", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster), typeof(OKMessageCanvasLogic));
+            StreetRig.Dim(prompt.GetComponent<OKMessageCanvasLogic>());
+            StreetRig.Boot(new Dictionary<UIPrefabKey, GameObject> { { UIPrefabKey.InfoDialog, prompt } });
+            int prompts = 0;
+            UIManager.Instance.OnCanvasSpawnedCallback = canvas => prompts++;
+            foreach (LevelProgressData level in Progress.levelProgress.Values.Take(8))
+            {
+                level.key = true;
+            }
+            Backend.BackEndController.LoginUsingCustomID(null, null);
+            AssetBundleManager bundles = AssetBundleManager.Instance;
+            bundles.CheckAssetBundleState();
+            RunUntil(() => prompts == 1);
+            Assert.False(bundles.BundleReady);
         }
     }
 }
