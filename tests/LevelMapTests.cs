@@ -96,6 +96,40 @@ namespace Tests
             }
         }
 
+        /// <summary>The pre-level dialog keeps its play buttons in place frame after frame.</summary>
+        [Fact]
+        public void ThePreLevelDialogsPlayButtonsStayInPlace()
+        {
+            using (MapRig rig = new MapRig())
+            {
+                StaticGameData.CurrentProgressData.levelProgress[StaticGameData.GetLevelProgressKey(0)].score = 100;
+                StaticGameData.CurrentProgressData.lastPlayedLevelIdx = 1;
+                rig.Enter();
+                rig.Tap(rig.MarkerOf(1).transform.position);
+                BoosterSelectCanvasConfig config = Object.FindObjectOfType<BoosterSelectCanvasConfig>();
+                Vector3 before = config.playButtonTransforms[0].localPosition;
+                PlayerLoop.RunFor(1, 0.1f);
+                Assert.Equal(before, config.playButtonTransforms[0].localPosition);
+            }
+        }
+
+        /// <summary>The intermediate scene opens the map with the shared scene still loaded, and the rooms load.</summary>
+        [Fact]
+        public void TheIntermediateSceneOpensTheMapAndKeepsTheSharedScene()
+        {
+            using (MapRig rig = new MapRig())
+            {
+                Scene intermediate = SceneManager.CreateScene("LevelSelectIntermediate");
+                GameObject go = new GameObject("Intermediate");
+                SceneManager.MoveGameObjectToScene(go, intermediate);
+                go.AddComponent<LevelSelectIntermediate>();
+                rig.RunFrames(120);
+                Assert.True(SceneManager.GetSceneByName("LevelSelectCommon").isLoaded);
+                Assert.True(SceneManager.GetSceneByName("LevelSelect_MapA").isLoaded);
+                Assert.False(intermediate.isLoaded);
+            }
+        }
+
         [Fact]
         public void AfterTheFirstLevelTheMapTutorialPointsAtTheNextWhichItsTapLaunchesFree()
         {
