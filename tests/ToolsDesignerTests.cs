@@ -281,6 +281,46 @@ namespace Tests
             Assert.Empty(ToolsRig.Exceptions);
         }
 
+        /// <summary>A save that fails at the quit prompt keeps the changes unsaved and the editor open.</summary>
+        [Fact]
+        public void AFailedSaveAtQuitKeepsTheDocumentDirtyAndTheEditorOpen()
+        {
+            ToolsRig.Fresh();
+            LevelDesignerRootLogic d = ToolsRig.Designer();
+            d.newButton.onClick.Invoke();
+            Drag(d.CurrentDocument.CurrentSection, 0, (0, 0));
+            d.quitButton.onClick.Invoke();
+            ToolsRig.Choose("Yes");
+            Exception failed = Record.Exception(() => ToolsRig.FileDialog("missing/level2"));   // no such folder
+            Assert.True(d.CurrentDocument.Dirty);
+            Assert.False(PlayerLoop.QuitRequested);
+            Assert.IsAssignableFrom<IOException>(failed);
+        }
+
+        /// <summary>Changing the level after picking a later palette tab rebuilds the palette, and level loads go on.</summary>
+        [Fact]
+        public void ChangingTheLevelAfterPickingAnotherPaletteTabRebuildsThePalette()
+        {
+            string dir = ToolsRig.Fresh();
+            LevelDesignerRootLogic d = ToolsRig.Designer();
+            d.newButton.onClick.Invoke();
+            d.objectPaletteLogic.paletteTabsContainer.transform.GetChild(6).GetComponent<Button>().onClick.Invoke();
+            File.WriteAllText(Path.Combine(dir, "Assets/Resources/LevelFileList.json"), "[\"LevelScene_A\",\"LevelScene_B\"]");
+            foreach (int level in new[] { 2, 1 })
+            {
+                d.sectionListLogic.browseLevelButton.onClick.Invoke();
+                PlayerLoop.RunFrame();
+                LevelFileSelectCanvasLogic levels = UnityEngine.Object.FindObjectOfType<LevelFileSelectCanvasLogic>();
+                ToolsRig.Click(levels.listBoxLogic, level);
+                ToolsRig.BottomButton(levels.listBoxLogic, "OKButton").onClick.Invoke();
+                ToolsRig.Ui("LevelRoot", null);   // what the level scene holds
+                PlayerLoop.RunFor(0.5f, 0.1f);
+            }
+            Assert.Empty(ToolsRig.Exceptions);
+            Assert.Equal("LevelScene_A", d.sectionListLogic.levelFileNameText.text);
+            Assert.Equal(Placeable.Type.SlimeTile, d.objectPaletteLogic.GetCurrentPlaceable().type);
+        }
+
         /// Presses the mouse button on the first cell, moves over the others a frame each, releases.
         static void Drag(SectionViewLogic s, int button, params (int, int)[] cells)
         {
