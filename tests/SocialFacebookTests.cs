@@ -81,6 +81,26 @@ namespace Tests
             Assert.Empty(FriendsManager.Instance.neighbours);
         }
 
+        /// <summary>When the Graph no longer answers the friends list, loading the neighbours still finishes.</summary>
+        [Fact]
+        public void LoadingNeighboursFinishesWhenTheFriendsListCannotBeRead()
+        {
+            DeviceAccount(new FBStandIn.User("202", "Cid", "Adams"));
+            ADConnectionManager.TryAutoLogin();
+            Answers();
+            bool connected = false;
+            ADConnectionManager.Connect(() => connected = true);
+            RunUntil(() => connected);
+            FBStandIn.SignOut();
+            bool? loaded = null;
+
+            FriendsManager.Instance.Initialize(ok => loaded = ok);
+            RunUntil(() => loaded != null);
+
+            Assert.True(FriendsManager.Instance.initialized);
+            Assert.Empty(FriendsManager.Instance.allFriends);
+        }
+
         [Fact]
         public void FriendsWhoPlayBecomeNeighboursWithTheHousesAndStarsTheySaved()
         {
