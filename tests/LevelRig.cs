@@ -193,8 +193,9 @@ namespace Tests
             Resources.Register("Prefabs/Game/CatmullRomTrack", Prefab("CatmullRomTrack", typeof(MeshFilter), typeof(MeshRenderer), typeof(Util.CatmullRomTrackLogic)));
             GameObject fx = Prefab("FXManagerConfig", typeof(FXManagerConfig));
             FXManagerConfig fxConfig = fx.GetComponent<FXManagerConfig>();
+            // The break and crack effects of blockers, barriers and mold shake the pieces they break.
             foreach (FXObjectKey key in Enum.GetValues(typeof(FXObjectKey)))
-                fxConfig.fxObjectsSkins[key] = Prefab(key.ToString(), typeof(SpriteRenderer), typeof(SpawnableFX), typeof(MergeMoveController), typeof(ArcMoveController), typeof(FXFlyingParticleController), typeof(FXSpawnController));
+                fxConfig.fxObjectsSkins[key] = Prefab(key.ToString(), typeof(SpriteRenderer), key.ToString().EndsWith("Break") || key.ToString().EndsWith("Crack") ? typeof(FXSpawnBreaker) : typeof(SpawnableFX), typeof(MergeMoveController), typeof(ArcMoveController), typeof(FXFlyingParticleController), typeof(FXSpawnController));
             Resources.Register("Prefabs/Game/FXManagerConfig", fx);
             App.StaticGameData.fxManager = new FXManager();
 
@@ -293,7 +294,7 @@ namespace Tests
             character.GetComponent<CharacterLogic>().materials = materials.ToArray();
             logic.characterPrefab = character;
             foreach (Game.Tiles.BgBlockType type in Enum.GetValues(typeof(Game.Tiles.BgBlockType)))
-                logic.blockObjectsSkins[type] = Prefab(type.ToString(), typeof(SpriteRenderer));
+                logic.blockObjectsSkins[type] = type.ToString().StartsWith("Mold") ? Prefab(type.ToString(), typeof(SpriteRenderer), typeof(MoldBehaviour)) : Prefab(type.ToString(), typeof(SpriteRenderer));
             logic.hudLandscapeCanvasPrefab = Hud();
             logic.hudPortraitCanvasPrefab = Hud();
             GameObject results = Prefab("ResultsScreenLandscape", typeof(Canvas), typeof(CanvasGroup), typeof(UnityEngine.UI.GraphicRaycaster), typeof(Game.UI.ResultsScreenCanvasLogic));
