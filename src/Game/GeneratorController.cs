@@ -14,7 +14,7 @@ namespace Game
         private const int ADD_TILE_COLORGEN_AMOUNT = 1;
         private const int MIN_REFILLS_FOR_WEIGHT = 1;
         private const int NoTileType = -1;
-        private const int FallingGeneratorTile = 23;
+        private const int GeneratorTile = 23;
         private const int MoldTile = 24;
         private const int FallingTileTypeId = 37;
 
@@ -91,16 +91,16 @@ namespace Game
                 // Cells that are generator tiles or falling-tile generators are both stored as
                 // refill sources. Falling-tile generators are also registered with the falling
                 // tile controller.
-                bool isFTGenerator = tileType == FallingGeneratorTile;
-                bool isFTTile = FallingTileController.IsFTGenerator(tileGrid, i);
+                bool isGenerator = tileType == GeneratorTile;
+                bool isFTGenerator = FallingTileController.IsFTGenerator(tileGrid, i);
 
-                if (isFTGenerator || isFTTile)
+                if (isGenerator || isFTGenerator)
                 {
                     //add to generator list
                     generators.Add(i);
                 }
 
-                if (isFTTile) {
+                if (isFTGenerator) {
                     tileGrid.levelSection.fallingTileController.AddFTGenerator(tileGrid, i, tileType);
                 }
 
