@@ -435,8 +435,7 @@ namespace Game
                     if (refillInfo[j] == FallingTileTypeId)
                     {
                         // handle FT tile generation
-                        const int falingTileTypeId = FallingTileTypeId;
-                        newTileType = falingTileTypeId;
+                        newTileType = FallingTileTypeId;
                         tileGrid.SetTile(tileIdx, newTileType, false);
 
                         // Due to the setting of a new tile type and position, the PooledSprite must be re-spawned.
