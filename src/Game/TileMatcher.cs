@@ -218,20 +218,19 @@ namespace Game
                 Game.Tiles.SpecialBlock specialBlock = tg.GetSpecialBlock(tileIdx);
                 if (specialBlock != null)
                 {
-                    Game.Tiles.SpecialBlock rocketBlock = specialBlock;
                     //despite the name of the variable, checks if blocksExplosions AND block can take damage i.e. atleast 1 hp left
                     bool specialBlocksExplosions = TileGridResources.blockProperties[tg.GetTileAtIdx(tileIdx)].blocksExplosions;
-                    // Holds the inverse of its name: true means the block is still damageable, and
-                    // it stays true when the block has no durability component.
-                    bool pendingDestruction = true;
+                    // True while the block is still damageable, and also when the block has no
+                    // durability component.
+                    bool notPendingDestruction = true;
 
-                    Tiles.Components.DurabilityComponent durabilityComponent = (Tiles.Components.DurabilityComponent)rocketBlock.GetBlockComponent(Tiles.Components.BlockComponentType.Durability);
+                    Tiles.Components.DurabilityComponent durabilityComponent = (Tiles.Components.DurabilityComponent)specialBlock.GetBlockComponent(Tiles.Components.BlockComponentType.Durability);
                     if (durabilityComponent != null)
                     {
-                        pendingDestruction = !durabilityComponent.IsPendingDestruction();
+                        notPendingDestruction = !durabilityComponent.IsPendingDestruction();
                     }
                     
-                    tileIdxIsOccupiedBySpecialBlock = specialBlocksExplosions && pendingDestruction;
+                    tileIdxIsOccupiedBySpecialBlock = specialBlocksExplosions && notPendingDestruction;
                     //ifSpecialBlock present and it cannot get damaged then its as good as no SpecialBlock
                 }
             }
@@ -253,17 +252,17 @@ namespace Game
                     if (bgBlock != null)
                     {
                     bool blockExplosions = bgBlock.blockInfo.blockExplosions;
-                    bool pendingDestruction = true;
+                    bool notPendingDestruction = true;
 
 
                         Tiles.Components.DurabilityComponent durabilityComponent = (Tiles.Components.DurabilityComponent)bgBlock.GetBlockComponent(Tiles.Components.BlockComponentType.Durability);
                         if (durabilityComponent != null)
                         {
-                        pendingDestruction = !durabilityComponent.IsPendingDestruction();
+                        notPendingDestruction = !durabilityComponent.IsPendingDestruction();
                         }
 
 
-                    aBlockExplodesHere = blockExplosions && pendingDestruction;
+                    aBlockExplodesHere = blockExplosions && notPendingDestruction;
 
                     //this block is an exploding blocker so no further blocks will be affected 
                         if (aBlockExplodesHere) {
