@@ -743,10 +743,10 @@ namespace LevelDesigner
                   for (int k = 0; k < gapAmount; k++)
                   {
                     int gapY = (y - 1) - k;
-                    // Despite its name, this flag is true when the gap cell holds neither mold nor
-                    // a blocker, and only then is filler written, so existing blockers are kept.
-                    bool existingTile = !MoldTileController.IsMold(slimeGrid.GetTile(x, gapY)) && !TileGridResources.IsBlockerTile(slimeGrid.GetTile(x, gapY));
-                    if (existingTile)
+                    // Filler is written only where the gap cell holds neither mold nor a blocker, so
+                    // existing blockers are kept.
+                    bool isFreeGapCell = !MoldTileController.IsMold(slimeGrid.GetTile(x, gapY)) && !TileGridResources.IsBlockerTile(slimeGrid.GetTile(x, gapY));
+                    if (isFreeGapCell)
                     {
                       slimeGrid.SetTile(x, gapY, 24);
                     }
