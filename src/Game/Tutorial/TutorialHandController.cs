@@ -31,10 +31,10 @@ namespace Game.Tutorial
         bool handBusy;
 
         /// <summary>
-        /// Holds the duration of one segment in seconds, not a speed. It is the divisor that turns
-        /// elapsed time into lerp progress.
+        /// The duration of one segment in seconds. It is the divisor that turns elapsed time into
+        /// lerp progress.
         /// </summary>
-        float currentHandMovementSpeed = 1f;
+        float currentHandMovementTime = 1f;
 
         int destinationPathPointIdx = 0;
         float curDestinationTime = 0.0f;
@@ -196,7 +196,7 @@ namespace Game.Tutorial
                 curDestinationTime += Time.deltaTime;
                 // Progress is elapsed time over segment duration. For example, 0.1 s into a 0.2 s
                 // segment gives t = 0.5.
-                float t = curDestinationTime / currentHandMovementSpeed;
+                float t = curDestinationTime / currentHandMovementTime;
                 t = Mathf.Clamp(t, 0f, 1f);
 
                 tutorialHand.gameObject.transform.position = Vector3.Lerp(pathPoints[destinationPathPointIdx - 1] + handOffset, pathPoints[destinationPathPointIdx] + handOffset, t);
@@ -220,8 +220,8 @@ namespace Game.Tutorial
                         // Carries the overshoot into the next segment so the hand keeps the same
                         // pace. For example, 0.23 s against a 0.2 s segment leaves 0.03 s, which
                         // is t = 0.15 on the next segment.
-                        curDestinationTime -= currentHandMovementSpeed;
-                        t = curDestinationTime / currentHandMovementSpeed;
+                        curDestinationTime -= currentHandMovementTime;
+                        t = curDestinationTime / currentHandMovementTime;
                         tutorialHand.gameObject.transform.position = Vector3.Lerp(pathPoints[destinationPathPointIdx - 1] + handOffset, pathPoints[destinationPathPointIdx] + handOffset, t);
                         // Starts a new live trail point. The one just completed stays fixed at the
                         // reached path point.
@@ -242,12 +242,12 @@ namespace Game.Tutorial
             tutorialHand.SetHandMode(mode);
             if (mode == HandMode.GameWorld)
             {
-                currentHandMovementSpeed = HandMovementBetweenTilesTime;
+                currentHandMovementTime = HandMovementBetweenTilesTime;
 
             }
             else
             {
-                currentHandMovementSpeed = HandMovementBetweenTilesTime * 2f;
+                currentHandMovementTime = HandMovementBetweenTilesTime * 2f;
             }
         }
 
