@@ -18,13 +18,13 @@ public class BootVolumeControl : MonoBehaviour
 
 		if (PlayerPrefs.HasKey(App.FMODManager.SfxVolumePlayerPrefsKey))
         {
-			// Saved volumes are applied at boot; 0.8 matches FMODManager.defaultSoundLevel when
+			// Saved volumes are applied at boot; FMODManager.defaultSoundLevel is used when
 			// nothing has been saved yet.
 			masterSnapshot.setParameterValue("SFX Volume", PlayerPrefs.GetFloat(App.FMODManager.SfxVolumePlayerPrefsKey));
         }
         else
         {
-            masterSnapshot.setParameterValue("SFX Volume", 0.8f);
+            masterSnapshot.setParameterValue("SFX Volume", App.FMODManager.defaultSoundLevel);
         }
 
 		if (PlayerPrefs.HasKey(App.FMODManager.BgmVolumePlayerPrefsKey))
@@ -33,7 +33,7 @@ public class BootVolumeControl : MonoBehaviour
         }
         else
         {
-			masterSnapshot.setParameterValue("Music Volume", 0.8f);
+			masterSnapshot.setParameterValue("Music Volume", App.FMODManager.defaultSoundLevel);
         }
 
         // There is no check for multiply instances for now
