@@ -15,7 +15,7 @@ namespace UnityEngine
         public static float Range(float min, float max) { return min + (max - min) * (float)Next01Inclusive(); }
         public static int Range(int min, int max)
         {
-            if (min < max) return (int)(min + (long)(NextLong((long)max - min)));
+            if (min < max) return (int)(min + NextLong((long)max - min));
             if (min > max) return (int)(max + 1 + NextLong((long)min - max));
             return min;
         }

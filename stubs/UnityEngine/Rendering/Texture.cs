@@ -85,8 +85,7 @@ namespace UnityEngine
         {
             if (texture == null)
                 return null;
-            Sprite sprite = new Sprite(texture, rect, pivot, pixelsPerUnit, border);
-            return sprite;
+            return new Sprite(texture, rect, pivot, pixelsPerUnit, border);
         }
         public Rect rect => area;
         public float pixelsPerUnit => ppu;
