@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J10 energy and J11 infinite hearts: lives spent on a level, recharged from the saved clock,
+    /// Energy and infinite hearts: lives spent on a level, recharged from the saved clock,
     /// refilled and capped; the golden heart filling up to the timed free mode.
     /// </summary>
     public class EconomyEnergyTests : EconomyWorld

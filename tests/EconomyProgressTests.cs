@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J13 rewards, J14 map progress, J30 rate prompt and J32 extra-asset bundle, on the rooms of
+    /// Rewards, map progress, the rate prompt and the extra-asset bundle, on the rooms of
     /// EconomyWorld.
     /// </summary>
     public class EconomyProgressTests : EconomyWorld

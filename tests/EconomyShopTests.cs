@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J15 coins and gems, J16 vending machine stock, J17 currency shop and real-money purchases, J18
+    /// Coins and gems, vending machine stock, the currency shop and real-money purchases, the
     /// catalog and store listings, on the shipped Purchases data.
     /// </summary>
     public class EconomyShopTests : EconomyWorld

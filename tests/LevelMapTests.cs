@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J14 level map, with J8 pre-level boosters, J30 rate prompt and J9 map tutorial, on the map
+    /// The level map, with the pre-level boosters, the rate prompt and the map tutorial, on the map
     /// of MapRig.
     /// </summary>
     public class LevelMapTests

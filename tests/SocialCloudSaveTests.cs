@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J20: progress saved to PlayFab user data, loaded back, and the merge of both sides.</summary>
+    /// <summary>Progress saved to PlayFab user data, loaded back, and the merge of both sides.</summary>
     public class SocialCloudSaveTests : SocialWorld
     {
         static void LogIn()

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J21 and J22: Facebook connect and disconnect, and the friends it brings as neighbours.</summary>
+    /// <summary>Facebook connect and disconnect, and the friends it brings as neighbours.</summary>
     public class SocialFacebookTests : SocialWorld
     {
         /// <summary>The phone has this Facebook account; the game is not connected to it yet.</summary>

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J23: a gift sent through the server script to a friend, who fetches it from the inventory and claims it.</summary>
+    /// <summary>A gift sent through the server script to a friend, who fetches it from the inventory and claims it.</summary>
     public class SocialGiftingTests : SocialWorld
     {
         const int GiftCoinsReward = 7;

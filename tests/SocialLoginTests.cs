@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J19: the network state machine and the automatic PlayFab login it starts.</summary>
+    /// <summary>The network state machine and the automatic PlayFab login it starts.</summary>
     public class SocialLoginTests : SocialWorld
     {
         [Fact]

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J24: local reminders kept in the progress file, and the push token registered on PlayFab.</summary>
+    /// <summary>Local reminders kept in the progress file, and the push token registered on PlayFab.</summary>
     public class SocialNotificationsTests : SocialWorld
     {
         [Fact]

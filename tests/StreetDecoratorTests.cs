@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J26: decorating the player's house from the decorator panels.
+    /// Decorating the player's house from the decorator panels.
     /// </summary>
     public class StreetDecoratorTests
     {

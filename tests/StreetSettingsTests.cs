@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J27: the settings screen, opened from the street, and its controls.
+    /// The settings screen, opened from the street, and its controls.
     /// </summary>
     public class StreetSettingsTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J25: the street scene, its title screen and the door into the levels; J9: the street's
+    /// The street scene, its title screen and the door into the levels; the street's
     /// first-visit tutorial.
     /// </summary>
     public class StreetTitleTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J16: the street's vending machine: a slot bought through the machine, and the same slot
+    /// The street's vending machine: a slot bought through the machine, and the same slot
     /// refused once the coins run short.
     /// </summary>
     public class StreetVendingMachineTests
