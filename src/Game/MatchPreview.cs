@@ -148,12 +148,10 @@ namespace Game
 
                             previewSprites.Add(sprite);
                         }
-
-                        // Clearing inside the outer loop ends enumeration after the first
-                        // MatchInfo, since the list changes during the foreach.
-                        sectionTileGrid.matchInfoList.Clear();
-                        sectionTileGrid.ResetCheckedTiles(false);
                     }
+
+                    sectionTileGrid.matchInfoList.Clear();
+                    sectionTileGrid.ResetCheckedTiles(false);
 
                     // Tween from 0 to 1 over a third of a second; SetSpritesOpacity maps it to
                     // scale.
