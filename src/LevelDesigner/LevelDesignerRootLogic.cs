@@ -1035,7 +1035,7 @@ namespace LevelDesigner
         {
             if (currentDocument != null)
             {
-                Undo.UndoState state = new Undo.AddSection(currentDocument.undoQueue).SetFriendlyName("Add New Section");
+                Undo.UndoState state = new Undo.AddSection(currentDocument.undoQueue, currentDocument.sections.Count).SetFriendlyName("Add New Section");
                 currentDocument.undoQueue.PushUndoState(state);
 
                 CreateSection();

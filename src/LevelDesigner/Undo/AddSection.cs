@@ -3,21 +3,25 @@ using UnityEngine;
 namespace LevelDesigner.Undo
 {
   /// <summary>
-  /// Undo step for an added section: it removes the last section, which assumes the added section
-  /// was appended at the end.
+  /// Undo step for an added section: it removes the section at the index it was added at.
   /// </summary>
   public class AddSection : UndoState
   {
-    public AddSection (UndoQueue undoQueue) : base (undoQueue, UndoState.Type.AddSection) {}
+    private int sectionIdx = -1;
+
+    public AddSection (UndoQueue undoQueue, int sectionIdx) : base (undoQueue, UndoState.Type.AddSection)
+    {
+      this.sectionIdx = sectionIdx;
+    }
     
     public override void Restore() {
-      undoQueue.document.levelDesigner.DeleteSection (undoQueue.document.sections.Count - 1);
+      undoQueue.document.levelDesigner.DeleteSection (sectionIdx);
     }
     
     public override UndoState GetReciprocal ()
     {
-      // Redo rebuilds the section from the current section, which must be the one just added.
-      return new DeleteSection (undoQueue, undoQueue.document.CurrentSection).SetFriendlyName (friendlyName).MakeMinorStep (minorStep);
+      // Redo rebuilds the section from the one that this step removes.
+      return new DeleteSection (undoQueue, undoQueue.document.sections[sectionIdx]).SetFriendlyName (friendlyName).MakeMinorStep (minorStep);
     }
   }
 }

@@ -28,7 +28,7 @@ namespace LevelDesigner.Undo
     
     public override UndoState GetReciprocal ()
     {
-      return new AddSection (undoQueue).SetFriendlyName (friendlyName).MakeMinorStep (minorStep);
+      return new AddSection (undoQueue, sectionIdx).SetFriendlyName (friendlyName).MakeMinorStep (minorStep);
     }
 
   }
