@@ -267,12 +267,12 @@ namespace Tests
         /// <summary>
         /// The street scene's camera rig, title screen and street logic, their Inspector fields
         /// set as in the editor, around the neighbourhood and decorator of Street, with the given
-        /// UI prefabs besides.
+        /// UI prefabs besides; a later visit skips the title screen.
         /// </summary>
-        public static StreetCameraLogic StreetScene(int levelsCompleted, Dictionary<UIPrefabKey, GameObject> uiPrefabs)
+        public static StreetCameraLogic StreetScene(int levelsCompleted, Dictionary<UIPrefabKey, GameObject> uiPrefabs, bool laterVisit = false)
         {
             PopulateNeighborhood.myHouseData = null;
-            TitleScreen.initialTitleScreenAccess = true;
+            TitleScreen.initialTitleScreenAccess = !laterVisit;
             StaticGameData.levelLoaderData = null;
             GameObject connect = Asset("FacebookConnectUILandscape", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup), typeof(GraphicRaycaster));
             Deep(connect, 1, typeof(FacebookConnectCanvasLogic));

@@ -48,6 +48,23 @@ namespace Tests
             Assert.Empty(errors);
         }
 
+        /// <summary>On a later visit the title screen is skipped, and its debug skip key still works.</summary>
+        [Fact]
+        public void ALaterVisitSkipsTheTitleScreenAndItsSkipKeyStillWorks()
+        {
+            TestWorld.Fresh();
+            List<string> errors = BootWorld.Errors();
+            StreetCameraLogic street = StreetRig.StreetScene(1, new Dictionary<UIPrefabKey, GameObject>(), true);
+            Assert.False(street.titleScreen.logoElements.gameObject.activeSelf);
+
+            Input.SetKey(KeyCode.S, true);
+            PlayerLoop.RunFrame();
+            Input.SetKey(KeyCode.S, false);
+            PlayerLoop.RunFrame();
+            Assert.Equal(Vector3.one, UIManager.Instance.FindCanvas("LevelSelectUI").transform.localScale);
+            Assert.Empty(errors);
+        }
+
         [Fact]
         public void AFirstVisitRunsTheStreetTutorialWhoseTapZoneLaunchesTheFirstLevel()
         {

@@ -85,16 +85,16 @@ namespace Street
 			// base rotation.
 			streetCameraCtrl.baseRotation = Quaternion.identity;
 
+			// Reset, Skip and the scale-up tween all rely on it being set, on later loads too.
+			levelSelectUICanvas = uiManager.FindCanvas("LevelSelectUI");
+
+			// Captured before Reset drops the hills by 100 units, so the transition can raise
+			// them back to this position.
+			hillsInitialPos = hillsTransform.position;
+			initialTitleScreenPos = transform.position;
+
 			if (initialTitleScreenAccess && !skipTitleScreen)
 			{
-				// Looked up only on the title-screen path; Reset, Skip and the scale-up tween all
-				// rely on it being set.
-				levelSelectUICanvas = uiManager.FindCanvas("LevelSelectUI");
-
-				// Captured before Reset drops the hills by 100 units, so the transition can raise
-				// them back to this position.
-				hillsInitialPos = hillsTransform.position;
-				initialTitleScreenPos = transform.position;
 				// Reset needs hillsInitialPos and initialTitleScreenPos to have been captured
 				// first.
 				Reset();
