@@ -14,6 +14,8 @@ public class TMPToTMPUI : MonoBehaviour
         {
             MeshRenderer mr = textMesh.GetComponent<MeshRenderer>();
             TextContainer textContainer = textMesh.GetComponent<TextContainer>();
+            // The material comes through the renderer, so it is read before that is destroyed.
+            Material material = textMesh.material;
 
             // The old components are removed first because Unity will not add a TextMeshProUGUI
             // next to them. After DestroyImmediate, the textMesh reference still points to the
@@ -32,11 +34,10 @@ public class TMPToTMPUI : MonoBehaviour
 			
             TextMeshProUGUI textMeshUI = gameObject.AddComponent<TextMeshProUGUI>();
 			
-            // These reads use the component destroyed above, so the settings are copied only as
-            // far as that destroyed object still returns them.
+            // The other settings are fields that the destroyed component still returns.
             textMeshUI.text = textMesh.text;
             textMeshUI.font = textMesh.font;
-            textMeshUI.fontMaterial = textMesh.material;
+            textMeshUI.fontMaterial = material;
             textMeshUI.fontStyle = textMesh.fontStyle;
             textMeshUI.color = textMesh.color;
             textMeshUI.fontSize = textMesh.fontSize;
