@@ -62,10 +62,11 @@ namespace Util.Tweens {
                         // on the following update.
                         currentIdx += 1;
                     }
+                } else {
+                    // Only a null last entry was left, or the list is empty, so the sequence ends.
+                    currentIdx += 1;
                 }
 
-				// An all-null list still ends here, since the null last entry never advances the
-				// index.
 				if(currentIdx >= tweens.Count) {
 					done = true;
 					
