@@ -46,6 +46,13 @@ namespace Tests
             Assert.Equal("Room1+0+2", server["streakInfo"]);
             Assert.Equal("3", server["MyHouseColor"]);
 
+            // The save was made before the last level was added, so it holds one level fewer.
+            byte[] starsKeys = Convert.FromBase64String(server["starsKeys"]);
+            byte[] scores = Convert.FromBase64String(server["highScores"]);
+            PlayFab.PlayFabClientAPI.UpdateUserData(new PlayFab.ClientModels.UpdateUserDataRequest { Data = new Dictionary<string, string>
+            {
+                { "starsKeys", Convert.ToBase64String(starsKeys, 0, starsKeys.Length - 1) }, { "highScores", Convert.ToBase64String(scores, 0, scores.Length - 2) },
+            } }, null, null);
             StaticGameData.ObliterateProgressData();
             PlayerProgressData.LoadDataFromPlayFab();
             Answers();

@@ -458,6 +458,8 @@ namespace Backend
 			}
 			string rawStarsKeys = result.Data["starsKeys"].Value;
 			byte[] starsKeysValue = Convert.FromBase64String(rawStarsKeys);
+			// Levels added after the save have no entry yet; only the saved ones are read.
+			totalLevels = Math.Min(totalLevels, starsKeysValue.Length);
 
 			totalKeys = 0;
 			totalStars = 0;
@@ -1123,6 +1125,7 @@ namespace Backend
 						LoginUsingFB(Facebook.Unity.AccessToken.CurrentAccessToken.TokenString, onSuccess, onError);
 					} else { 
 						IsFacebookLinked = false;
+						if (onError != null) { onError(); }
 					}
 					Debug.LogError(err.Error);
 				});
