@@ -117,6 +117,13 @@ namespace Tests
             Drag(s, 0, (5, 5));
             Assert.Equal(1, s.edgeGrids[Game.EdgeBlockLayerType.Barrier].GetPlaceableIndex(5, 6, true));
 
+            // A short louver facing left has no tile to its right in the last column, so it is not placed.
+            d.objectPaletteLogic.paletteTabsContainer.transform.GetChild(7).GetComponent<Button>().onClick.Invoke();
+            d.objectPaletteLogic.paletteGrid.GetComponentsInChildren<Button>()[3].onClick.Invoke();
+            EdgeGridEditor louvers = s.edgeGrids[Game.EdgeBlockLayerType.Louver];
+            Drag(s, 0, (louvers.width - 1, 5));
+            Assert.Equal(-1, louvers.GetPlaceableIndex(0, 6, true));
+
             ToolsRig.BottomButton(d.sectionListLogic.listBoxLogic, "NewSectionButton").onClick.Invoke();
             Assert.Equal(2, d.CurrentDocument.sections.Count);
             Assert.Equal(1, d.CurrentDocument.currentSectionIdx);
@@ -127,6 +134,9 @@ namespace Tests
             Key(KeyCode.Z);
             Assert.Equal(2, d.CurrentDocument.sections.Count);
             Assert.Equal(15, d.CurrentDocument.sections[0].slimeGrid.GetTile(2, 6));
+            Key(KeyCode.Y);
+            Assert.Single(d.CurrentDocument.sections);
+            Assert.Equal(0, d.CurrentDocument.sections[0].slimeGrid.GetTile(2, 6));
             Assert.Empty(ToolsRig.Exceptions);
         }
 

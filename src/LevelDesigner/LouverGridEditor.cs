@@ -167,6 +167,10 @@ namespace LevelDesigner
 				// ShortAt9 is stored on the tile to the right and ShortAt6 on the tile above, so
 				// both are kept on the same edge slots as ShortAt3 and ShortAt12.
 				if (louverType == (int)LouverPlaceableId.ShortAt9) {
+					// In the last column there is no tile to the right, so nothing is placed.
+					if (idx % width == width - 1) {
+						return;
+					}
 					++idx;
 				}
 				else if (louverType == (int)LouverPlaceableId.ShortAt6) {
