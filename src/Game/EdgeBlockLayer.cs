@@ -37,8 +37,8 @@ namespace Game
             Vector3 v = TileGridResources.LocalPositionForTile(i, j);
             if (isLeft)
             {
-                // Left edges sit half a tile along Y from the tile centre, and top edges half a
-                // tile along X.
+                // LocalPositionForTile gives the tile's top-left corner, so a left edge's middle
+                // is half a tile down from it, and a top edge's half a tile along X.
                 v.y += TileGridResources.halfTileOffset.y;
             }
             else

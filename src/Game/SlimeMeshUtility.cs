@@ -17,8 +17,9 @@ public class SlimeMeshUtility
 	public const byte TOP_RIGHT = 7;
 
 	/// <summary>
-	/// The atlas is read as 8 columns by 4 rows. The x and y passed to setUVOffsets are cell
-	/// indices, so x must be 0..7 and y must be 0..3. For example, (4,3) maps to (0.5, 0.75).
+	/// The atlas is read as 8 columns by 4 rows. The x and y passed to setUVOffsets give a cell's
+	/// left and top edges, so x is 0..7 and y is 1..4: SlimeBehavior.AddSingleQuad spans the cell
+	/// down from y. For example, (4,3) maps to (0.5, 0.75).
 	/// </summary>
 	public const float twidth = 1f / 8;
 	public const float theight = 1f / 4;
